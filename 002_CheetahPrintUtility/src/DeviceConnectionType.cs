@@ -1,0 +1,11 @@
+namespace CheetahPrintUtility
+{
+    /// <summary>
+    /// Transport used to reach a printer.
+    /// </summary>
+    public enum DeviceConnectionType
+    {
+        Bluetooth,
+        Wifi
+    }
+}

@@ -1,0 +1,789 @@
+using CheetahPrintUtility.BaseClasses;
+using CheetahPrintUtility.Controls;
+using CheetahPrintUtility.Converters;
+using CheetahPrintUtility.ExtensionMethods;
+using CheetahPrintUtility.ViewModels;
+using System.ComponentModel;
+
+namespace CheetahPrintUtility
+{
+	public partial class PrinterSettingsPage : BaseContentPage
+	{
+		#region "Properties"
+
+		// The main ViewModel that displays the printer status.
+		public PrinterStatusViewModel PrinterStatusViewModel { get; set; }
+
+		/// <summary>
+		/// Falls back to an empty string while no view model is assigned, so bindings never receive
+		/// null.
+		/// </summary>
+		public string PrinterName
+			=> PrinterStatusViewModel?.PrinterName ?? "";
+
+		public string UnknownPrinter
+		=> TranslationHelper.Instance["Unknown_Printer"];
+		#endregion
+
+		#region "Controls"
+
+		private EntryWithBorder PrinterNameControl;
+		private NumericEntryWithBorder ShiftHorizontralByControl;
+		private NumericEntryWithBorder ShiftVerticalByControl;
+		private NumericEntryWithBorder AdjustTearoffControl;
+		private PickerWithBorder MeasurementPicker;
+		private NumericEntryWithBorder PrintDarknessControl;
+		private PickerWithBorder RotationPicker;
+
+		#endregion
+
+		#region "Constructors"
+
+		public PrinterSettingsPage()
+		{
+			InitializeComponent();
+			ShowLock = true;
+			ShowPrinterDiscovery = true;
+
+			InitializeDataContext();
+		}
+
+		#endregion
+
+		#region "Layout"
+
+		private void InitializeComponent()
+		{
+			SetBinding(TitleProperty, "Title");
+			Resources = new ResourceDictionary
+			{
+				{ "MilsToUnitOfMeasurementStringConverter", new MilsToUnitOfMeasurementStringConverter() }
+			};
+			Grid grid = new()
+			{
+				Padding = new Thickness(0),
+				RowSpacing = 20,
+				VerticalOptions = LayoutOptions.FillAndExpand,
+				RowDefinitions =
+				{
+					new RowDefinition(new GridLength(100, GridUnitType.Star)),
+					new RowDefinition(GridLength.Auto)
+				}
+			};
+			ScrollView scrollView = new();
+			Grid.SetRow(scrollView, 0);
+			VerticalStackLayout contentLayout = new()
+			{
+				Padding = new Thickness(10, 20),
+				Spacing = 5
+			};
+			Grid nameAndLocationGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image nameAndLocationBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(nameAndLocationBar, 0);
+			Grid.SetRow(nameAndLocationBar, 0);
+			nameAndLocationGrid.Children.Add(nameAndLocationBar);
+			Label nameAndLocationLabel = new()
+			{
+				Text = "Name_and_Location".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(nameAndLocationLabel, 1);
+			Grid.SetRow(nameAndLocationLabel, 0);
+			nameAndLocationGrid.Children.Add(nameAndLocationLabel);
+			contentLayout.Children.Add(nameAndLocationGrid);
+			Label printerNameLabel = new()
+			{
+				Text = "Printer_Name".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			contentLayout.Children.Add(printerNameLabel);
+			Grid nameGrid = new()
+			{
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(GridLength.Auto),
+					new ColumnDefinition(GridLength.Star)
+				}
+			};
+			Label printerPrefixLabel = new()
+			{
+				VerticalOptions = LayoutOptions.Center
+			};
+			Grid.SetColumn(printerPrefixLabel, 0);
+			printerPrefixLabel.SetBinding(Label.TextProperty, nameof(PrinterPrefix));
+			nameGrid.Children.Add(printerPrefixLabel);
+			// Printer Name
+			PrinterNameControl = new()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 0, 10),
+				AutomationId = "PrinterName"
+			};
+			Grid.SetColumn(PrinterNameControl, 1);
+			PrinterNameControl.SetBinding(EntryWithBorder.EntryTextProperty, "PrinterName");
+			PrinterNameControl.PropertyChanged += OnPropertyChanged;
+			nameGrid.Children.Add(PrinterNameControl);
+			contentLayout.Children.Add(nameGrid);
+			Grid nameCritreaGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(10),
+					new ColumnDefinition(GridLength.Star)
+				}
+			};
+			Label nameBullet1 = new()
+			{
+				Text = "•"
+			};
+			Grid.SetRow(nameBullet1, 0);
+			Grid.SetColumn(nameBullet1, 0);
+			nameCritreaGrid.Children.Add(nameBullet1);
+			Label nameLabel1 = new()
+			{
+				Text = "Printer_Name_Criteria1".Translate()
+			};
+			Grid.SetRow(nameLabel1, 0);
+			Grid.SetColumn(nameLabel1, 1);
+			nameCritreaGrid.Children.Add(nameLabel1);
+			Label nameBullet2 = new()
+			{
+				Text = "•"
+			};
+			Grid.SetRow(nameBullet2, 1);
+			Grid.SetColumn(nameBullet2, 0);
+			nameCritreaGrid.Children.Add(nameBullet2);
+			Label nameLabel2 = new()
+			{
+				Text = "Printer_Name_Criteria2".Translate(),
+				LineBreakMode = LineBreakMode.WordWrap
+			};
+			Grid.SetRow(nameLabel2, 1);
+			Grid.SetColumn(nameLabel2, 1);
+			nameCritreaGrid.Children.Add(nameLabel2);
+			contentLayout.Children.Add(nameCritreaGrid);
+			Label printerLocationLabel = new()
+			{
+				Margin = new Thickness(0, 10, 0, 0),
+				Text = "Printer_Location".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			contentLayout.Children.Add(printerLocationLabel);
+			EntryWithBorder printerLocationControl = new()
+			{
+				EntryMaxLength = 30,
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 0, 10),
+				AutomationId = "PrinterLocation"
+			};
+			printerLocationControl.SetBinding(EntryWithBorder.EntryTextProperty, "PrinterLocation");
+			printerLocationControl.PropertyChanged += OnPropertyChanged;
+			contentLayout.Children.Add(printerLocationControl);
+			Grid locationCritreaGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto),
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(10),
+					new ColumnDefinition(GridLength.Star)
+				},
+			};
+			Label locationBullet1 = new()
+			{
+				Text = "•"
+			};
+			Grid.SetRow(locationBullet1, 0);
+			Grid.SetColumn(locationBullet1, 0);
+			locationCritreaGrid.Children.Add(locationBullet1);
+			Label locationLabel1 = new()
+			{
+				Text = "Printer_Location_Criteria1".Translate()
+			};
+			Grid.SetRow(locationLabel1, 0);
+			Grid.SetColumn(locationLabel1, 1);
+			locationCritreaGrid.Children.Add(locationLabel1);
+			contentLayout.Children.Add(locationCritreaGrid);
+			Grid printPositionGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image printPositionBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(printPositionBar, 0);
+			Grid.SetRow(printPositionBar, 0);
+			printPositionGrid.Children.Add(printPositionBar);
+			Label printPositionLabel = new()
+			{
+				Text = "Print_Position_Adjustment".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(printPositionLabel, 1);
+			Grid.SetRow(printPositionLabel, 0);
+			printPositionGrid.Children.Add(printPositionLabel);
+			contentLayout.Children.Add(printPositionGrid);
+			Grid shiftPositionGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(30),
+					new ColumnDefinition(150),
+					new ColumnDefinition(GridLength.Star),
+					new ColumnDefinition(40)
+				},
+				RowSpacing = 15,
+				ColumnSpacing = 5
+			};
+			Label shiftMessageLabel = new()
+			{
+				Text = "Print_Position_Message1".Translate()
+			};
+			Grid.SetRow(shiftMessageLabel, 0);
+			Grid.SetColumn(shiftMessageLabel, 1);
+			Grid.SetColumnSpan(shiftMessageLabel, 3);
+			shiftPositionGrid.Children.Add(shiftMessageLabel);
+			Image shiftDirectionImage = new Image
+			{
+				Source = "arrows_horizontal.png"
+			};
+			Grid.SetRow(shiftDirectionImage, 1);
+			Grid.SetColumn(shiftDirectionImage, 0);
+			shiftPositionGrid.Children.Add(shiftDirectionImage);
+			Label shiftNameLabel = new Label
+			{
+				VerticalTextAlignment = TextAlignment.Center
+			};
+			Grid.SetRow(shiftNameLabel, 1);
+			Grid.SetColumn(shiftNameLabel, 1);
+			shiftNameLabel.SetBinding(Label.TextProperty, "ShiftHorizontalByTitle");
+			shiftPositionGrid.Children.Add(shiftNameLabel);
+			ShiftHorizontralByControl = new()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 10, 10)
+			};
+			Grid.SetRow(ShiftHorizontralByControl, 1);
+			Grid.SetColumn(ShiftHorizontralByControl, 2);
+			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.EntryTextProperty,
+				new Binding("ShiftHorizontalBy",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MinimumValueProperty,
+				new Binding("ShiftHorizontalMinOffset",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MaximumValueProperty,
+				new Binding("ShiftHorizontalMaxOffset",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MaximumDecimalPlacesProperty,
+				"NumberOfDecimalPlaces");
+			ShiftHorizontralByControl.PropertyChanged += OnPropertyChanged;
+			ShiftHorizontralByControl.AutomationId = "ShiftHorizontalBy";
+			shiftPositionGrid.Children.Add(ShiftHorizontralByControl);
+			Label inch1Label = new();
+			Grid.SetRow(inch1Label, 1);
+			Grid.SetColumn(inch1Label, 3);
+			inch1Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			inch1Label.VerticalTextAlignment = TextAlignment.Center;
+			shiftPositionGrid.Children.Add(inch1Label);
+			Image verticalShiftDirectionImage = new Image
+			{
+				Source = "arrows_vertical.png"
+			};
+			Grid.SetRow(verticalShiftDirectionImage, 2);
+			Grid.SetColumn(verticalShiftDirectionImage, 0);
+			shiftPositionGrid.Children.Add(verticalShiftDirectionImage);
+			Label shiftVerticalNameLabel = new Label()
+			.Translate("Shift_vertical_by");
+			Grid.SetRow(shiftVerticalNameLabel, 2);
+			Grid.SetColumn(shiftVerticalNameLabel, 1);
+			shiftVerticalNameLabel.VerticalTextAlignment = TextAlignment.Center;
+			shiftPositionGrid.Children.Add(shiftVerticalNameLabel);
+			ShiftVerticalByControl = new()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 10, 10)
+			};
+			Grid.SetRow(ShiftVerticalByControl, 2);
+			Grid.SetColumn(ShiftVerticalByControl, 2);
+			ShiftVerticalByControl.SetBinding(NumericEntryWithBorder.EntryTextProperty,
+				new Binding("ShiftVerticalBy",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftVerticalByControl.SetBinding(NumericEntryWithBorder.MinimumValueProperty,
+				new Binding("MinOffset",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftVerticalByControl.SetBinding(NumericEntryWithBorder.MaximumValueProperty,
+				new Binding("MaxOffset",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			ShiftVerticalByControl.SetBinding(NumericEntryWithBorder.MaximumDecimalPlacesProperty,
+				"NumberOfDecimalPlaces");
+			ShiftVerticalByControl.PropertyChanged += OnPropertyChanged;
+			ShiftVerticalByControl.AutomationId = "ShiftVerticalBy";
+			shiftPositionGrid.Children.Add(ShiftVerticalByControl);
+			Label inch2Label = new();
+			Grid.SetRow(inch2Label, 2);
+			Grid.SetColumn(inch2Label, 3);
+			inch2Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			inch2Label.VerticalTextAlignment = TextAlignment.Center;
+			shiftPositionGrid.Children.Add(inch2Label);
+			Image printerOrientImage = new Image
+			{
+				Source = "printer_orientation.png",
+				WidthRequest = 100,
+				Aspect = Aspect.Center
+			};
+			Grid.SetRow(printerOrientImage, 3);
+			Grid.SetColumn(printerOrientImage, 0);
+			Grid.SetColumnSpan(printerOrientImage, 4);
+			shiftPositionGrid.Children.Add(printerOrientImage);
+			Label shiftMessage2Label = new()
+			{
+				Text = "Print_Position_Message2".Translate()
+			};
+			Grid.SetRow(shiftMessage2Label, 4);
+			Grid.SetColumn(shiftMessage2Label, 1);
+			Grid.SetColumnSpan(shiftMessage2Label, 3);
+			shiftPositionGrid.Children.Add(shiftMessage2Label);
+			contentLayout.Children.Add(shiftPositionGrid);
+			Grid tearoffGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image tearoffBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(tearoffBar, 0);
+			Grid.SetRow(tearoffBar, 0);
+			tearoffGrid.Children.Add(tearoffBar);
+			Label tearoffLabel = new()
+			{
+				Text = "Tearoff_Position".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(tearoffLabel, 1);
+			Grid.SetRow(tearoffLabel, 0);
+			tearoffGrid.Children.Add(tearoffLabel);
+			contentLayout.Children.Add(tearoffGrid);
+			Grid tearOffGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(30),
+					new ColumnDefinition(150),
+					new ColumnDefinition(GridLength.Star),
+					new ColumnDefinition(40)
+				},
+				ColumnSpacing = 5
+			};
+			Label tearOffMessageLabel = new()
+			{
+				VerticalTextAlignment = TextAlignment.Start
+			};
+			Grid.SetRow(tearOffMessageLabel, 0);
+			Grid.SetRowSpan(tearOffMessageLabel, 2);
+			Grid.SetColumn(tearOffMessageLabel, 1);
+			tearOffMessageLabel.SetBinding(Label.TextProperty, "AdjustTearoffTitle");
+			tearOffGrid.Children.Add(tearOffMessageLabel);
+			AdjustTearoffControl = new NumericEntryWithBorder()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 10, 10)
+			};
+			Grid.SetRow(AdjustTearoffControl, 0);
+			Grid.SetColumn(AdjustTearoffControl, 2);
+			AdjustTearoffControl.SetBinding(NumericEntryWithBorder.EntryTextProperty,
+				new Binding("AdjustTearoff",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			AdjustTearoffControl.SetBinding(NumericEntryWithBorder.MaximumDecimalPlacesProperty,
+				"NumberOfDecimalPlaces");
+			AdjustTearoffControl.PropertyChanged += OnPropertyChanged;
+			AdjustTearoffControl.SetBinding(NumericEntryWithBorder.MinimumValueProperty,
+				new Binding("PrinterStatusViewModel.TearOffAdjustMin",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			AdjustTearoffControl.SetBinding(NumericEntryWithBorder.MaximumValueProperty,
+				new Binding("PrinterStatusViewModel.TearOffAdjustMax",
+					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
+					converterParameter: "false"));
+			AdjustTearoffControl.AutomationId = "TearOffPosition";
+			tearOffGrid.Children.Add(AdjustTearoffControl);
+			Label inch3Label = new();
+			Grid.SetRow(inch3Label, 0);
+			Grid.SetColumn(inch3Label, 3);
+			inch3Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			inch3Label.VerticalTextAlignment = TextAlignment.Center;
+			tearOffGrid.Children.Add(inch3Label);
+			contentLayout.Children.Add(tearOffGrid);
+			Grid unitsGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image unitsBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(unitsBar, 0);
+			Grid.SetRow(unitsBar, 0);
+			unitsGrid.Children.Add(unitsBar);
+			Label unitsLabel = new()
+			{
+				Text = "Default_Measurement_Units".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(unitsLabel, 1);
+			Grid.SetRow(unitsLabel, 0);
+			unitsGrid.Children.Add(unitsLabel);
+			contentLayout.Children.Add(unitsGrid);
+			Grid unitsEditGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(GridLength.Star)
+				},
+				RowSpacing = 15,
+				ColumnSpacing = 5
+			}
+			;
+			MeasurementPicker = new PickerWithBorder
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 0, 10),
+				HorizontalOptions = LayoutOptions.Start,
+				AutomationId = "MeasurementUnitsList"
+			};
+			Grid.SetColumn(MeasurementPicker, 0);
+			MeasurementPicker.SetBinding(PickerWithBorder.PickerSelectedIndexProperty,
+				"SelectedMeasurementUnits");
+			MeasurementPicker.SetBinding(PickerWithBorder.PickerItemSourceProperty,
+				"MeasurementUnitsList");
+			unitsEditGrid.Children.Add(MeasurementPicker);
+			contentLayout.Children.Add(unitsEditGrid);
+			Grid copiesGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image copiesBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(copiesBar, 0);
+			Grid.SetRow(copiesBar, 0);
+			copiesGrid.Children.Add(copiesBar);
+			Label copiesLabel = new()
+			{
+				Text = "Print_Darkness".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(copiesLabel, 1);
+			Grid.SetRow(copiesLabel, 0);
+			copiesGrid.Children.Add(copiesLabel);
+			contentLayout.Children.Add(copiesGrid);
+			Grid copiesEditGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto),
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(40),
+					new ColumnDefinition(GridLength.Star),
+					new ColumnDefinition(40)
+				},
+				RowSpacing = 15,
+				ColumnSpacing = 5
+			};
+			ImageButton minusButton = new()
+			{
+				Source = "minus.png"
+			};
+			Grid.SetRow(minusButton, 0);
+			Grid.SetColumn(minusButton, 0);
+			minusButton.SetBinding(ImageButton.CommandProperty, "MinusButtonCommand");
+			minusButton.AutomationId = "MinusButton";
+			copiesEditGrid.Children.Add(minusButton);
+			Slider copiesSlider = new()
+			{
+				Minimum = -100,
+				Maximum = 100
+			};
+			Grid.SetRow(copiesSlider, 0);
+			Grid.SetColumn(copiesSlider, 1);
+			copiesSlider.SetBinding(Slider.ValueProperty, "PrintDarkness");
+			copiesEditGrid.Children.Add(copiesSlider);
+			ImageButton plusButton = new()
+			{
+				Source = "plus.png"
+			};
+			Grid.SetRow(plusButton, 0);
+			Grid.SetColumn(plusButton, 2);
+			plusButton.SetBinding(ImageButton.CommandProperty, "PlusButtonCommand");
+			plusButton.AutomationId = "PlusButton";
+			copiesEditGrid.Children.Add(plusButton);
+			Label lightLabel = new()
+			{
+				Text = "Light".Translate()
+			};
+			Grid.SetRow(lightLabel, 1);
+			Grid.SetColumn(lightLabel, 0);
+			copiesEditGrid.Children.Add(lightLabel);
+			Label darkLabel = new()
+			{
+				Text = "Dark".Translate()
+			};
+			Grid.SetRow(darkLabel, 1);
+			Grid.SetColumn(darkLabel, 2);
+			copiesEditGrid.Children.Add(darkLabel);
+			PrintDarknessControl = new()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 0, 10),
+				WidthRequest = 100
+			};
+			Grid.SetRow(PrintDarknessControl, 1);
+			Grid.SetColumn(PrintDarknessControl, 1);
+			PrintDarknessControl.SetBinding(NumericEntryWithBorder.EntryTextProperty, "PrintDarkness");
+			PrintDarknessControl.MinimumValue = -100;
+			PrintDarknessControl.MaximumValue = 100;
+			PrintDarknessControl.AutomationId = "PrintDarkness";
+			copiesEditGrid.Children.Add(PrintDarknessControl);
+			contentLayout.Children.Add(copiesEditGrid);
+			Grid rotationGrid = new()
+			{
+				Padding = new Thickness(5, 5, 5, 10),
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(15),
+					new ColumnDefinition(GridLength.Auto)
+				}
+			};
+			Image rotationBar = new()
+			{
+				Source = "bar.png",
+				WidthRequest = 15,
+				HeightRequest = 40
+			};
+			Grid.SetColumn(rotationBar, 0);
+			Grid.SetRow(rotationBar, 0);
+			rotationGrid.Children.Add(rotationBar);
+			Label contentRotationLabel = new()
+			{
+				Text = "Content_Rotation".Translate(),
+				FontAttributes = FontAttributes.Bold,
+				VerticalOptions = LayoutOptions.Center,
+				HorizontalOptions = LayoutOptions.Start
+			};
+			Grid.SetColumn(contentRotationLabel, 1);
+			Grid.SetRow(contentRotationLabel, 0);
+			rotationGrid.Children.Add(contentRotationLabel);
+			contentLayout.Children.Add(rotationGrid);
+			Grid contentRotationGrid = new()
+			{
+				RowDefinitions =
+				{
+					new RowDefinition(GridLength.Auto)
+				},
+				ColumnDefinitions =
+				{
+					new ColumnDefinition(GridLength.Star)
+				},
+				RowSpacing = 15,
+				ColumnSpacing = 5
+			};
+			RotationPicker = new()
+			{
+				BorderPadding = new Thickness(0),
+				BorderMargin = new Thickness(0, 0, 0, 10),
+				HorizontalOptions = LayoutOptions.Start,
+				AutomationId = "RotationList"
+			};
+			Grid.SetColumn(RotationPicker, 0);
+			RotationPicker.SetBinding(PickerWithBorder.PickerSelectedIndexProperty,
+				"SelectedRotation");
+			RotationPicker.SetBinding(PickerWithBorder.PickerItemSourceProperty,
+				"RotationList");
+			contentRotationGrid.Children.Add(RotationPicker);
+			contentLayout.Children.Add(contentRotationGrid);
+			scrollView.Content = contentLayout;
+			grid.Children.Add(scrollView);
+			StackLayout buttonLayout = new()
+			{
+				Spacing = 10,
+				Padding = new Thickness(20),
+				VerticalOptions = LayoutOptions.End,
+				BackgroundColor = Colors.LightGray
+			};
+			Grid.SetRow(buttonLayout, 1);
+			Button printZploFileButton = new Button()
+				.Translate("Print_ZPL_File");
+			printZploFileButton.SetBinding(Button.CommandProperty, nameof(PrintZplCommand), BindingMode.OneTime);
+			printZploFileButton.SetBinding(IsVisibleProperty, nameof(CanPrintZplFile));
+			printZploFileButton.HorizontalOptions = LayoutOptions.Fill;
+			printZploFileButton.AutomationId = "PrintZPLFileButton";
+			buttonLayout.Children.Add(printZploFileButton);
+			Button cancelButton = new Button
+			{
+				Text = "Cancel".Translate()
+			};
+			cancelButton.SetBinding(Button.CommandProperty, "CancelCommand", BindingMode.OneTime);
+			cancelButton.HorizontalOptions = LayoutOptions.Fill;
+			cancelButton.AutomationId = "CancelButton";
+			buttonLayout.Children.Add(cancelButton);
+			Button applyButton = new Button().Translate("Apply");
+			applyButton.SetBinding(Button.CommandProperty, "ApplyCommand", BindingMode.OneTime);
+			applyButton.HorizontalOptions = LayoutOptions.Fill;
+			applyButton.SetBinding(Button.IsEnabledProperty, nameof(CanApply));
+			applyButton.AutomationId = "ApplyButton";
+			buttonLayout.Children.Add(applyButton);
+			grid.Children.Add(buttonLayout);
+			Content = grid;
+		}
+
+		#endregion
+
+		#region "Initialize MVVM ViewModels"
+
+		private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+		{
+			// Relays the view model's property name unchanged so the page raises the same change
+			// notification.
+			RaisePropertyChanged(e.PropertyName);
+		}
+
+		void InitializeDataContext()
+		{
+			PrinterStatusViewModel = App.VmLocator.PrinterStatusViewModel;
+			// Registers this page with the ZPL print view model so that view model can reach it
+			// when a file is printed.
+			PrinterStatusViewModel.PrintZPLViewModel.RegisterOnPrintZpl(this);
+		}
+
+		protected override void OnPropertyChanged(string? propertyName)
+		{
+			// Property changes can be raised from background threads, so the notification is
+			// marshalled onto the UI dispatcher before bindings react to it.
+			if (Application.Current?.Dispatcher.IsDispatchRequired == true)
+			{
+				Application.Current.Dispatcher.Dispatch(() => base.OnPropertyChanged(propertyName));
+			}
+			else
+			{
+				base.OnPropertyChanged(propertyName);
+			}
+		}
+
+		#endregion
+	}
+}
