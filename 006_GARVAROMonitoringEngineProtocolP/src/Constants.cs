@@ -1,4 +1,3 @@
-using GARVARO.MonitoringEngine.Protocol.PICL.Enums;
 using System.Text.Json.Serialization;
 
 namespace GARVARO.MonitoringEngine.Protocol.PICL

@@ -1,6 +1,3 @@
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Views;
-
 namespace CloudFileProvider.UI.Mobile.ViewModels;
 /// <summary>
 /// Spinner view model.
