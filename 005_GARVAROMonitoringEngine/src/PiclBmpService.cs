@@ -10,8 +10,7 @@ using System.Threading.Tasks;
 using PrintEngine.Logging;
 using GARVARO.MonitoringEngine.Protocol.BMP;
 using GARVARO.MonitoringEngine.Protocol.PICL;
-using GARVARO.MonitoringEngine.Protocol.PICL.Constants;
-using PE.Common.Function;
+using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
 
 namespace GARVARO.MonitoringEngine
 {

@@ -1,3 +1,5 @@
+using System.Text.Json.Serialization;
+
 namespace GARVARO.MonitoringEngine.Protocol.PICL
 {
     /// <summary>
@@ -7,6 +9,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
     /// </summary>
     public struct PICLProperty
     {
+        [JsonConstructor]
         public PICLProperty(string name, string componentId, string groupId, string propertyId, bool isSubscribed)
         {
             Name = name;

@@ -1,0 +1,447 @@
+// Stand-in printer (a device): keeps its properties and files and answers PICL as the app's
+// code expects, printing what it receives. It is not a real printer: it prints nothing.
+using System.Text;
+using GARVARO.MonitoringEngine;
+using GARVARO.MonitoringEngine.Protocol.PICL;
+using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
+
+namespace StandIn.Printer;
+
+public class StandInPrinter
+{
+    public const string WiredAdapter = "5D0C1C2A-7E5B-4C1F-9A51-0E7C4B1D2A10";
+    public const string WirelessAdapter = "A4B2E6F1-3C8D-4E2A-B7F0-1D9C5A3E6B21";
+    public const string ArchivedAnalytics = "/Store/Analytics/Archived";
+    private const long UserFilesCapacity = 64 * 1024 * 1024;
+
+    private readonly object _lock = new();
+    private readonly OrderedDictionary<string, (PICLProperty Property, string Value)> _properties = new();
+    private readonly SortedDictionary<string, byte[]> _files = new(StringComparer.Ordinal);
+    private readonly List<PrinterLink> _links = new();
+    private readonly List<string> _history = new();
+
+    public StandInPrinter(string name = "LP-400 Lab")
+    {
+        Name = name;
+        LoadDefaults();
+    }
+
+    public string Name { get; }
+    public string AdminPassword { get; set; } = "1234";
+    public string RecoveryPasscode { get; set; } = "RECOVER-42";
+
+    /// <summary>
+    /// Where the printer prints what it receives; the console unless set.
+    /// </summary>
+    public TextWriter Log { get; set; } = Console.Out;
+
+    public List<byte[]> PrintJobs { get; } = new();
+
+    public IReadOnlyList<string> History
+    {
+        get { lock (_history) return _history.ToList(); }
+    }
+
+    public void Write(string line)
+    {
+        lock (_history) _history.Add(line);
+        Log?.WriteLine($"printer {Name}: {line}");
+    }
+
+    #region State
+
+    private static PICLProperty Network(string name, string group, string propertyId)
+        => new(name, PICLComponentIds.NetworkConfigManager, group, propertyId, false);
+
+    private static string KeyOf(PICLProperty property) => new PropertyGetResponse(property, null).GUID;
+
+    private void Add(PICLProperty property, string value) => _properties[KeyOf(property)] = (property, value);
+
+    private void LoadDefaults()
+    {
+        Add(ConstPICLProperties.PrinterNetworkIdentifier, Name);
+        Add(ConstPICLProperties.PrinterLocation, "Lab bench 2");
+        Add(ConstPICLProperties.PrinterSerialNumber, "LP4-000042");
+        Add(ConstPICLProperties.FirmwareVersion, "1.4.2");
+        Add(ConstPICLProperties.FileRevisionLabelLibrary, "2024.10");
+        Add(ConstPICLProperties.BleMacAddress, "00:1B:2C:3D:4E:5F");
+        Add(ConstPICLProperties.BluetoothVersion, "2.1.0");
+        Add(ConstPICLProperties.IsBluetoothEnabled, "true");
+        Add(ConstPICLProperties.BluetoothButtonEnabled, "true");
+        Add(ConstPICLProperties.SubstratePartNumber, "LL-1000-422");
+        Add(ConstPICLProperties.SubstrateWidth, "1000");
+        Add(ConstPICLProperties.SubstrateHeight, "500");
+        Add(ConstPICLProperties.SubstrateRemainingPercent, "75");
+        Add(ConstPICLProperties.SubstrateIsInvalid, "false");
+        foreach (var message in new[] { ConstPICLProperties.DisplayedErrorSeverity, ConstPICLProperties.DisplayedErrorTitle,
+            ConstPICLProperties.DisplayedErrorShortTitle, ConstPICLProperties.DisplayedErrorBody, ConstPICLProperties.DisplayedErrorRemedy })
+        {
+            Add(message, "");
+        }
+        Add(ConstPICLProperties.OkButtonActive, "false");
+        Add(ConstPICLProperties.OkButtonAcknowledged, "false");
+        Add(ConstPICLProperties.TearOffAdjust, "0");
+        Add(ConstPICLProperties.TearOffAdjustMax, "120");
+        Add(ConstPICLProperties.TearOffAdjustMin, "-120");
+        Add(ConstPICLProperties.UserXOffset, "0");
+        Add(ConstPICLProperties.UserYOffset, "0");
+        Add(ConstPICLProperties.MeasurementUnit, "0");
+        Add(ConstPICLProperties.UserDensityAdjustment, "0");
+        Add(ConstPICLProperties.RotatePage, "false");
+        Add(ConstPICLProperties.ZplLandscapeMode, "false");
+        Add(ConstPICLProperties.PrintingIsStopped, "false");
+        Add(ConstPICLProperties.EnableJobLogging, "false");
+        Add(ConstPICLProperties.WirelessAdapterFound, "true");
+        Add(ConstPICLProperties.PortNumber, "9100");
+        Add(ConstPICLProperties.SystemTime, DateTime.Now.ToString("dd:MM:yyyy:HH:mm:ss"));
+        Add(ConstPICLProperties.TimeZone, "0");
+        Add(ConstPICLProperties.AdminPasswordEnabled, "false");
+        Add(ConstPICLProperties.UsbMassStorageEnabled, "false");
+        Add(ConstPICLProperties.UserFilesFreeSpaceInBytes, UserFilesCapacity.ToString());
+        Add(ConstPICLProperties.UserFilesUsedSpaceInBytes, "0");
+        Add(ConstPICLProperties.UpgradeInProgress, "false");
+        Add(ConstPICLProperties.UpgradeProcessCheck, "0");
+        Add(ConstPICLProperties.NoUpgradePackageFound, "false");
+        Add(ConstPICLProperties.NotEnoughMemoryForUpgrade, "false");
+        Add(ConstPICLProperties.UpgradeNotCompatible, "false");
+        Add(ConstPICLProperties.ZplEmulatedDpi, "203");
+        Add(ConstPICLProperties.ZplControlPrefix, "~");
+        Add(ConstPICLProperties.ZplDelimiterCharacter, ",");
+        Add(ConstPICLProperties.ZplFormatPrefix, "^");
+        Add(ConstPICLProperties.LifetimeFeetPrinted, "1234");
+        Add(ConstPICLProperties.LifetimeLabelsPrinted, "5678");
+
+        Add(Network("Ethernet", PICLGroupIds.AllAdaptersGroup, WiredAdapter), "Ethernet");
+        Add(Network("Wireless", PICLGroupIds.AllAdaptersGroup, WirelessAdapter), "Wireless");
+        AddAdapter(WiredAdapter, "00:1B:2C:3D:4E:60", "10.0.0.20", wireless: false);
+        AddAdapter(WirelessAdapter, "00:1B:2C:3D:4E:61", "10.0.1.20", wireless: true);
+        Add(Network("Wireless Firmware Version", WirelessAdapter, ConstPICLPropertyIds.WirelessFirmwareVersion), "7.3.1");
+        Add(Network("Enable Wireless Network", WirelessAdapter, ConstPICLPropertyIds.EnableWirelessNetwork), "true");
+        Add(Network("Enable Wireless Network Complete", WirelessAdapter, ConstPICLPropertyIds.EnableWirelessNetworkComplete), "true");
+        Add(Network("SSID", WirelessAdapter, ConstPICLPropertyIds.Ssid), "Lab-WiFi");
+        Add(Network("Authentication", WirelessAdapter, ConstPICLPropertyIds.Authentication), "WPA2-PSK");
+        Add(Network("Encryption", WirelessAdapter, ConstPICLPropertyIds.Encryption), "AES");
+        Add(Network("Is Enterprise Network", WirelessAdapter, ConstPICLPropertyIds.IsEnterpriseNetwork), "false");
+        Add(Network("Wireless Connection Status", WirelessAdapter, ConstPICLPropertyIds.WirelessConnectionStatus), "Connected");
+        Add(Network("Enable 2.4GHz Network", WirelessAdapter, ConstPICLPropertyIds.Enable2_4GHzNetwork), "true");
+        Add(Network("Enable 5GHz Network", WirelessAdapter, ConstPICLPropertyIds.Enable5GHzNetwork), "true");
+        Add(Network("Scan Complete", WirelessAdapter, ConstPICLPropertyIds.ScanComplete), "false");
+
+        _files[ArchivedAnalytics + "/Analytics_0001.lz4"] = Encoding.UTF8.GetBytes("job 1: 12 labels printed\n");
+        _files[ArchivedAnalytics + "/Analytics_0002.lz4"] = Encoding.UTF8.GetBytes("job 2: 3 labels printed\n");
+    }
+
+    private void AddAdapter(string group, string mac, string ip, bool wireless)
+    {
+        Add(Network("Mac Address", group, ConstPICLPropertyIds.MacAddress), mac);
+        Add(Network("Ip Address", group, ConstPICLPropertyIds.IpAddress), ip);
+        Add(Network("Is Dhcp Enabled", group, ConstPICLPropertyIds.IsDhcpEnabled), "true");
+        Add(Network("Is Wireless", group, ConstPICLPropertyIds.IsWireless), wireless ? "true" : "false");
+        Add(Network("Gateway", group, ConstPICLPropertyIds.Gateway), "10.0.0.1");
+        Add(Network("Subnet Mask", group, ConstPICLPropertyIds.SubnetMask), "255.255.255.0");
+        Add(Network("Is Connected", group, ConstPICLPropertyIds.IsConnected), "true");
+    }
+
+    /// <summary>
+    /// The property's current value, or null when the printer has no such property.
+    /// </summary>
+    public string Get(PICLProperty property)
+    {
+        lock (_lock)
+        {
+            return _properties.TryGetValue(KeyOf(property), out var entry) ? entry.Value : null;
+        }
+    }
+
+    /// <summary>
+    /// Changes a property as the printer itself would, and tells the apps that subscribed.
+    /// </summary>
+    public void Set(PICLProperty property, string value)
+    {
+        lock (_lock)
+        {
+            Notify(Change(property, value));
+        }
+    }
+
+    private List<PropertyGetResponse> Change(PICLProperty property, string value)
+    {
+        var key = KeyOf(property);
+        if (_properties.TryGetValue(key, out var entry))
+        {
+            if (entry.Value == value)
+            {
+                return new();
+            }
+            property = entry.Property;
+        }
+        _properties[key] = (property, value);
+        return new() { new PropertyGetResponse(property, value) };
+    }
+
+    public byte[] GetFile(string path)
+    {
+        lock (_lock)
+        {
+            return _files.TryGetValue(path, out var content) ? content : null;
+        }
+    }
+
+    public void PutFile(string path, byte[] content)
+    {
+        lock (_lock)
+        {
+            _files[path] = content;
+        }
+    }
+
+    public IReadOnlyList<string> FilePaths
+    {
+        get { lock (_lock) return _files.Keys.ToList(); }
+    }
+
+    private string NameOf(string key)
+    {
+        return _properties.TryGetValue(key, out var entry) && entry.Property.Name != null ? entry.Property.Name : key;
+    }
+
+    #endregion
+
+    #region Links
+
+    public void Attach(PrinterLink link)
+    {
+        lock (_lock) _links.Add(link);
+    }
+
+    public void Detach(PrinterLink link)
+    {
+        lock (_lock) _links.Remove(link);
+        link.Close();
+    }
+
+    private static void Reply(PrinterLink link, JSONPICLObject message)
+        => link.Send(message.ToPacket(PacketIdentiferGUID.JSONIdentifierGUID));
+
+    /// <summary>
+    /// Sends the changed values to every link that subscribed to them.
+    /// </summary>
+    private void Notify(List<PropertyGetResponse> changed)
+    {
+        if (changed.Count == 0)
+        {
+            return;
+        }
+        foreach (var link in _links)
+        {
+            var subscribed = changed.Where(value => link.Subscriptions.Contains(value.GUID)
+                || link.Subscriptions.Contains($"{value.ComponentId}/{value.GroupId}/")).ToList();
+            if (subscribed.Count > 0)
+            {
+                Reply(link, new JSONPICLObject { PropertyChangeNotices = subscribed });
+            }
+        }
+    }
+
+    private List<PropertyGetResponse> Matching(PICLProperty requested)
+    {
+        return _properties.Values.Select(entry => new PropertyGetResponse(entry.Property, entry.Value))
+            .Where(value => value.EqualTo(requested)).ToList();
+    }
+
+    #endregion
+
+    #region Messages
+
+    public void Receive(PrinterLink link, JSONPICLObject message)
+    {
+        lock (_lock)
+        {
+            if (message.BootRequest != null)
+            {
+                Write($"<- boot from {message.BootRequest.DriverName} ({message.BootRequest.PasswordInterface})");
+                Reply(link, new JSONPICLObject
+                {
+                    BootProperties = _properties.Values.Select(entry => new PropertyGetResponse(entry.Property, entry.Value)).ToList()
+                });
+            }
+            if (message.PropertyGetRequests != null)
+            {
+                Reply(link, new JSONPICLObject
+                {
+                    RequestId = message.RequestId,
+                    PropertyGetResponses = message.PropertyGetRequests.SelectMany(Matching).ToList()
+                });
+            }
+            if (message.PropertySubscribeRequests != null)
+            {
+                Write($"<- subscribe to {message.PropertySubscribeRequests.Count} properties");
+                foreach (var property in message.PropertySubscribeRequests)
+                {
+                    link.Subscriptions.Add(KeyOf(property));
+                }
+                Reply(link, new JSONPICLObject { PropertyChangeNotices = message.PropertySubscribeRequests.SelectMany(Matching).ToList() });
+            }
+            if (message.PropertySetRequests != null)
+            {
+                ApplySets(link, message.PropertySetRequests);
+            }
+            if (message.DirectoryBrowseRequest != null)
+            {
+                var location = message.DirectoryBrowseRequest.Location.TrimEnd('/') + "/";
+                Write($"<- browse {location}");
+                Reply(link, new JSONPICLObject
+                {
+                    DirectoryBrowseResponse = new DirectoryBrowseResponse
+                    {
+                        Location = message.DirectoryBrowseRequest.Location,
+                        DirectoryFiles = _files.Keys.Where(path => path.StartsWith(location, StringComparison.Ordinal))
+                            .Select(path => location + path.Substring(location.Length).Split('/')[0]).Distinct().ToList()
+                    }
+                });
+            }
+            if (message.Upload != null)
+            {
+                SendFile(link, message.Upload);
+            }
+            if (message.Delete != null)
+            {
+                Write(_files.Remove(message.Delete.FileName) ? $"<- deleted {message.Delete.FileName}" : $"<- delete of missing {message.Delete.FileName}");
+            }
+        }
+    }
+
+    private void SendFile(PrinterLink link, FileUpload upload)
+    {
+        if (!_files.TryGetValue(upload.FileName, out var content))
+        {
+            Write($"<- upload of missing {upload.FileName}");
+            Reply(link, new JSONPICLObject { Upload = new FileUpload { FileName = upload.FileName } });
+            return;
+        }
+        Write($"<- upload {upload.FileName}: sending {content.Length} bytes");
+        var header = new JSONPICLObject { Upload = new FileUpload { FileName = upload.FileName, Lock = upload.Lock, Size = content.Length } };
+        link.Send(header.ToPacket(PacketIdentiferGUID.JSONFileTransferGUID));
+        link.Send(content);
+    }
+
+    /// <summary>
+    /// Applies the values, answers with the values the printer now holds, and runs what a
+    /// value sets off.
+    /// </summary>
+    private void ApplySets(PrinterLink link, List<PropertySetRequest> requests)
+    {
+        var changed = new List<PropertyGetResponse>();
+        foreach (var request in requests)
+        {
+            var property = new PICLProperty(null, request.ComponentId, request.GroupId, request.PropertyId, false);
+            var key = KeyOf(property);
+            Write($"<- set {NameOf(key)} = {request.Value}");
+            changed.AddRange(Change(property, request.Value));
+        }
+        Reply(link, new JSONPICLObject
+        {
+            PropertyGetResponses = requests.Select(request => new PropertyGetResponse
+            {
+                ComponentId = request.ComponentId, GroupId = request.GroupId, PropertyId = request.PropertyId, Value = request.Value
+            }).ToList()
+        });
+        foreach (var request in requests)
+        {
+            changed.AddRange(React(request));
+        }
+        Notify(changed);
+    }
+
+    private bool Is(PropertySetRequest request, PICLProperty property)
+        => new PropertyGetResponse { ComponentId = request.ComponentId, GroupId = request.GroupId, PropertyId = request.PropertyId }.EqualTo(property);
+
+    /// <summary>
+    /// What the printer does when a value is set: dismissing the message, checking a password,
+    /// measuring its user files, setting its clock.
+    /// </summary>
+    private List<PropertyGetResponse> React(PropertySetRequest request)
+    {
+        var changed = new List<PropertyGetResponse>();
+        if (Is(request, ConstPICLProperties.OkButtonAcknowledged) && request.Value == "true")
+        {
+            foreach (var message in new[] { ConstPICLProperties.DisplayedErrorSeverity, ConstPICLProperties.DisplayedErrorTitle,
+                ConstPICLProperties.DisplayedErrorShortTitle, ConstPICLProperties.DisplayedErrorBody, ConstPICLProperties.DisplayedErrorRemedy })
+            {
+                changed.AddRange(Change(message, ""));
+            }
+            changed.AddRange(Change(ConstPICLProperties.OkButtonActive, "false"));
+            changed.AddRange(Change(ConstPICLProperties.OkButtonAcknowledged, "false"));
+        }
+        else if (Is(request, ConstPICLProperties.PasswordInputToValidate))
+        {
+            changed.AddRange(Change(ConstPICLProperties.PasswordIsValid, request.Value == AdminPassword ? "true" : "false"));
+        }
+        else if (Is(request, ConstPICLProperties.PasscodeInputToValidate))
+        {
+            changed.AddRange(Change(ConstPICLProperties.RecoveryPasscodeIsValid, request.Value == RecoveryPasscode ? "true" : "false"));
+        }
+        else if (Is(request, ConstPICLProperties.RefreshUserFilesSpace))
+        {
+            long used = _files.Where(file => !file.Key.StartsWith("/Store/Analytics/")).Sum(file => (long)file.Value.Length);
+            changed.AddRange(Change(ConstPICLProperties.UserFilesUsedSpaceInBytes, used.ToString()));
+            changed.AddRange(Change(ConstPICLProperties.UserFilesFreeSpaceInBytes, (UserFilesCapacity - used).ToString()));
+        }
+        else if (Is(request, ConstPICLProperties.SetTime))
+        {
+            changed.AddRange(Change(ConstPICLProperties.SystemTime, request.Value));
+        }
+        return changed;
+    }
+
+    /// <summary>
+    /// A file or print data that followed a file-transfer packet.
+    /// </summary>
+    public void ReceiveTransfer(PrinterLink link, JSONPICLObject header, byte[] data)
+    {
+        lock (_lock)
+        {
+            if (header.Download != null)
+            {
+                var path = header.Download.Location.TrimEnd('/') + "/" + header.Download.FileName;
+                _files[path] = data;
+                Write($"<- stored {path} ({data.Length} bytes)");
+            }
+            else if (header.PrintData.IsStore)
+            {
+                StoreDocument(data);
+            }
+            else
+            {
+                PrintJobs.Add(data);
+                Write($"<- print data ({data.Length} bytes): {Preview(data)}");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Reads the store header (store command, document name, a zero byte, JSON and data lengths,
+    /// the JSON) and keeps the data under the document's name.
+    /// </summary>
+    private void StoreDocument(byte[] data)
+    {
+        int offset = JSONPICLObject.HeaderLength + BitConverter.ToInt32(data, 16);
+        int nameEnd = Array.IndexOf(data, (byte)0, offset);
+        var documentName = Encoding.ASCII.GetString(data, offset, nameEnd - offset);
+        int jsonLength = BitConverter.ToInt32(data, nameEnd + 1);
+        int dataLength = BitConverter.ToInt32(data, nameEnd + 5);
+        var json = Encoding.ASCII.GetString(data, nameEnd + 9, jsonLength);
+        var document = data.AsSpan(nameEnd + 9 + jsonLength, dataLength).ToArray();
+        _files["/Store/Documents/" + documentName] = document;
+        PrintJobs.Add(document);
+        Write($"<- stored document {documentName} {json} ({document.Length} bytes): {Preview(document)}");
+    }
+
+    private static string Preview(byte[] data)
+    {
+        var text = Encoding.UTF8.GetString(data, 0, Math.Min(data.Length, 60)).ReplaceLineEndings(" ");
+        return data.Length > 60 ? text + "..." : text;
+    }
+
+    #endregion
+}
