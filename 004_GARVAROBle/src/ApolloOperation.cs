@@ -11,7 +11,7 @@ namespace GARVARO.Ble
 			// Only an accepted request gets a completion source; any other result never completes.
 			if (requestResult == ApolloOperationRequestResult.Accepted)
 			{
-				Completed = new TaskCompletionSource<bool>();
+				Completed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 			}
 		}
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.IO;
 using System.Threading;
 using GARVARO.MonitoringEngine;
-using PE.PrinterServices;
 using PrintEngine.Logging;
 using LZ4ps;
 using PrintEngine.Common.Framework;
@@ -328,6 +327,7 @@ namespace GARVARO.Ble
 					// not owned.
 					if (!ok || !this._haveOwnership.HasValue || !this._haveOwnership.Value)
 					{
+						ok = false;
 						this.TrySetUserDisconnectResult(new BleDisconnectResult(false, DisconnectReason.NoOwnership));
 						this._connected.SetResult(new BleConnectResult(false, BleConnectError.DontHaveOwnership, this._haveOwnership));
 					}

@@ -5,7 +5,6 @@ using System.Threading;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using GARVARO.MonitoringEngine;
-using PE.PrinterServices;
 using PrintEngine.Common.Framework;
 
 namespace GARVARO.Ble {

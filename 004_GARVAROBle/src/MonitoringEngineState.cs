@@ -11,5 +11,7 @@ public enum MonitoringEngineState
     Disconnecting = 7,
     MonitoringStoppedOwnedBySomeoneElse = 8,
     MonitoringStoppedLostOwnership = 9,
-    MonitoringStopped = 10
+    MonitoringStopped = 10,
+    Monitoring = 11,
+    ReconnectingAfterSessionOwnershipWasSeized = 12
 }

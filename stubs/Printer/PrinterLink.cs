@@ -31,7 +31,33 @@ public abstract class PrinterLink
     /// </summary>
     public HashSet<string> Subscriptions { get; } = new();
 
+    /// <summary>
+    /// The app session that owns the printer through this link, if any (Bluetooth).
+    /// </summary>
+    public Guid? SessionId { get; set; }
+
+    /// <summary>
+    /// True where the boot properties go as a compressed frame (Bluetooth).
+    /// </summary>
+    public virtual bool CompressBootProperties => false;
+
     public void Send(byte[] bytes) => _outgoing.Writer.TryWrite(bytes);
+
+    /// <summary>
+    /// The packet as a compressed frame: 0x8F 0x99, the LZ4 block length + 4, the body length,
+    /// then the LZ4 block of the body (the packet without its header).
+    /// </summary>
+    public static byte[] Compress(byte[] packet)
+    {
+        var block = LZ4ps.LZ4Codec.Encode32(packet, JSONPICLObject.HeaderLength, packet.Length - JSONPICLObject.HeaderLength);
+        var frame = new byte[block.Length + 10];
+        frame[0] = 0x8F;
+        frame[1] = 0x99;
+        BitConverter.TryWriteBytes(frame.AsSpan(2), block.Length + 4);
+        BitConverter.TryWriteBytes(frame.AsSpan(6), packet.Length - JSONPICLObject.HeaderLength);
+        block.CopyTo(frame, 10);
+        return frame;
+    }
 
     public void Close() => _outgoing.Writer.TryComplete();
 
@@ -96,7 +122,7 @@ public abstract class PrinterLink
             return true;
         }
         long? size = message.Download?.Size ?? message.PrintData?.Size;
-        if (size != null && packet.AsSpan(0, 16).SequenceEqual(PacketIdentiferGUID.JSONFileTransferGUID))
+        if (size != null && packet.Length >= 16 && packet.AsSpan(0, 16).SequenceEqual(PacketIdentiferGUID.JSONFileTransferGUID))
         {
             _transfer = message;
             _transferSize = size.Value;
@@ -109,17 +135,27 @@ public abstract class PrinterLink
     /// <summary>
     /// The next whole packet: a plain one with its header, or the body of a compressed frame.
     /// </summary>
-    protected virtual byte[] TakePacket()
+    private byte[] TakePacket()
     {
+        if (_received.Count >= 10 && _received[0] == 0x8F && _received[1] == 0x99)
+        {
+            var frame = TakeBytes(6 + BitConverter.ToInt32(_received.GetRange(2, 4).ToArray()));
+            if (frame == null)
+            {
+                return null;
+            }
+            var body = new byte[BitConverter.ToInt32(frame, 6)];
+            LZ4ps.LZ4Codec.Decode32(frame, 10, frame.Length - 10, body, 0, body.Length, true);
+            return body;
+        }
         if (_received.Count < JSONPICLObject.HeaderLength)
         {
             return null;
         }
-        int length = JSONPICLObject.HeaderLength + BitConverter.ToInt32(_received.GetRange(16, 4).ToArray());
-        return TakeBytes(length);
+        return TakeBytes(JSONPICLObject.HeaderLength + BitConverter.ToInt32(_received.GetRange(16, 4).ToArray()));
     }
 
-    protected byte[] TakeBytes(int length)
+    private byte[] TakeBytes(int length)
     {
         if (_received.Count < length)
         {
@@ -129,6 +165,4 @@ public abstract class PrinterLink
         _received.RemoveRange(0, length);
         return bytes;
     }
-
-    protected List<byte> Received => _received;
 }

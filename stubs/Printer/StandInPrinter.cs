@@ -220,6 +220,74 @@ public class StandInPrinter
         link.Close();
     }
 
+    /// <summary>
+    /// The session that owns the printer over Bluetooth; only it may connect.
+    /// </summary>
+    public Guid? Owner { get; private set; }
+
+    public int BluetoothConnections
+    {
+        get { lock (_lock) return _links.OfType<BleLink>().Count(); }
+    }
+
+    /// <summary>
+    /// A session id written to its characteristic: the empty guid clears ownership, another
+    /// guid claims it. Returns the status: 0 granted, 1 refused because another session owns the
+    /// printer.
+    /// </summary>
+    public int WriteSessionId(PrinterLink link, byte[] value)
+    {
+        var session = new Guid(value.AsSpan(0, 16));
+        lock (_lock)
+        {
+            if (session == Guid.Empty)
+            {
+                Owner = null;
+                Write("<- session id cleared: no owner");
+                return 0;
+            }
+            if (Owner != null && Owner != session)
+            {
+                Write($"<- session {session} refused: owned by {Owner}");
+                return 1;
+            }
+            Owner = link.SessionId = session;
+            Write($"<- session {session} owns the printer");
+            return 0;
+        }
+    }
+
+    /// <summary>
+    /// Another phone takes the printer over: the session passes to it and the Bluetooth
+    /// connections of other sessions drop.
+    /// </summary>
+    public void SeizeOwnership(Guid session)
+    {
+        lock (_lock)
+        {
+            Owner = session;
+            Write($"ownership seized by {session}");
+        }
+        DropBluetoothConnections(link => link.SessionId != session);
+    }
+
+    /// <summary>
+    /// The Bluetooth connections drop, as when the printer goes out of range for a moment.
+    /// </summary>
+    public void DropBluetoothConnections(Func<PrinterLink, bool> which = null)
+    {
+        List<BleLink> dropped;
+        lock (_lock)
+        {
+            dropped = _links.OfType<BleLink>().Where(link => which?.Invoke(link) ?? true).ToList();
+        }
+        foreach (var link in dropped)
+        {
+            Detach(link);
+            link.Dropped?.Invoke();
+        }
+    }
+
     private static void Reply(PrinterLink link, JSONPICLObject message)
         => link.Send(message.ToPacket(PacketIdentiferGUID.JSONIdentifierGUID));
 
@@ -260,10 +328,11 @@ public class StandInPrinter
             if (message.BootRequest != null)
             {
                 Write($"<- boot from {message.BootRequest.DriverName} ({message.BootRequest.PasswordInterface})");
-                Reply(link, new JSONPICLObject
+                var boot = new JSONPICLObject
                 {
                     BootProperties = _properties.Values.Select(entry => new PropertyGetResponse(entry.Property, entry.Value)).ToList()
-                });
+                }.ToPacket(PacketIdentiferGUID.JSONIdentifierGUID);
+                link.Send(link.CompressBootProperties ? PrinterLink.Compress(boot) : boot);
             }
             if (message.PropertyGetRequests != null)
             {
