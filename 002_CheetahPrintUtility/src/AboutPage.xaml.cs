@@ -1,12 +1,15 @@
 using CheetahPrintUtility.BaseClasses;
 using CheetahPrintUtility.Converters;
 using CheetahPrintUtility.ExtensionMethods;
-using CheetahPrintUtility.ViewModels.PrinterManagement;
+using CheetahPrintUtility.Dependencies;
+using CheetahPrintUtility.Resources.Strings;
+using CheetahPrintUtility.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Dispatching;
-using PrinterServices.Types;
+using PE.Logging;
+using System.Text.Json;
 
 namespace CheetahPrintUtility;
 
@@ -18,9 +21,121 @@ public partial class AboutPage : BaseContentPage
     /// </summary>
     public AboutPage()
     {
+        Logger.LogMessage(LoggerSeverities.Info, Localization.AboutPageLaunched, GetType());
         InitializeComponent();
 
         Title = "AboutTitle".Translate();
+        GetAppInfo();
+        GetOpenSourceLicenseAcknowledgements();
+    }
+
+    public PrinterStatusViewModel PrinterStatusViewModel => App.VmLocator.PrinterStatusViewModel;
+
+    public string AppVersion { get; private set; }
+
+    public List<OpenSourceAuthorList> OpenSourceMasterList { get; private set; }
+
+    private void GetAppInfo()
+    {
+        AppVersion = AppInfo.Current.VersionString;
+        OnPropertyChanged(nameof(AppVersion));
+    }
+
+    /// <summary>
+    /// Reads the open-source packages the app ships with, grouped by author.
+    /// </summary>
+    private void GetOpenSourceLicenseAcknowledgements()
+    {
+        using var stream = typeof(AboutPage).Assembly.GetManifestResourceStream("OpenSourceLicenses.json");
+        OpenSourceMasterList = JsonSerializer.Deserialize<List<OpenSourceAuthorList>>(stream);
+        OnPropertyChanged(nameof(OpenSourceMasterList));
+    }
+
+    private object LoadDataTemplate() => CreateAuthorTemplate(CreatePackageTemplate()).CreateContent();
+
+    /// <summary>
+    /// Builds the template for one open source author: the author's name in bold,
+    /// followed by the packages used from that author.
+    /// </summary>
+    private static DataTemplate CreateAuthorTemplate(DataTemplate packageTemplate)
+    {
+        // The factory runs once per author item, so every author gets fresh views; a view can have
+        // only one parent, so views can't be shared between items.
+        return new DataTemplate(() =>
+        {
+            var authorLayout = new StackLayout();
+
+            var authorLabel = new Label
+            {
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 16d
+            };
+            authorLabel.SetBinding(Label.TextProperty, nameof(OpenSourceAuthorList.AuthorName));
+            authorLabel.Padding = new Thickness(5d);
+            authorLayout.Children.Add(authorLabel);
+
+            var packagesLayout = new StackLayout();
+            // The binding resolves against the author item inherited as BindingContext; an empty
+            // or null PackageList leaves just the bold name.
+            packagesLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(OpenSourceAuthorList.PackageList));
+            BindableLayout.SetItemTemplate(packagesLayout, packageTemplate);
+            authorLayout.Children.Add(packagesLayout);
+
+            return authorLayout;
+        });
+    }
+
+    /// <summary>
+    /// Item template for a listed package: name, version and a hint to tap for the licence.
+    /// </summary>
+    private DataTemplate CreatePackageTemplate()
+    {
+        // The factory runs once per displayed item, so every row gets its own layout, gesture
+        // recognizer and labels; sharing one instance across rows would not work.
+        return new DataTemplate(() =>
+        {
+            var layout = new VerticalStackLayout
+            {
+                Padding = new Thickness(5),
+                BackgroundColor = Colors.White
+            };
+
+            var tap = new TapGestureRecognizer();
+            // OneTime: the command is read once when the row binds and is not tracked afterwards.
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("PackageTapped", BindingMode.OneTime));
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("Url"));
+            layout.GestureRecognizers.Add(tap);
+
+            var nameLabel = new Label { FontSize = 16 };
+            nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
+            layout.Children.Add(nameLabel);
+
+            var versionLabel = new Label { FontSize = 12 };
+            versionLabel.SetBinding(Label.TextProperty, new Binding("Version"));
+            layout.Children.Add(versionLabel);
+
+            var licenseLabel = new Label();
+            object appBarColor = null;
+            // The page's own resources are checked first; the application-wide "AppBarColor" is
+            // used only when the page has none. If neither has it, the label keeps its default
+            // colour.
+            if (Resources.TryGetValue("AppBarColor", out appBarColor)
+                || (Application.Current?.Resources.TryGetValue("AppBarColor", out appBarColor) ?? false))
+            {
+                licenseLabel.SetValue(Label.TextColorProperty, appBarColor);
+            }
+            licenseLabel.FontSize = 12;
+            object licenseText = ((IMarkupExtension)new TranslateExtension { Text = "TapForLicense" }).ProvideValue(null);
+            // The translate extension may return a binding rather than a fixed string, so it is
+            // attached as a binding to keep the hint in step with the language.
+            if (licenseText is BindingBase licenseBinding)
+                licenseLabel.SetBinding(Label.TextProperty, licenseBinding);
+            else
+                licenseLabel.SetValue(Label.TextProperty, licenseText);
+            layout.Children.Add(licenseLabel);
+
+            return layout;
+        });
     }
 
     protected override async void OnDisappearing()

@@ -2,16 +2,11 @@ using System.Windows.Input;
 using Common = CheetahPrintUtility.ExtensionMethods.Common;
 using MvvmHelpers.Commands;
 using PrintEngine.Logging;
-using CommunityToolkit.Maui.Views;
-using PrintEngine.Database.Models;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using CheetahPrintUtility.ViewModels;
-using CheetahPrintUtility.Localization;
 using CheetahPrintUtility.BaseClasses;
 using CheetahPrintUtility.Contracts;
-using CheetahPrintUtility.Custom_Controls;
-using CheetahPrintUtility.ViewModels.Popups;
 
 namespace CheetahPrintUtility;
 

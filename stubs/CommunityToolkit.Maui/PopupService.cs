@@ -33,6 +33,11 @@ public class PopupService : IPopupService
         return services.AddTransient<TViewModel>();
     }
 
+    /// <summary>
+    /// Raised when a popup opens, for the host that shows it.
+    /// </summary>
+    public event Action<Popup> Opened;
+
     public IReadOnlyList<Popup> OpenPopups
     {
         get
@@ -62,6 +67,7 @@ public class PopupService : IPopupService
             popup.IsOpen = true;
             _openPopups.Add(popup);
         }
+        Opened?.Invoke(popup);
         return Task.CompletedTask;
     }
 }

@@ -327,12 +327,13 @@ public class StandInPrinter
         {
             if (message.BootRequest != null)
             {
-                Write($"<- boot from {message.BootRequest.DriverName} ({message.BootRequest.PasswordInterface})");
-                var boot = new JSONPICLObject
+                var boot = message.BootRequest;
+                Write($"<- boot{(boot.DriverName == null ? "" : $" from {boot.DriverName}")}{(boot.PasswordInterface == null ? "" : $" over {boot.PasswordInterface}")}");
+                var properties = new JSONPICLObject
                 {
                     BootProperties = _properties.Values.Select(entry => new PropertyGetResponse(entry.Property, entry.Value)).ToList()
                 }.ToPacket(PacketIdentiferGUID.JSONIdentifierGUID);
-                link.Send(link.CompressBootProperties ? PrinterLink.Compress(boot) : boot);
+                link.Send(link.CompressBootProperties ? PrinterLink.Compress(properties) : properties);
             }
             if (message.PropertyGetRequests != null)
             {

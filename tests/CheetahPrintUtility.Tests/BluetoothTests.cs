@@ -10,7 +10,7 @@ using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
 
 namespace CheetahPrintUtility.Tests;
 
-[Collection("Bluetooth")]
+[Collection(TestApp.Collection)]
 public sealed class BleMonitoringEngineTests : IAsyncLifetime
 {
     private readonly StandInPrinter _printer = new($"LP-400 {Guid.NewGuid():N}") { Log = TextWriter.Null };
@@ -189,12 +189,13 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
     }
 }
 
-[Collection("Bluetooth")]
+[Collection(TestApp.Collection)]
 public class BleDiscoveryServiceTests
 {
     [Fact]
     public async Task Discovery_ListsBlePrinters_NotifiesOncePerRead_AndDropsPrintersNoLongerSeen()
     {
+        TestApp.Reset().Screen.Run("go 2");
         var printer = new StandInPrinter("LP-400 Shelf") { Log = TextWriter.Null };
         var radio = new StandInBluetooth { ScanWindow = TimeSpan.FromMilliseconds(300), AdvertisingInterval = TimeSpan.FromMilliseconds(100) };
         radio.Add(printer);
@@ -204,6 +205,7 @@ public class BleDiscoveryServiceTests
         var notices = new List<Guid>();
         void StartAgain() => BleDiscoveryService.Start(_ => { });
 
+        await BleDiscoveryService.Stop();
         await BleDiscoveryService.Start(session => { lock (notices) notices.Add(session); });
         Assert.Throws<InvalidOperationException>(StartAgain);
         await Wait.Until(() => notices.Count == 1);
@@ -215,9 +217,9 @@ public class BleDiscoveryServiceTests
         Assert.Equal("LP-400 Shelf", found.InitialPrinterName);
         Assert.False(found.Owned);
 
-        printer.SeizeOwnership(Guid.NewGuid());
         await Wait.Until(() => notices.Count == 2);
-        Assert.True(BleDiscoveryService.GetDiscoveredDevice("LP-400 Shelf").Owned);
+        printer.SeizeOwnership(Guid.NewGuid());
+        await Wait.Until(() => BleDiscoveryService.GetDiscoveredDevice("LP-400 Shelf").Owned);
 
         radio.Remove(printer);
         await Wait.Until(() => BleDiscoveryService.GetDiscoveredDevice("LP-400 Shelf") == null, 12);

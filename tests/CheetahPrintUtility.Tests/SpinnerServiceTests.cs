@@ -13,16 +13,16 @@ public class SpinnerServiceTests
 
     public SpinnerServiceTests()
     {
-        TestDispatcher.Install();
+        TestApp.Start();
         var services = new ServiceCollection();
         PopupService.AddTransientPopup<SpinnerView, SpinnerViewModel>(services);
         _popupService = new PopupService(services.BuildServiceProvider());
         _spinner = new SpinnerService(_popupService);
     }
 
-    // The text the popup's label shows, through SpinnerView's XAML binding.
-    private static string TextOf(Popup popup) =>
-        ((Label)((Grid)((Border)popup.Content).Content).Children[1]).Text;
+    // The text the popup's label shows, through SpinnerView's XAML binding, read on the UI thread.
+    private static string TextOf(Popup popup) => TestApp.Host.Dispatcher.Run(() =>
+        Task.FromResult(((Label)((Grid)((Border)popup.Content).Content).Children[1]).Text));
 
     [Fact]
     public async Task ShowsOnePopup_CountsRepeatedShows_AndClosesAfterAsManyHides()

@@ -65,7 +65,8 @@ namespace GARVARO.MonitoringEngine.Protocol.BMP
 
         static ServiceSession()
         {
-            ConstPICLProperties.UserEditableSettingsLock = SystemProperty("User Editable Settings Lock", ConstPICLPropertyIds.UserEditableSettingsLock);
+            ConstPICLProperties.UserEditableSettingsLock = new PICLProperty("User Editable Settings Lock", PICLComponentIds.SystemManager,
+                PICLGroupIds.General, ConstPICLPropertyIds.UserEditableSettingsLock, true);
             ConstPICLProperties.PasswordInputToValidate = SystemProperty("Password Input To Validate", ConstPICLPropertyIds.PasswordInputToValidate);
             ConstPICLProperties.PasswordIsValid = SystemProperty("Password Is Valid", ConstPICLPropertyIds.PasswordIsValid);
             ConstPICLProperties.PasscodeInputToValidate = SystemProperty("Passcode Input To Validate", ConstPICLPropertyIds.PasscodeInputToValidate);

@@ -1,0 +1,99 @@
+using StandIn.MauiHost;
+using StandIn.Printer;
+using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
+
+namespace CheetahPrintUtility.Tests;
+
+[Collection(TestApp.Collection)]
+public sealed class AppStartTests : IDisposable
+{
+    private readonly Host _host = TestApp.Reset();
+    private readonly TcpPrinterServer _server;
+    private readonly StandInPrinter _printer;
+
+    public AppStartTests()
+    {
+        _printer = TestApp.WifiPrinter(out _server);
+    }
+
+    public void Dispose() => _server.Dispose();
+
+    private string Run(string command) => _host.Screen.Run(command);
+
+    [Fact]
+    public void ManualConnection_RefusesAWrongAddress_AndConnectsToThePrinter()
+    {
+        Assert.StartsWith("== Printers ==", _host.Screen.Render());
+
+        Run("type IpAddress 127.0.0.2");
+        var refused = Run("tap ConnectButton");
+        Assert.StartsWith("== Printers ==", refused);
+        Assert.Contains("Could not connect to the printer at 127.0.0.2.", refused);
+
+        Run("type IpAddress 127.0.0.1");
+        var connected = Run("tap ConnectButton");
+        Assert.StartsWith("== Stop / Resume ==", connected);
+        Assert.Contains(_printer.History, line => line.StartsWith("<- boot"));
+        Assert.Contains("analytics: Manual Connection (Successful)", _host.Told);
+    }
+
+    [Fact]
+    public async Task ABluetoothPrinterInRange_IsListedAndConnected()
+    {
+        var printer = new StandInPrinter("LP-200 Desk") { Log = TextWriter.Null };
+        _host.Bluetooth.Add(printer);
+        try
+        {
+            await Wait.Until(() => _host.Screen.Render().Contains("[LP-200 Desk] LP-200 Desk"));
+            Assert.StartsWith("== Stop / Resume ==", Run("tap LP-200 Desk"));
+            Assert.Equal(1, printer.BluetoothConnections);
+            Assert.NotNull(printer.Owner);
+        }
+        finally
+        {
+            _host.Bluetooth.Remove(printer);
+        }
+    }
+
+    [Fact]
+    public void About_ShowsThePrinterAndTheApp_AndATapOpensALicence()
+    {
+        Run("type IpAddress 127.0.0.1");
+        Run("tap ConnectButton");
+        var about = Run("go 3");
+
+        Assert.Contains("Printer Model\nLP-400\nSerial Number\nLP4-000042\nEthernet MAC\n00:1B:2C:3D:4E:60\nWi-Fi MAC\n00:1B:2C:3D:4E:61\n"
+            + "Bluetooth MAC\n00:1B:2C:3D:4E:5F\nFirmware\n1.4.2\nLabel Library\n2024.10\nBluetooth Firmware\n2.1.0\nWi-Fi Firmware\n7.3.1", about);
+        Assert.Contains("Cheetah Print Utility\n1.0.0", about);
+        Assert.Contains("Ben Adams\nBen.Demystifier (tap)\n0.4.1", about);
+
+        Run("tap Ben.Demystifier");
+        Assert.Contains("launcher: open https://github.com/benaadams/Ben.Demystifier/blob/main/LICENSE", _host.Told);
+
+        _printer.Set(ConstPICLProperties.WirelessAdapterFound, "false");
+        Run("go 1");
+        Run("tap ConnectButton");
+        var wired = Run("go 3");
+        Assert.DoesNotContain("Wi-Fi MAC", wired);
+        Assert.DoesNotContain("Wi-Fi Firmware", wired);
+    }
+
+    [Fact]
+    public void StopResume_PausesAndResumesThePrinter_WithTheSpinnerNamingTheAction()
+    {
+        Run("type IpAddress 127.0.0.1");
+        Assert.Contains("[StopResumeButton] Pause Printer", Run("tap ConnectButton"));
+
+        var paused = Run("tap StopResumeButton");
+
+        Assert.Contains("popup: Pause Printer", _host.Told);
+        Assert.Equal("true", _printer.Get(ConstPICLProperties.PrintingIsStopped));
+        Assert.Contains("<- set Printing Is Stopped = true", _printer.History);
+        Assert.Contains("analytics: Printer Paused", _host.Told);
+        Assert.Contains("[StopResumeButton] Resume Printer", paused);
+
+        Assert.Contains("[StopResumeButton] Pause Printer", Run("tap StopResumeButton"));
+        Assert.Equal("false", _printer.Get(ConstPICLProperties.PrintingIsStopped));
+        Assert.Contains("analytics: Printer Resumed", _host.Told);
+    }
+}
