@@ -10,6 +10,7 @@ public class AppShell : Shell
     public AppShell()
     {
         Add("Printer_Discovery", () => new PrinterDiscoveryPage());
+        Add("Printer_Status", () => new StatusPage());
         Add("Stop_Resume", () => new StopResumePrinterPage("Stop_Resume".Translate(), App.VmLocator.PrinterStatusViewModel));
         Add("AboutTitle", () => new AboutPage());
     }

@@ -30,6 +30,7 @@ public static class MauiProgram
         PopupService.AddTransientPopup<MessagePopup, MessagePopupViewModel>(services);
         services.AddSingleton<SpinnerService>();
         services.AddSingleton<PrinterStatusViewModel>();
+        services.AddTransient<StatusPageViewModel>();
         services.AddSingleton<FileLogger>();
         RegisterPlatformServices?.Invoke(services);
 

@@ -7,6 +7,7 @@ using GARVARO.Ble;
 using GARVARO.PrinterServices;
 using MvvmHelpers.Commands;
 using PE.PrinterServices;
+using PrintEngine.Logging;
 
 namespace CheetahPrintUtility;
 
@@ -23,14 +24,14 @@ public class PrinterDiscoveryPage : BaseContentPage
     {
         Title = "Printer_Discovery".Translate();
         ConnectBluetoothCommand = new AsyncCommand<BleGenericPrinterInformation>(printer => Connect(printer.InitialPrinterName,
-            () => App.VmLocator.PrinterStatusViewModel.ConnectBluetoothAsync(printer)));
+            () => App.VmLocator.PrinterStatusViewModel.ConnectBluetoothAsync(printer)), onException: LogError);
         ConnectIpCommand = new AsyncCommand(() => Connect(IpAddress, async () =>
         {
             bool connected = PrinterConnection.IsValidIp(IpAddress) && await App.VmLocator.PrinterStatusViewModel.ConnectWifiAsync(IpAddress);
             Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.ManualConnection,
                 connected ? GoogleAnalyticsConstants.ManualConnectionSuccessful : GoogleAnalyticsConstants.ManualConnectionFailed);
             return connected;
-        }));
+        }), onException: LogError);
 
         var printers = new VerticalStackLayout { Spacing = 5 };
         BindableLayout.SetItemsSource(printers, Printers);
@@ -66,6 +67,8 @@ public class PrinterDiscoveryPage : BaseContentPage
             }
         };
     }
+
+    private void LogError(Exception ex) => ProxyLogger.Instance.Error(GetType(), ex, "Could not connect");
 
     public ObservableCollection<BleGenericPrinterInformation> Printers { get; } = new();
     public ICommand ConnectBluetoothCommand { get; }

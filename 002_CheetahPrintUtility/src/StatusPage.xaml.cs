@@ -19,6 +19,17 @@ public partial class StatusPage : BaseContentPage
 
     private bool _ignoreFilterPickerEvents;
 
+    private bool _IsPairedPrinter;
+    private ProgressBar SpaceProgressBar;
+    private PickerWithBorder FilterPicker;
+    private DatePicker dpStart;
+    private DatePicker dpEnd;
+
+    /// <summary>
+    /// The printer log section, shown for a printer reached by its IP address.
+    /// </summary>
+    private Grid ErrorMessages;
+
     public StatusPage()
     {
         InitializeComponent();
@@ -309,14 +320,25 @@ public partial class StatusPage : BaseContentPage
         SetTranslatedValue(errorLogsLabel, Label.TextProperty, "Error_Logs");
         errorLogsGrid.Add(errorLogsLabel, 1, 0);
 
-        contentGrid.Add(errorLogsGrid, 0, 5);
+        ErrorMessages = new Grid
+        {
+            RowDefinitions = new RowDefinitionCollection(
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Star))
+        };
+        contentGrid.Add(ErrorMessages, 0, 5);
+        ErrorMessages.Add(errorLogsGrid, 0, 0);
 
         var showLogsLabel = new Label
         {
             Margin = new Thickness(20, 0)
         };
         SetTranslatedValue(showLogsLabel, Label.TextProperty, "Show_Printer_Logs");
-        contentGrid.Add(showLogsLabel, 0, 6);
+        ErrorMessages.Add(showLogsLabel, 0, 1);
 
         FilterPicker = new PickerWithBorder
         {
@@ -329,7 +351,19 @@ public partial class StatusPage : BaseContentPage
         FilterPicker.SetValue(PickerWithBorder.BorderPaddingProperty, new Thickness(0));
         FilterPicker.SetValue(PickerWithBorder.BorderMarginProperty, new Thickness(0, 0, 0, 10));
         FilterPicker.SetBinding(PickerWithBorder.PickerSelectedIndexChangedCommandProperty, new Binding("FilterSelectedIndexChangedCommand"));
-        contentGrid.Add(FilterPicker, 0, 7);
+        FilterPicker.SelectedIndexChanged += FilterPicker_SelectedIndexChanged;
+        ErrorMessages.Add(FilterPicker, 0, 2);
+
+        // date range
+        dpStart = new DatePicker { AutomationId = "DateRangeStart" };
+        dpStart.SetBinding(DatePicker.DateProperty, new Binding("SelectedDateStart", BindingMode.TwoWay));
+        dpStart.SetBinding(DatePicker.MinimumDateProperty, new Binding("MinDateTime"));
+        dpStart.PropertyChanged += OnDateStartChanged;
+        dpEnd = new DatePicker { AutomationId = "DateRangeEnd" };
+        dpEnd.SetBinding(DatePicker.DateProperty, new Binding("SelectedDateEnd", BindingMode.TwoWay));
+        dpEnd.SetBinding(DatePicker.MaximumDateProperty, new Binding("MaxDateTime"));
+        dpEnd.PropertyChanged += OnDateEndChanged;
+        ErrorMessages.Add(new HorizontalStackLayout { Spacing = 10, Margin = new Thickness(20, 0), Children = { dpStart, dpEnd } }, 0, 3);
 
         // log list header
         var logHeaderGrid = new Grid
@@ -362,7 +396,7 @@ public partial class StatusPage : BaseContentPage
         dateTimeLabel.SetValue(VisualElement.BackgroundColorProperty, GetStaticResource("AppBarColor"));
         logHeaderGrid.Add(dateTimeLabel, 2, 0);
 
-        contentGrid.Add(logHeaderGrid, 0, 8);
+        ErrorMessages.Add(logHeaderGrid, 0, 4);
 
         var loadingLabel = new Label
         {
@@ -372,14 +406,14 @@ public partial class StatusPage : BaseContentPage
         };
         SetTranslatedValue(loadingLabel, Label.TextProperty, "Spinner_Loading");
         loadingLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("PrinterStatusViewModel.LoadingLogs"));
-        contentGrid.Add(loadingLabel, 0, 9);
+        ErrorMessages.Add(loadingLabel, 0, 5);
 
         var logListView = new ListView();
         logListView.SetBinding(ListView.ItemsSourceProperty, new Binding("PrinterStatusViewModel.PrinterLog"));
         logListView.SetBinding(VisualElement.IsVisibleProperty, new Binding("PrinterStatusViewModel.LoadingLogs", converter: inverseBoolConverter));
         logListView.ItemSelected += ListView_ItemSelected;
         logListView.ItemTemplate = new DataTemplate(LoadDataTemplate);
-        contentGrid.Add(logListView, 0, 9);
+        ErrorMessages.Add(logListView, 0, 5);
 
         scrollView.Content = contentGrid;
         mainGrid.Add(scrollView, 0, 0);
@@ -405,6 +439,62 @@ public partial class StatusPage : BaseContentPage
         mainGrid.Add(exportStack, 0, 1);
 
         Content = mainGrid;
+    }
+
+    private object LoadDataTemplate() => CreatePrinterLogItemTemplate().CreateContent();
+
+    /// <summary>
+    /// Builds one row per printer log entry: name in a star column that takes the leftover width, a
+    /// 2-unit gap, and a fixed 190-unit column for the timestamp, so timestamps line up across
+    /// rows.
+    /// </summary>
+    private static DataTemplate CreatePrinterLogItemTemplate()
+    {
+        // The factory runs once per created cell, so each row gets its own grid and labels.
+        return new DataTemplate(() =>
+        {
+            var grid = new Grid
+            {
+                Padding = new Thickness(0),
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition(GridLength.Star),
+                    new ColumnDefinition(new GridLength(2)),
+                    new ColumnDefinition(new GridLength(190))
+                }
+            };
+
+            // Word wrap lets long names grow the row in height instead of spilling into the
+            // timestamp column.
+            var displayNameLabel = new Label
+            {
+                LineBreakMode = LineBreakMode.WordWrap,
+                TextColor = Colors.Black,
+                BackgroundColor = Colors.White,
+                VerticalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.Start
+            };
+            Grid.SetColumn(displayNameLabel, 0);
+            displayNameLabel.SetBinding(Label.TextProperty, new Binding(nameof(PrinterLogDto.DisplayName)));
+            grid.Children.Add(displayNameLabel);
+
+            var dateTimeLabel = new Label
+            {
+                TextColor = Colors.Black,
+                BackgroundColor = Colors.White,
+                VerticalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.Start,
+                HorizontalTextAlignment = TextAlignment.End
+            };
+            // Column 2 skips the gap column; end alignment right-aligns the time.
+            Grid.SetColumn(dateTimeLabel, 2);
+            dateTimeLabel.SetBinding(Label.TextProperty, new Binding(nameof(PrinterLogDto.DateTime)));
+            grid.Children.Add(dateTimeLabel);
+
+            // Wrapped in a ViewCell because ListView templates must produce cells, not bare views.
+            return new ViewCell { View = grid };
+        });
     }
 
     private static void SetTranslatedValue(BindableObject target, BindableProperty property, string key)
@@ -473,7 +563,7 @@ public partial class StatusPage : BaseContentPage
 
         MessagingCenter.Subscribe<PrinterDiscoveryPage>(this, "FetchLogs", (sender) =>
         {
-            Task.Run(() =>
+            MainThread.BeginInvokeOnMainThread(() =>
             {
                 _ignoreFilterPickerEvents = true;
                 MainThread.BeginInvokeOnMainThread(() =>
@@ -509,7 +599,7 @@ public partial class StatusPage : BaseContentPage
 
         if (listView != null)
         {
-            await listView.ScrollTo(e.SelectedItem, ScrollToPosition.Start, true);
+            listView.ScrollTo(e.SelectedItem, ScrollToPosition.Start, true);
 
             if ((RequestedTheme == AppTheme.Dark && IsDarkModeSupported) || (UserAppTheme == AppTheme.Dark && IsDarkModeSupported))
             {

@@ -4,6 +4,7 @@
 using System.Reflection;
 using CheetahPrintUtility;
 using CheetahPrintUtility.Contracts;
+using CheetahPrintUtility.PlatformDependencies;
 using CheetahPrintUtility.ExtensionMethods;
 using CloudFileProvider.UI.Mobile.Views;
 using CommunityToolkit.Maui.Core;
@@ -43,6 +44,7 @@ public sealed class Host
     public static Host Start(string dataFolder)
     {
         var host = new Host();
+        AppDomain.CurrentDomain.UnhandledException += (sender, e) => Console.Error.WriteLine($"host: the app crashed: {e.ExceptionObject}");
         DispatcherProvider.SetCurrent(host.Dispatcher);
         Install(typeof(Preferences), "SetDefault", new HostPreferences());
         Install(typeof(DeviceDisplay), "SetCurrent", new HostDeviceDisplay());
@@ -55,6 +57,7 @@ public sealed class Host
             services.AddSingleton<IBleDiscoveryProvider>(host.Bluetooth);
             services.AddSingleton<IBleConnectionFactory>(host.Bluetooth);
             services.AddSingleton<IAnalyticsService>(new HostAnalytics(host));
+            services.AddSingleton<IExternalApplicationUtil>(new HostMail(host));
         };
         host.Dispatcher.Run(() =>
         {

@@ -4,6 +4,9 @@
 using System.Collections.Concurrent;
 using System.Reflection;
 using CheetahPrintUtility.Contracts;
+using CheetahPrintUtility.PlatformDependencies;
+using PrintEngine.Logging;
+using CheetahPrintUtility.BaseClasses;
 
 namespace StandIn.MauiHost;
 
@@ -85,4 +88,19 @@ public sealed class HostAnalytics(Host host) : IAnalyticsService
     public void LogEvent(string action, string label = null, long? value = null) => host.Tell($"analytics: {action}{(label == null ? "" : $" ({label})")}");
     public void StartSuperEvent(string superEventName) => host.Tell($"analytics: super event {superEventName}");
     public void ClearSuperEventDetails() { }
+}
+
+/// <summary>
+/// The phone's mail app: prints the mail it would send, with the app's log when asked.
+/// </summary>
+public sealed class HostMail(Host host) : IExternalApplicationUtil
+{
+    public bool CanSendEmail() => true;
+
+    public Task<StartEmailResult> StartEmail(string emailBody, string subject, bool sendLog)
+    {
+        var log = sendLog ? (ProxyLogger.Instance.Logger as LoggerBase)?.GetLogContents() : null;
+        host.Tell($"mail: {subject}\n{emailBody}{(log == null ? "" : $"\n(attached: app log, {log.Split('\n', StringSplitOptions.RemoveEmptyEntries).Length} lines)")}");
+        return Task.FromResult(StartEmailResult.Sent);
+    }
 }

@@ -273,6 +273,8 @@ public sealed class TextScreen(Host host)
                     + string.Join(" ", picker.Items.Select((item, index) => index == picker.SelectedIndex ? $"*{index}:{item}*" : $"{index}:{item}")) + off;
             case Switch toggle:
                 return $"{Id(toggle, "switch")} switch: {(toggle.IsToggled ? "on" : "off")}{off}";
+            case DatePicker date:
+                return $"{Id(date, "date")} date: {date.Date:yyyy-MM-dd}{off}";
             case ProgressBar progress:
                 return $"progress: {progress.Progress:P0}";
             case ListView list:

@@ -154,14 +154,29 @@ public class StandInPrinter
     }
 
     /// <summary>
-    /// Changes a property as the printer itself would, and tells the apps that subscribed.
+    /// Changes properties as the printer itself would, and tells the apps that subscribed, all in
+    /// one notice.
     /// </summary>
-    public void Set(PICLProperty property, string value)
+    public void Set(PICLProperty property, string value) => Set((property, value));
+
+    public void Set(params (PICLProperty Property, string Value)[] values)
     {
         lock (_lock)
         {
-            Notify(Change(property, value));
+            Notify(values.SelectMany(item => Change(item.Property, item.Value)).ToList());
         }
+    }
+
+    /// <summary>
+    /// Shows a message on the printer (severity Error, Warning, Info or Question), with an OK
+    /// button when it waits for the user.
+    /// </summary>
+    public void ShowMessage(string severity, string title, string body, string remedy, bool okButton)
+    {
+        Write($"shows {severity} message: {title}");
+        Set((ConstPICLProperties.DisplayedErrorSeverity, severity), (ConstPICLProperties.DisplayedErrorTitle, title),
+            (ConstPICLProperties.DisplayedErrorShortTitle, title), (ConstPICLProperties.DisplayedErrorBody, body),
+            (ConstPICLProperties.DisplayedErrorRemedy, remedy), (ConstPICLProperties.OkButtonActive, okButton ? "true" : "false"));
     }
 
     private List<PropertyGetResponse> Change(PICLProperty property, string value)

@@ -32,7 +32,7 @@ public sealed class AppStartTests : IDisposable
 
         Run("type IpAddress 127.0.0.1");
         var connected = Run("tap ConnectButton");
-        Assert.StartsWith("== Stop / Resume ==", connected);
+        Assert.StartsWith("== Printer Status ==", connected);
         Assert.Contains(_printer.History, line => line.StartsWith("<- boot"));
         Assert.Contains("analytics: Manual Connection (Successful)", _host.Told);
     }
@@ -45,7 +45,7 @@ public sealed class AppStartTests : IDisposable
         try
         {
             await Wait.Until(() => _host.Screen.Render().Contains("[LP-200 Desk] LP-200 Desk"));
-            Assert.StartsWith("== Stop / Resume ==", Run("tap LP-200 Desk"));
+            Assert.StartsWith("== Printer Status ==", Run("tap LP-200 Desk"));
             Assert.Equal(1, printer.BluetoothConnections);
             Assert.NotNull(printer.Owner);
         }
@@ -60,7 +60,7 @@ public sealed class AppStartTests : IDisposable
     {
         Run("type IpAddress 127.0.0.1");
         Run("tap ConnectButton");
-        var about = Run("go 3");
+        var about = _host.GoTo("About");
 
         Assert.Contains("Printer Model\nLP-400\nSerial Number\nLP4-000042\nEthernet MAC\n00:1B:2C:3D:4E:60\nWi-Fi MAC\n00:1B:2C:3D:4E:61\n"
             + "Bluetooth MAC\n00:1B:2C:3D:4E:5F\nFirmware\n1.4.2\nLabel Library\n2024.10\nBluetooth Firmware\n2.1.0\nWi-Fi Firmware\n7.3.1", about);
@@ -71,29 +71,30 @@ public sealed class AppStartTests : IDisposable
         Assert.Contains("launcher: open https://github.com/benaadams/Ben.Demystifier/blob/main/LICENSE", _host.Told);
 
         _printer.Set(ConstPICLProperties.WirelessAdapterFound, "false");
-        Run("go 1");
+        _host.GoTo("Printers");
         Run("tap ConnectButton");
-        var wired = Run("go 3");
+        var wired = _host.GoTo("About");
         Assert.DoesNotContain("Wi-Fi MAC", wired);
         Assert.DoesNotContain("Wi-Fi Firmware", wired);
     }
 
     [Fact]
-    public void StopResume_PausesAndResumesThePrinter_WithTheSpinnerNamingTheAction()
+    public async Task StopResume_PausesAndResumesThePrinter_WithTheSpinnerNamingTheAction()
     {
         Run("type IpAddress 127.0.0.1");
-        Assert.Contains("[StopResumeButton] Pause Printer", Run("tap ConnectButton"));
+        Run("tap ConnectButton");
+        Assert.Contains("[StopResumeButton] Pause Printer", _host.GoTo("Stop / Resume"));
 
         var paused = Run("tap StopResumeButton");
 
         Assert.Contains("popup: Pause Printer", _host.Told);
-        Assert.Equal("true", _printer.Get(ConstPICLProperties.PrintingIsStopped));
+        await Wait.Until(() => _printer.Get(ConstPICLProperties.PrintingIsStopped) == "true");
         Assert.Contains("<- set Printing Is Stopped = true", _printer.History);
         Assert.Contains("analytics: Printer Paused", _host.Told);
         Assert.Contains("[StopResumeButton] Resume Printer", paused);
 
         Assert.Contains("[StopResumeButton] Pause Printer", Run("tap StopResumeButton"));
-        Assert.Equal("false", _printer.Get(ConstPICLProperties.PrintingIsStopped));
+        await Wait.Until(() => _printer.Get(ConstPICLProperties.PrintingIsStopped) == "false");
         Assert.Contains("analytics: Printer Resumed", _host.Told);
     }
 }

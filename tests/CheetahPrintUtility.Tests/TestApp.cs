@@ -43,6 +43,20 @@ public static class TestApp
     }
 
     /// <summary>
+    /// Opens the menu item with that title.
+    /// </summary>
+    public static string GoTo(this Host host, string title)
+    {
+        var item = host.Screen.Menu().Split('\n').First(line => line.Substring(line.IndexOf(' ') + 1).TrimEnd(' ', '*') == title);
+        return host.Screen.Run($"go {item.Split(' ')[0]}");
+    }
+
+    /// <summary>
+    /// The rows of the list on the screen.
+    /// </summary>
+    public static string ListOf(string screen) => screen.Substring(screen.IndexOf("list:"));
+
+    /// <summary>
     /// A stand-in printer on a free local port, which the app's Wi-Fi connection is pointed at.
     /// </summary>
     public static StandInPrinter WifiPrinter(out TcpPrinterServer server, string name = "LP-400 Lab")

@@ -1,3 +1,5 @@
+using System.Collections.ObjectModel;
+using CheetahPrintUtility.Data;
 using CheetahPrintUtility.ExtensionMethods;
 using CheetahPrintUtility.Models;
 using GARVARO.Ble;
@@ -28,10 +30,12 @@ public class PrinterStatusViewModel : ViewModel
     private string _printerModel, _printerName, _printerSerialNumber, _ethernetMacAddress, _wifiMacAddress, _bleMacAddress;
     private string _firmwareVersion, _labelLibraryFileVersion, _bluetoothVersionNumber, _wiFiVersion;
     private string _supplyName, _supplyDimensions, _supplyRemainingText, _supplyInValidText, _buttonText;
-    private bool _wirelessAdapterFound, _printingIsStopped, _isActivePrinterConnection, _settingsLocked;
+    private bool _wirelessAdapterFound, _printingIsStopped, _isActivePrinterConnection, _settingsLocked, _loadingLogs;
+    private readonly List<PrinterLogDto> _logEntries = new();
     private double _supplyRemaining;
     private int _tearOffAdjustMin, _tearOffAdjustMax;
     private ImageSource _buttonImage;
+    private DeviceConnectionType? _connectionType;
     private PrinterStatusDetailsModel _printerStatusDetails = new();
 
     public PrinterStatusViewModel(PiclBmpService service)
@@ -43,7 +47,7 @@ public class PrinterStatusViewModel : ViewModel
     }
 
     public PiclBmpService PiclBmpService => _service;
-    public DeviceConnectionType? ConnectionType { get; private set; }
+    public DeviceConnectionType? ConnectionType { get => _connectionType; private set => SetProperty(ref _connectionType, value); }
 
     /// <summary>
     /// The printer's address while connected over Wi-Fi.
@@ -84,6 +88,26 @@ public class PrinterStatusViewModel : ViewModel
     /// </summary>
     public bool SettingsLocked { get => _settingsLocked; set => SetProperty(ref _settingsLocked, value); }
 
+    public bool LoadingLogs { get => _loadingLogs; set => SetProperty(ref _loadingLogs, value); }
+
+    /// <summary>
+    /// The log entries the status page shows.
+    /// </summary>
+    public ObservableCollection<PrinterLogDto> PrinterLog { get; } = new();
+
+    /// <summary>
+    /// Every message the printer showed while connected, oldest first.
+    /// </summary>
+    public IReadOnlyList<PrinterLogDto> LogEntries
+    {
+        get { lock (_logEntries) return _logEntries.ToList(); }
+    }
+
+    /// <summary>
+    /// Raised when a message is logged or dismissed.
+    /// </summary>
+    public event EventHandler LogChanged;
+
     /// <summary>
     /// Connects to the printer at the address over Wi-Fi; false when it can't be reached.
     /// </summary>
@@ -95,8 +119,8 @@ public class PrinterStatusViewModel : ViewModel
             var context = new ConnectionContext(ipAddress, Preferences.Default.Get(PrinterPortKey, CommunnicationPort));
             if (await _service.StartService(context, null, null))
             {
-                ConnectionType = DeviceConnectionType.Wifi;
                 PrinterIp = ipAddress;
+                ConnectionType = DeviceConnectionType.Wifi;
             }
         }
         catch (Exception ex)
@@ -117,8 +141,8 @@ public class PrinterStatusViewModel : ViewModel
         var result = await BleMonitoringEngine.StartMonitoring(printer, _service);
         if (result.Connected)
         {
-            ConnectionType = DeviceConnectionType.Bluetooth;
             BlePrinter = printer;
+            ConnectionType = DeviceConnectionType.Bluetooth;
         }
         else
         {
@@ -138,9 +162,13 @@ public class PrinterStatusViewModel : ViewModel
         {
             await _service.StopServiceAndClearCachedConnection(true);
         }
-        ConnectionType = null;
         BlePrinter = null;
         PrinterIp = null;
+        ConnectionType = null;
+        lock (_logEntries)
+        {
+            _logEntries.Clear();
+        }
     }
 
     /// <summary>
@@ -152,6 +180,11 @@ public class PrinterStatusViewModel : ViewModel
         await _service.UpdatePrintingIsStopped(stop);
         ShowPrintingIsStopped(stop);
     }
+
+    /// <summary>
+    /// Answers OK to the printer's message; the printer then clears it.
+    /// </summary>
+    public Task DismissMessageAsync() => _service.DismissMessage();
 
     /// <summary>
     /// Unlocks the printer's settings with its password; the printer reports the lock it keeps.
@@ -216,7 +249,33 @@ public class PrinterStatusViewModel : ViewModel
             || details.OkButtonActive != PrinterStatusDetails.OkButtonActive || details.CurrentStatus != PrinterStatusDetails.CurrentStatus)
         {
             PrinterStatusDetails = details;
+            LogMessage(string.IsNullOrEmpty(title) ? null : details);
         }
+    }
+
+    /// <summary>
+    /// Logs a message the printer starts showing; the one it stops showing counts as dismissed.
+    /// </summary>
+    private void LogMessage(PrinterStatusDetailsModel shown)
+    {
+        lock (_logEntries)
+        {
+            var last = _logEntries.LastOrDefault();
+            var name = shown == null ? null : string.IsNullOrEmpty(shown.Message) ? shown.MessageTitle : $"{shown.MessageTitle}: {shown.Message}";
+            if (last != null && !last.Acknowledged && last.DisplayName != name)
+            {
+                last.Acknowledged = true;
+            }
+            else if (last?.DisplayName == name && !last.Acknowledged)
+            {
+                return;
+            }
+            if (shown != null)
+            {
+                _logEntries.Add(new PrinterLogDto { DisplayName = name, Severity = shown.CurrentStatus, DateTime = DateTime.Now });
+            }
+        }
+        LogChanged?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>
