@@ -1,3 +1,4 @@
+using CheetahPrintUtility.Contracts;
 using CheetahPrintUtility.ExtensionMethods;
 
 namespace CheetahPrintUtility;
@@ -11,8 +12,20 @@ public class AppShell : Shell
     {
         Add("Printer_Discovery", () => new PrinterDiscoveryPage());
         Add("Printer_Status", () => new StatusPage());
+        Items.Add(new MenuItem { Text = "Data_Capture".Translate(), Command = new Command(StartDataCapture) });
         Add("Stop_Resume", () => new StopResumePrinterPage("Stop_Resume".Translate(), App.VmLocator.PrinterStatusViewModel));
         Add("AboutTitle", () => new AboutPage());
+    }
+
+    /// <summary>
+    /// Turns the printer's job logging on and shows the capture's countdown.
+    /// </summary>
+    private async void StartDataCapture()
+    {
+        var printer = App.VmLocator.PrinterStatusViewModel;
+        await printer.SetEnableJobLoggingAsync(true);
+        Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.DataCaptureStarted);
+        await Common.CustomNavigation.PushAsync(new DataCaptureProgressPage("Data_Capture".Translate(), printer));
     }
 
     private void Add(string titleKey, Func<Page> createPage)

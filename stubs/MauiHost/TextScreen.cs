@@ -64,7 +64,7 @@ public sealed class TextScreen(Host host)
         {
             return $"no menu item {item}";
         }
-        Shell.Current.CurrentItem = Shell.Current.Items[item - 1];
+        ((IShellController)Shell.Current).OnFlyoutItemSelected(Shell.Current.Items[item - 1]);
         return null;
     }
 

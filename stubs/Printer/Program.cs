@@ -16,11 +16,14 @@ for (int i = 0; i + 1 < args.Length; i += 2)
 
 var printer = new StandInPrinter(name);
 using var server = new TcpPrinterServer(printer, port);
-Console.WriteLine($"Stand-in printer {name} listening on 127.0.0.1:{server.Port}. Ctrl+C or end of input stops it.");
+Console.WriteLine($"Stand-in printer {name} listening on 127.0.0.1:{server.Port}. Ctrl+C stops it.");
 Console.WriteLine(PrinterConsole.Help);
+var stop = new TaskCompletionSource();
+Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.TrySetResult(); };
 string line;
 while ((line = Console.ReadLine()) != null)
 {
     Console.WriteLine(PrinterConsole.Run(printer, line));
 }
+await stop.Task;
 return 0;

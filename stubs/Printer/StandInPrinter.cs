@@ -2,6 +2,7 @@
 // code expects, printing what it receives. It is not a real printer: it prints nothing.
 using System.Text;
 using GARVARO.MonitoringEngine;
+using K4os.Compression.LZ4;
 using GARVARO.MonitoringEngine.Protocol.PICL;
 using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
 
@@ -19,6 +20,8 @@ public class StandInPrinter
     private readonly SortedDictionary<string, byte[]> _files = new(StringComparer.Ordinal);
     private readonly List<PrinterLink> _links = new();
     private readonly List<string> _history = new();
+    private StringBuilder _jobLog;
+    private int _archives;
 
     public StandInPrinter(string name = "LP-400 Lab")
     {
@@ -45,7 +48,18 @@ public class StandInPrinter
     public void Write(string line)
     {
         lock (_history) _history.Add(line);
+        _jobLog?.AppendLine($"{DateTime.Now:HH:mm:ss} {line}");
         Log?.WriteLine($"printer {Name}: {line}");
+    }
+
+    /// <summary>
+    /// Keeps a job log as an archived analytics file, LZ4-compressed as the printer stores them.
+    /// </summary>
+    public string Archive(string text)
+    {
+        var path = $"{ArchivedAnalytics}/Analytics_{++_archives:0000}.lz4";
+        PutFile(path, LZ4Pickler.Pickle(Encoding.UTF8.GetBytes(text)));
+        return path;
     }
 
     #region State
@@ -127,8 +141,8 @@ public class StandInPrinter
         Add(Network("Enable 5GHz Network", WirelessAdapter, ConstPICLPropertyIds.Enable5GHzNetwork), "true");
         Add(Network("Scan Complete", WirelessAdapter, ConstPICLPropertyIds.ScanComplete), "false");
 
-        _files[ArchivedAnalytics + "/Analytics_0001.lz4"] = Encoding.UTF8.GetBytes("job 1: 12 labels printed\n");
-        _files[ArchivedAnalytics + "/Analytics_0002.lz4"] = Encoding.UTF8.GetBytes("job 2: 3 labels printed\n");
+        Archive("job 1: 12 labels printed\n");
+        Archive("job 2: 3 labels printed\n");
     }
 
     private void AddAdapter(string group, string mac, string ip, bool wireless)
@@ -476,7 +490,30 @@ public class StandInPrinter
         {
             changed.AddRange(Change(ConstPICLProperties.SystemTime, request.Value));
         }
+        else if (Is(request, ConstPICLProperties.EnableJobLogging))
+        {
+            LogJobs(request.Value == "true");
+        }
         return changed;
+    }
+
+    /// <summary>
+    /// Job logging records what the printer receives; switched off, the record is archived unless
+    /// nothing came.
+    /// </summary>
+    private void LogJobs(bool on)
+    {
+        if (on)
+        {
+            _jobLog ??= new StringBuilder();
+            return;
+        }
+        var record = _jobLog?.ToString().Split('\n').Where(line => line.Length > 0 && !line.Contains("Enable Job Logging")).ToList();
+        _jobLog = null;
+        if (record?.Count > 0)
+        {
+            Write($"archived the job log as {Archive(string.Join("\n", record) + "\n")}");
+        }
     }
 
     /// <summary>
@@ -498,10 +535,26 @@ public class StandInPrinter
             }
             else
             {
-                PrintJobs.Add(data);
-                Write($"<- print data ({data.Length} bytes): {Preview(data)}");
+                Print(data);
             }
         }
+    }
+
+    /// <summary>
+    /// Prints a job, whichever way it came.
+    /// </summary>
+    public void Print(byte[] data)
+    {
+        lock (_lock)
+        {
+            PrintJobs.Add(data);
+            Write($"<- print data ({data.Length} bytes): {Preview(data)}");
+        }
+    }
+
+    public void DeleteFile(string path)
+    {
+        lock (_lock) _files.Remove(path);
     }
 
     /// <summary>

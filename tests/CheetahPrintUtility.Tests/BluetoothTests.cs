@@ -21,6 +21,7 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
 
     public BleMonitoringEngineTests()
     {
+        TestApp.Reset();
         _radio.Add(_printer);
         DI.Container.Register<IBleConnectionFactory>(() => _radio);
         _info = InformationAbout(_printer);
@@ -28,6 +29,8 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
         {
             lock (_states) _states.Add(BleMonitoringEngine.GetMonitoringEngineState());
         };
+        // Notices are held back until the state is read; an earlier session may have left one.
+        BleMonitoringEngine.GetMonitoringEngineState();
     }
 
     private static BleGenericPrinterInformation InformationAbout(StandInPrinter printer) => new()
@@ -138,7 +141,7 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
         var upload = await toolkit.UploadAnalyticsFile(Path.Combine(folder, "Analytics_0001.lz4"), archived, true);
         Assert.True(upload.WasAccepted);
         await uploaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal("job 1: 12 labels printed\n", File.ReadAllText(Path.Combine(folder, "Analytics_0001.lz4")));
+        Assert.Equal("job 1: 12 labels printed\n", Encoding.UTF8.GetString(K4os.Compression.LZ4.LZ4Pickler.Unpickle(File.ReadAllBytes(Path.Combine(folder, "Analytics_0001.lz4")))));
         await Wait.Until(() => _printer.GetFile(archived) == null);
 
         var label = Path.Combine(folder, "label.zpl");

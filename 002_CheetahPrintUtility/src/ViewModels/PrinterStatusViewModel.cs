@@ -25,6 +25,8 @@ public class PrinterStatusViewModel : ViewModel
     /// </summary>
     public const string PrinterPortKey = "PrinterPort";
 
+    private const string ArchivedAnalyticsFolder = "/Store/Analytics/Archived";
+
     private readonly PiclBmpService _service;
     private PropertyGetResponse[] _values = new PropertyGetResponse[0];
     private string _printerModel, _printerName, _printerSerialNumber, _ethernetMacAddress, _wifiMacAddress, _bleMacAddress;
@@ -182,6 +184,77 @@ public class PrinterStatusViewModel : ViewModel
     }
 
     /// <summary>
+    /// Turns the printer's job logging on or off.
+    /// </summary>
+    public Task SetEnableJobLoggingAsync(bool enable) => _service.SetEnableJobLogging(enable);
+
+    /// <summary>
+    /// The files the last data capture brought to this phone.
+    /// </summary>
+    public ObservableCollection<string> CapturedFiles { get; } = new();
+
+    /// <summary>
+    /// Fetches the printer's archived analytics files into a new folder in the app's data folder
+    /// (locked, so the printer drops its copy); true when at least one arrived.
+    /// </summary>
+    public async Task<bool> GetDataCaptureFiles()
+    {
+        var folder = Directory.CreateDirectory(Path.Combine(FileSystem.AppDataDirectory, "DataCapture", DateTime.Now.ToString("yyyyMMdd-HHmmss"))).FullName;
+        var captured = new List<string>();
+        foreach (var file in await _service.GetDirectory(ArchivedAnalyticsFolder) ?? new List<string>())
+        {
+            var local = Path.Combine(folder, Path.GetFileName(file));
+            if (ConnectionType == DeviceConnectionType.Bluetooth)
+            {
+                await UploadOverBluetooth(local, file);
+            }
+            else
+            {
+                await _service.UploadAnalyticsFileAsync(local, file, true);
+            }
+            if (File.Exists(local))
+            {
+                captured.Add(local);
+            }
+        }
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            CapturedFiles.Clear();
+            captured.ForEach(CapturedFiles.Add);
+        });
+        return captured.Count > 0;
+    }
+
+    /// <summary>
+    /// The connection runs one operation at a time, so a busy one is tried again; the upload
+    /// is done when the connection says the file is complete.
+    /// </summary>
+    private async Task UploadOverBluetooth(string local, string file)
+    {
+        IApolloPrinterToolkit toolkit = new PiclBmpBlePrinter(BlePrinter);
+        var uploaded = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        _service.SetCompletionSource(uploaded);
+        for (int attempt = 0; attempt < 50; attempt++)
+        {
+            var operation = await toolkit.UploadAnalyticsFile(local, file, true);
+            if (operation?.RequestResult != ApolloOperationRequestResult.Busy)
+            {
+                break;
+            }
+            await Task.Delay(100);
+        }
+        try
+        {
+            await uploaded.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            // Lets the connection start deleting the printer's copy before the next request.
+            await Task.Delay(200);
+        }
+        catch (TimeoutException)
+        {
+        }
+    }
+
+    /// <summary>
     /// Answers OK to the printer's message; the printer then clears it.
     /// </summary>
     public Task DismissMessageAsync() => _service.DismissMessage();
@@ -266,7 +339,7 @@ public class PrinterStatusViewModel : ViewModel
             {
                 last.Acknowledged = true;
             }
-            else if (last?.DisplayName == name && !last.Acknowledged)
+            else if (last != null && last.DisplayName == name && !last.Acknowledged)
             {
                 return;
             }

@@ -328,7 +328,8 @@ namespace GARVARO.MonitoringEngine.Protocol.BMP
 
         /// <summary>
         /// Writes the printer's file to filePath; returns without a file when the printer has none
-        /// or doesn't answer in time.
+        /// or doesn't answer in time. A locked .lz4 upload then deletes the archived copy on the
+        /// printer, as the Bluetooth connection does.
         /// </summary>
         public async Task UploadAnalyticsFile(string filePath, string analyticsFileName, bool lockLz4)
         {
@@ -339,6 +340,10 @@ namespace GARVARO.MonitoringEngine.Protocol.BMP
             {
                 await SendAsync(command).ConfigureAwait(false);
                 await _pendingUpload.Task.WaitAsync(TimeSpan.FromSeconds(30)).ConfigureAwait(false);
+                if (lockLz4 && filePath.EndsWith(".lz4") && File.Exists(filePath))
+                {
+                    await DeleteAnalyticsFile("/Store/Analytics/Archived/" + Path.GetFileName(filePath)).ConfigureAwait(false);
+                }
             }
             catch (TimeoutException)
             {
