@@ -4,6 +4,12 @@ using CheetahPrintUtility.Converters;
 using CheetahPrintUtility.ExtensionMethods;
 using CheetahPrintUtility.ViewModels;
 using System.ComponentModel;
+using System.Windows.Input;
+using CheetahPrintUtility.Contracts;
+using GARVARO.MonitoringEngine.Protocol.PICL;
+using AsyncCommand = MvvmHelpers.Commands.AsyncCommand;
+using PrintEngine.Logging;
+using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
 
 namespace CheetahPrintUtility
 {
@@ -753,6 +759,146 @@ namespace CheetahPrintUtility
 
 		#endregion
 
+		#region "Settings"
+
+		private const int OffsetRangeMils = 1000;
+		private static readonly System.Text.RegularExpressions.Regex NameRule = new("^[A-Za-z0-9 -]{1,16}$");
+		private string _editedName, _printerLocation;
+		private int _shiftHorizontalBy, _shiftVerticalBy, _adjustTearoff, _selectedMeasurementUnits, _printDarkness, _selectedRotation;
+		private object _printerSettings;
+
+		/// <summary>
+		/// The printer's model, shown in front of its name.
+		/// </summary>
+		public string PrinterPrefix => PrinterStatusViewModel?.PrinterModel ?? UnknownPrinter;
+
+		public string PrinterLocation { get => _printerLocation; set => Change(ref _printerLocation, value); }
+		public string ShiftHorizontalByTitle => "Shift_horizontal_by".Translate();
+		public string AdjustTearoffTitle => "Adjust_Tearoff_by".Translate();
+
+		/// <summary>
+		/// The offsets and the tear-off position in mils, as the printer holds them.
+		/// </summary>
+		public int ShiftHorizontalBy { get => _shiftHorizontalBy; set => Change(ref _shiftHorizontalBy, value); }
+		public int ShiftVerticalBy { get => _shiftVerticalBy; set => Change(ref _shiftVerticalBy, value); }
+		public int AdjustTearoff { get => _adjustTearoff; set => Change(ref _adjustTearoff, value); }
+		public int ShiftHorizontalMinOffset => -OffsetRangeMils;
+		public int ShiftHorizontalMaxOffset => OffsetRangeMils;
+		public int MinOffset => -OffsetRangeMils;
+		public int MaxOffset => OffsetRangeMils;
+		public int NumberOfDecimalPlaces => MilsToUnitOfMeasurementStringConverter.DecimalPlaces(SelectedMeasurementUnits);
+		public List<string> MeasurementUnitsList { get; } = new() { "Inches".Translate(), "Millimeters".Translate() };
+		public string SelectedMeasurementUnitsString => MilsToUnitOfMeasurementStringConverter.UnitName(SelectedMeasurementUnits);
+
+		/// <summary>
+		/// Changing the unit shows every length again in the new unit.
+		/// </summary>
+		public int SelectedMeasurementUnits
+		{
+			get => _selectedMeasurementUnits;
+			set
+			{
+				((MilsToUnitOfMeasurementStringConverter)Resources["MilsToUnitOfMeasurementStringConverter"]).Unit = value;
+				Change(ref _selectedMeasurementUnits, value);
+				// The ranges and decimals first, so the entries take the lengths that follow.
+				foreach (var length in new[] { nameof(NumberOfDecimalPlaces), nameof(SelectedMeasurementUnitsString), nameof(ShiftHorizontalMinOffset), nameof(ShiftHorizontalMaxOffset),
+					nameof(MinOffset), nameof(MaxOffset), nameof(PrinterStatusViewModel), nameof(ShiftHorizontalBy), nameof(ShiftVerticalBy), nameof(AdjustTearoff) })
+				{
+					RaisePropertyChanged(length);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Darker or lighter than the printer's default, in percent.
+		/// </summary>
+		public int PrintDarkness { get => _printDarkness; set => Change(ref _printDarkness, Math.Clamp(value, -100, 100)); }
+		public ICommand MinusButtonCommand => new Command(() => PrintDarkness--);
+		public ICommand PlusButtonCommand => new Command(() => PrintDarkness++);
+
+		/// <summary>
+		/// The printer's page rotation and ZPL landscape mode, as one choice.
+		/// </summary>
+		public List<string> RotationList { get; } = new() { "Rotation_Normal".Translate(), "Rotation_180".Translate(), "Rotation_Landscape".Translate(), "Rotation_Landscape_180".Translate() };
+		public int SelectedRotation { get => _selectedRotation; set => Change(ref _selectedRotation, value); }
+
+		/// <summary>
+		/// True when something changed and every value keeps its rule: the name 1 to 16 letters,
+		/// digits, spaces or hyphens, the location up to 30 characters, the lengths in range.
+		/// </summary>
+		public bool CanApply => !Equals(EditedSettings(), _printerSettings) && NameRule.IsMatch(_editedName ?? "") && (PrinterLocation?.Length ?? 0) <= 30
+			&& Math.Abs(ShiftHorizontalBy) <= OffsetRangeMils && Math.Abs(ShiftVerticalBy) <= OffsetRangeMils
+			&& AdjustTearoff >= PrinterStatusViewModel?.TearOffAdjustMin && AdjustTearoff <= PrinterStatusViewModel?.TearOffAdjustMax;
+
+		public ICommand ApplyCommand => new AsyncCommand(ApplyAsync, onException: ex => ProxyLogger.Instance.Error(GetType(), ex, "Could not apply the printer settings"));
+		public ICommand CancelCommand => new Command(LoadSettings);
+		public ICommand PrintZplCommand => new Command(() => PrinterStatusViewModel.PrintZPLViewModel.PrintZplCommand.Execute(null));
+		public bool CanPrintZplFile => PrinterStatusViewModel?.PrintZPLViewModel.CanPrintZplFile == true;
+
+		private void Change<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string name = null)
+		{
+			field = value;
+			RaisePropertyChanged(name);
+			RaisePropertyChanged(nameof(CanApply));
+		}
+
+		private object EditedSettings() => (_editedName, PrinterLocation, ShiftHorizontalBy, ShiftVerticalBy, AdjustTearoff, SelectedMeasurementUnits, PrintDarkness, SelectedRotation);
+
+		/// <summary>
+		/// An edit in one of the entries; the name's is kept here, since the page shows the
+		/// printer's name.
+		/// </summary>
+		private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+		{
+			if (e.PropertyName == nameof(EntryWithBorder.EntryText))
+			{
+				if (sender == PrinterNameControl)
+				{
+					_editedName = PrinterNameControl.EntryText;
+				}
+				RaisePropertyChanged(nameof(CanApply));
+			}
+		}
+
+		/// <summary>
+		/// Shows the printer's current settings, as UpdatePrinterSettings sets them.
+		/// </summary>
+		private void LoadSettings()
+		{
+			var printer = PrinterStatusViewModel;
+			int Value(PICLProperty property) => int.TryParse(printer.ValueOf(property), out var value) ? value : 0;
+			_editedName = printer.PrinterName;
+			PrinterLocation = printer.ValueOf(ConstPICLProperties.PrinterLocation);
+			SelectedMeasurementUnits = Value(ConstPICLProperties.MeasurementUnit);
+			ShiftHorizontalBy = Value(ConstPICLProperties.UserXOffset);
+			ShiftVerticalBy = Value(ConstPICLProperties.UserYOffset);
+			AdjustTearoff = Value(ConstPICLProperties.TearOffAdjust);
+			PrintDarkness = Value(ConstPICLProperties.UserDensityAdjustment) / 100;
+			SelectedRotation = (printer.ValueOf(ConstPICLProperties.RotatePage) == "true" ? 1 : 0) + (printer.ValueOf(ConstPICLProperties.ZplLandscapeMode) == "true" ? 2 : 0);
+			_printerSettings = EditedSettings();
+			RaisePropertyChanged(nameof(PrinterName));
+			RaisePropertyChanged(nameof(PrinterPrefix));
+			RaisePropertyChanged(nameof(CanApply));
+			RaisePropertyChanged(nameof(CanPrintZplFile));
+		}
+
+		private async Task ApplyAsync()
+		{
+			await PrinterStatusViewModel.PiclBmpService.UpdatePrinterSettings(_editedName, PrinterLocation, AdjustTearoff, ShiftHorizontalBy, ShiftVerticalBy,
+				SelectedMeasurementUnits, PrintDarkness * 100, SelectedRotation % 2 == 1, SelectedRotation >= 2);
+			Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.PrinterSettingsChanged);
+			_printerSettings = EditedSettings();
+			RaisePropertyChanged(nameof(CanApply));
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			LoadSettings();
+		}
+
+		#endregion
+
 		#region "Initialize MVVM ViewModels"
 
 		private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
@@ -765,6 +911,7 @@ namespace CheetahPrintUtility
 		void InitializeDataContext()
 		{
 			PrinterStatusViewModel = App.VmLocator.PrinterStatusViewModel;
+			PrinterStatusViewModel.PropertyChanged += OnViewModelPropertyChanged;
 			// Registers this page with the ZPL print view model so that view model can reach it
 			// when a file is printed.
 			PrinterStatusViewModel.PrintZPLViewModel.RegisterOnPrintZpl(this);

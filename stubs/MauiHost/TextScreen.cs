@@ -145,6 +145,11 @@ public sealed class TextScreen(Host host)
             }
             foreach (var element in Visible(root))
             {
+                if (element is ImageButton imageButton && imageButton.AutomationId == id)
+                {
+                    imageButton.Command?.Execute(imageButton.CommandParameter);
+                    return null;
+                }
                 if (element is Button button && (button.AutomationId == id || button.Text == id))
                 {
                     if (!IsEnabled(button))
@@ -267,12 +272,16 @@ public sealed class TextScreen(Host host)
             case Button button:
                 return $"{Id(button, button.Text)} {button.Text}{off}";
             case Entry entry:
-                return $"{Id(entry, entry.Placeholder)} entry: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{off}";
+                return $"{Id(entry, (entry.Parent?.Parent as Element)?.AutomationId ?? entry.Placeholder)} entry: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}{off}";
             case Picker picker:
                 return $"{Id(picker.Parent?.Parent as Element ?? picker, "picker")} picker: "
                     + string.Join(" ", picker.Items.Select((item, index) => index == picker.SelectedIndex ? $"*{index}:{item}*" : $"{index}:{item}")) + off;
             case Switch toggle:
                 return $"{Id(toggle, "switch")} switch: {(toggle.IsToggled ? "on" : "off")}{off}";
+            case ImageButton imageButton:
+                return $"{Id(imageButton, "image button")} ({(imageButton.Source as FileImageSource)?.File}){off}";
+            case Slider slider:
+                return $"{Id(slider, "slider")} slider: {slider.Value}{off}";
             case DatePicker date:
                 return $"{Id(date, "date")} date: {date.Date:yyyy-MM-dd}{off}";
             case ProgressBar progress:

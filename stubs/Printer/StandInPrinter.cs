@@ -23,6 +23,13 @@ public class StandInPrinter
     private StringBuilder _jobLog;
     private int _archives;
 
+    static StandInPrinter()
+    {
+        // The session assigns the descriptors the protocol leaves to run time; the printer uses
+        // the same ones.
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GARVARO.MonitoringEngine.Protocol.BMP.ServiceSession).TypeHandle);
+    }
+
     public StandInPrinter(string name = "LP-400 Lab")
     {
         Name = name;
@@ -110,6 +117,7 @@ public class StandInPrinter
         Add(ConstPICLProperties.SystemTime, DateTime.Now.ToString("dd:MM:yyyy:HH:mm:ss"));
         Add(ConstPICLProperties.TimeZone, "0");
         Add(ConstPICLProperties.AdminPasswordEnabled, "false");
+        Add(ConstPICLProperties.UserEditableSettingsLock, "false");
         Add(ConstPICLProperties.UsbMassStorageEnabled, "false");
         Add(ConstPICLProperties.UserFilesFreeSpaceInBytes, UserFilesCapacity.ToString());
         Add(ConstPICLProperties.UserFilesUsedSpaceInBytes, "0");
@@ -475,6 +483,10 @@ public class StandInPrinter
         else if (Is(request, ConstPICLProperties.PasswordInputToValidate))
         {
             changed.AddRange(Change(ConstPICLProperties.PasswordIsValid, request.Value == AdminPassword ? "true" : "false"));
+            if (request.Value == AdminPassword)
+            {
+                changed.AddRange(Change(ConstPICLProperties.UserEditableSettingsLock, "false"));
+            }
         }
         else if (Is(request, ConstPICLProperties.PasscodeInputToValidate))
         {

@@ -43,12 +43,14 @@ public class PrinterStatusViewModel : ViewModel
     public PrinterStatusViewModel(PiclBmpService service)
     {
         _service = service;
+        PrintZPLViewModel = new PrintZPLViewModel(this);
         _service.BiDiPropertiesChanged += (sender, e) => Refresh();
         _service.ServiceStatusChanged += (sender, e) => Refresh();
         Refresh();
     }
 
     public PiclBmpService PiclBmpService => _service;
+    public PrintZPLViewModel PrintZPLViewModel { get; }
     public DeviceConnectionType? ConnectionType { get => _connectionType; private set => SetProperty(ref _connectionType, value); }
 
     /// <summary>
