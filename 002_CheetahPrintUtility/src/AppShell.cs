@@ -13,6 +13,7 @@ public class AppShell : Shell
         Add("Printer_Discovery", () => new PrinterDiscoveryPage());
         Add("Printer_Status", () => new StatusPage());
         Add("Printer_Settings", () => new PrinterSettingsPage { Title = "Printer_Settings".Translate() });
+        Add("Firmware_Update", () => new FirmwareUpdatePage());
         Items.Add(new MenuItem { Text = "Data_Capture".Translate(), Command = new Command(StartDataCapture) });
         Add("Stop_Resume", () => new StopResumePrinterPage("Stop_Resume".Translate(), App.VmLocator.PrinterStatusViewModel));
         Add("AboutTitle", () => new AboutPage());

@@ -31,6 +31,7 @@ public static class MauiProgram
         services.AddSingleton<SpinnerService>();
         services.AddSingleton<PrinterStatusViewModel>();
         services.AddTransient<StatusPageViewModel>();
+        services.AddTransient<FirmwareUpdatePageViewModel>();
         services.AddSingleton<FileLogger>();
         RegisterPlatformServices?.Invoke(services);
 

@@ -1,6 +1,7 @@
 // Stand-in printer (a device): keeps its properties and files and answers PICL as the app's
 // code expects, printing what it receives. It is not a real printer: it prints nothing.
 using System.Text;
+using System.Text.Json;
 using GARVARO.MonitoringEngine;
 using K4os.Compression.LZ4;
 using GARVARO.MonitoringEngine.Protocol.PICL;
@@ -37,6 +38,16 @@ public class StandInPrinter
     }
 
     public string Name { get; }
+
+    /// <summary>
+    /// The model, from the name the printer was made with.
+    /// </summary>
+    public string Model => PE.PrinterServices.PrinterData.PrinterDataList.FirstOrDefault(data => Name.Contains(data.DriverName))?.DriverName;
+
+    /// <summary>
+    /// The largest update package the printer has room to install.
+    /// </summary>
+    public long UpgradeMemory { get; set; } = 32 * 1024 * 1024;
     public string AdminPassword { get; set; } = "1234";
     public string RecoveryPasscode { get; set; } = "RECOVER-42";
 
@@ -237,9 +248,13 @@ public class StandInPrinter
         get { lock (_lock) return _files.Keys.ToList(); }
     }
 
+    private static readonly Dictionary<string, string> _descriptorNames = typeof(ConstPICLProperties).GetFields()
+        .Where(field => field.FieldType == typeof(PICLProperty)).Select(field => (PICLProperty)field.GetValue(null))
+        .Where(property => property.ComponentId != null).GroupBy(KeyOf).ToDictionary(group => group.Key, group => group.First().Name);
+
     private string NameOf(string key)
     {
-        return _properties.TryGetValue(key, out var entry) && entry.Property.Name != null ? entry.Property.Name : key;
+        return _properties.TryGetValue(key, out var entry) && entry.Property.Name != null ? entry.Property.Name : _descriptorNames.GetValueOrDefault(key, key);
     }
 
     #endregion
@@ -433,8 +448,8 @@ public class StandInPrinter
     }
 
     /// <summary>
-    /// Applies the values, answers with the values the printer now holds, and runs what a
-    /// value sets off.
+    /// Applies the values, runs what they set off, and answers with the values set and the
+    /// ones they changed.
     /// </summary>
     private void ApplySets(PrinterLink link, List<PropertySetRequest> requests)
     {
@@ -446,18 +461,15 @@ public class StandInPrinter
             Write($"<- set {NameOf(key)} = {request.Value}");
             changed.AddRange(Change(property, request.Value));
         }
+        var effects = requests.SelectMany(React).ToList();
         Reply(link, new JSONPICLObject
         {
             PropertyGetResponses = requests.Select(request => new PropertyGetResponse
             {
                 ComponentId = request.ComponentId, GroupId = request.GroupId, PropertyId = request.PropertyId, Value = request.Value
-            }).ToList()
+            }).Concat(effects).ToList()
         });
-        foreach (var request in requests)
-        {
-            changed.AddRange(React(request));
-        }
-        Notify(changed);
+        Notify(changed.Concat(effects).ToList());
     }
 
     private bool Is(PropertySetRequest request, PICLProperty property)
@@ -506,7 +518,47 @@ public class StandInPrinter
         {
             LogJobs(request.Value == "true");
         }
+        else if (Is(request, ConstPICLProperties.TriggerFirmwareUpgrade) && request.Value == "true")
+        {
+            var header = JsonSerializer.Deserialize<JsonElement>(Get(ConstPICLProperties.UpgradeHeaderJson) ?? "{}");
+            changed.AddRange(Upgrade(header.TryGetProperty("FileName", out var file) && header.TryGetProperty("Location", out var location)
+                ? $"{location.GetString().TrimEnd('/')}/{file.GetString()}" : null, true));
+        }
+        else if (Is(request, ConstPICLProperties.FileUpdateNewYBdata) && request.Value == "true")
+        {
+            changed.AddRange(Upgrade(_files.Keys.LastOrDefault(path => path.StartsWith("/Store/YB/")), false));
+        }
         return changed;
+    }
+
+    /// <summary>
+    /// Installs the package: a missing one, one too large for the printer's memory, or one for
+    /// another model or kind sets the matching error flag; otherwise the printer reports the
+    /// package's version as its firmware (or label library) version.
+    /// </summary>
+    private List<PropertyGetResponse> Upgrade(string path, bool firmware)
+    {
+        var changed = new[] { ConstPICLProperties.NoUpgradePackageFound, ConstPICLProperties.NotEnoughMemoryForUpgrade, ConstPICLProperties.UpgradeNotCompatible }
+            .SelectMany(flag => Change(flag, "false")).Concat(Change(ConstPICLProperties.UpgradeProcessCheck, "0")).ToList();
+        if (path == null || !_files.TryGetValue(path, out var content))
+        {
+            Write($"no update package at {path}");
+            return changed.Concat(Change(ConstPICLProperties.NoUpgradePackageFound, "true")).ToList();
+        }
+        var package = UpgradePackage.Read(content);
+        if (content.Length > UpgradeMemory)
+        {
+            Write($"not enough memory for {path}");
+            return changed.Concat(Change(ConstPICLProperties.NotEnoughMemoryForUpgrade, "true")).ToList();
+        }
+        if (package.Model != Model || package.IsFirmware != firmware)
+        {
+            Write($"{path} does not fit this printer");
+            return changed.Concat(Change(ConstPICLProperties.UpgradeNotCompatible, "true")).ToList();
+        }
+        Write($"installed {path}: {(firmware ? "firmware" : "label library")} {package.Version}");
+        return changed.Concat(Change(firmware ? ConstPICLProperties.FirmwareVersion : ConstPICLProperties.FileRevisionLabelLibrary, package.Version))
+            .Concat(Change(ConstPICLProperties.UpgradeProcessCheck, firmware ? "2" : "3")).ToList();
     }
 
     /// <summary>

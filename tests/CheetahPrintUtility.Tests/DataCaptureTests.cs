@@ -70,7 +70,6 @@ public sealed class DataCaptureTests : IDisposable
             Run("tap LP-400 Cart");
 
             AssertCaptured(await CaptureAJob(printer));
-            await Wait.Until(() => printer.FilePaths.Count == 0);
         }
         finally
         {

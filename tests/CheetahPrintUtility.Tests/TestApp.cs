@@ -1,5 +1,7 @@
 using CheetahPrintUtility;
+using CheetahPrintUtility.ExtensionMethods;
 using CheetahPrintUtility.ViewModels;
+using CommunityToolkit.Maui.Core;
 using GARVARO.Ble;
 using PrintEngine.Common.Framework;
 using StandIn.MauiHost;
@@ -32,6 +34,10 @@ public static class TestApp
         DI.Container.Register<IBleDiscoveryProvider>(() => host.Bluetooth);
         host.Dispatcher.Run(async () =>
         {
+            foreach (var popup in ((PopupService)Common.GetInstance<IPopupService>()).OpenPopups)
+            {
+                await popup.CloseAsync();
+            }
             await App.VmLocator.PrinterStatusViewModel.DisconnectAsync();
             await Shell.Current.Navigation.PopToRootAsync();
             return true;

@@ -13,6 +13,11 @@ public class AppStoreManager
     public const string AuthorizationKey = "YOUR_APPSTORE_AUTHORIZATION_KEY";
     public const string AppStoreUrl = "https://appstore.example/";
 
+    /// <summary>
+    /// The Preferences key of the app store's address, AppStoreUrl unless set.
+    /// </summary>
+    public const string AppStoreUrlKey = "AppStoreUrl";
+
     private static HttpClient _httpClient;
 
     /// <summary>
@@ -73,7 +78,7 @@ public class AppStoreManager
 
     private HttpRequestMessage CreateHttpRequestMessage(string relativeUri, HttpMethod method)
     {
-        string requestUri = AppStoreUrl + relativeUri;
+        string requestUri = Preferences.Default.Get(AppStoreUrlKey, AppStoreUrl) + relativeUri;
         HttpRequestMessage httpRequestMessage = new HttpRequestMessage(method, requestUri);
         httpRequestMessage.Headers.Authorization = new AuthenticationHeaderValue("bearer", AuthorizationKey);
         httpRequestMessage.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/xml"));
