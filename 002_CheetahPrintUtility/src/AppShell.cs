@@ -14,6 +14,7 @@ public class AppShell : Shell
         Add("Printer_Status", () => new StatusPage());
         Add("Printer_Settings", () => new PrinterSettingsPage { Title = "Printer_Settings".Translate() });
         Add("Firmware_Update", () => new FirmwareUpdatePage());
+        Add("Add_Wifi", () => new WifiEntryPage());
         Items.Add(new MenuItem { Text = "Data_Capture".Translate(), Command = new Command(StartDataCapture) });
         Add("Stop_Resume", () => new StopResumePrinterPage("Stop_Resume".Translate(), App.VmLocator.PrinterStatusViewModel));
         Add("AboutTitle", () => new AboutPage());

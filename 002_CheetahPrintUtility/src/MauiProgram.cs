@@ -32,6 +32,7 @@ public static class MauiProgram
         services.AddSingleton<PrinterStatusViewModel>();
         services.AddTransient<StatusPageViewModel>();
         services.AddTransient<FirmwareUpdatePageViewModel>();
+        services.AddTransient<WifiEntryPageViewModel>();
         services.AddSingleton<FileLogger>();
         RegisterPlatformServices?.Invoke(services);
 

@@ -1,10 +1,8 @@
 using CheetahPrintUtility.BaseClasses;
 using CheetahPrintUtility.Controls;
 using CheetahPrintUtility.ExtensionMethods;
-using CheetahPrintUtility.ServiceProxy;
 using CheetahPrintUtility.ViewModels;
 using Microsoft.Maui.Controls.Xaml;
-using static PE.PrinterServices.Enumeration;
 #if __WINDOWS__
 using Microsoft.UI.Text;
 #endif
@@ -244,6 +242,15 @@ public partial class WifiEntryPage : BaseContentPage
 
 		Content = rootGrid;
 	}
+
+	protected override void OnAppearing()
+	{
+		base.OnAppearing();
+		_ = ((WifiEntryPageViewModel)BindingContext).LoadAsync();
+	}
+
+	private async void EnableWirelessNetwork_Toggled(object sender, ToggledEventArgs e)
+		=> await ((WifiEntryPageViewModel)BindingContext).EnableWirelessNetworkAsync(e.Value);
 
 	private static Grid CreateSectionHeaderGrid(string titleKey)
 	{

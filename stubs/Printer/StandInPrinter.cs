@@ -14,6 +14,20 @@ public class StandInPrinter
     public const string WiredAdapter = "5D0C1C2A-7E5B-4C1F-9A51-0E7C4B1D2A10";
     public const string WirelessAdapter = "A4B2E6F1-3C8D-4E2A-B7F0-1D9C5A3E6B21";
     public const string ArchivedAnalytics = "/Store/Analytics/Archived";
+    public const string CertificateFolder = "/Store/Certificates";
+
+    /// <summary>
+    /// A network in the printer's reach: its group id, name, security and bands, and the
+    /// password (or, for an enterprise network, the user's password) it takes.
+    /// </summary>
+    public record WirelessNetwork(string Group, string Ssid, string Authentication, string Encryption, bool Enterprise, bool Band2_4, bool Band5, string Password);
+
+    public List<WirelessNetwork> Networks { get; } = new()
+    {
+        new("F1E2D3C4-0001-4A5B-9C8D-7E6F5A4B3C21", "Lab-WiFi", "WPA2-PSK", "AES", false, true, true, "labpass123"),
+        new("F1E2D3C4-0002-4A5B-9C8D-7E6F5A4B3C21", "Guest", "Open", "None", false, true, false, null),
+        new("F1E2D3C4-0003-4A5B-9C8D-7E6F5A4B3C21", "Corp-Secure", "WPA2-Enterprise", "AES", true, false, true, "corppass"),
+    };
     private const long UserFilesCapacity = 64 * 1024 * 1024;
 
     private readonly object _lock = new();
@@ -153,6 +167,7 @@ public class StandInPrinter
         Add(Network("Enable Wireless Network Complete", WirelessAdapter, ConstPICLPropertyIds.EnableWirelessNetworkComplete), "true");
         Add(Network("SSID", WirelessAdapter, ConstPICLPropertyIds.Ssid), "Lab-WiFi");
         Add(Network("Authentication", WirelessAdapter, ConstPICLPropertyIds.Authentication), "WPA2-PSK");
+        Add(Network("Key In Plain Text", WirelessAdapter, ConstPICLPropertyIds.KeyInPlainText), "labpass123");
         Add(Network("Encryption", WirelessAdapter, ConstPICLPropertyIds.Encryption), "AES");
         Add(Network("Is Enterprise Network", WirelessAdapter, ConstPICLPropertyIds.IsEnterpriseNetwork), "false");
         Add(Network("Wireless Connection Status", WirelessAdapter, ConstPICLPropertyIds.WirelessConnectionStatus), "Connected");
@@ -160,6 +175,10 @@ public class StandInPrinter
         Add(Network("Enable 5GHz Network", WirelessAdapter, ConstPICLPropertyIds.Enable5GHzNetwork), "true");
         Add(Network("Scan Complete", WirelessAdapter, ConstPICLPropertyIds.ScanComplete), "false");
 
+        Add(ConstPICLProperties.CertificateStore, CertificateFolder);
+        _files[CertificateFolder + "/corp-ca.pem"] = Encoding.ASCII.GetBytes("-----BEGIN CERTIFICATE-----\nCA\n-----END CERTIFICATE-----\n");
+        _files[CertificateFolder + "/printer.pem"] = Encoding.ASCII.GetBytes("-----BEGIN CERTIFICATE-----\nCLIENT\n-----END CERTIFICATE-----\n");
+        _files[CertificateFolder + "/printer.key"] = Encoding.ASCII.GetBytes("-----BEGIN PRIVATE KEY-----\nKEY\n-----END PRIVATE KEY-----\n");
         Archive("job 1: 12 labels printed\n");
         Archive("job 2: 3 labels printed\n");
     }
@@ -250,11 +269,12 @@ public class StandInPrinter
 
     private static readonly Dictionary<string, string> _descriptorNames = typeof(ConstPICLProperties).GetFields()
         .Where(field => field.FieldType == typeof(PICLProperty)).Select(field => (PICLProperty)field.GetValue(null))
-        .Where(property => property.ComponentId != null).GroupBy(KeyOf).ToDictionary(group => group.Key, group => group.First().Name);
+        .Where(property => property.PropertyId != null).GroupBy(property => property.PropertyId).ToDictionary(group => group.Key, group => group.First().Name);
 
     private string NameOf(string key)
     {
-        return _properties.TryGetValue(key, out var entry) && entry.Property.Name != null ? entry.Property.Name : _descriptorNames.GetValueOrDefault(key, key);
+        return _properties.TryGetValue(key, out var entry) && entry.Property.Name != null ? entry.Property.Name
+            : _descriptorNames.GetValueOrDefault(key.Substring(key.LastIndexOf('/') + 1), key);
     }
 
     #endregion
@@ -528,6 +548,10 @@ public class StandInPrinter
         {
             changed.AddRange(Upgrade(_files.Keys.LastOrDefault(path => path.StartsWith("/Store/YB/")), false));
         }
+        else if (request.GroupId == WirelessAdapter)
+        {
+            changed.AddRange(Wireless(request));
+        }
         return changed;
     }
 
@@ -559,6 +583,80 @@ public class StandInPrinter
         Write($"installed {path}: {(firmware ? "firmware" : "label library")} {package.Version}");
         return changed.Concat(Change(firmware ? ConstPICLProperties.FirmwareVersion : ConstPICLProperties.FileRevisionLabelLibrary, package.Version))
             .Concat(Change(ConstPICLProperties.UpgradeProcessCheck, firmware ? "2" : "3")).ToList();
+    }
+
+    private PICLProperty OnWireless(string name, string propertyId) => Network(name, WirelessAdapter, propertyId);
+
+    private string Wireless(string propertyId) => Get(OnWireless(null, propertyId));
+
+    /// <summary>
+    /// The wireless adapter's commands: a scan finds the networks in reach; a submitted
+    /// configuration joins its network when the settings fit it; a disconnect or switching the
+    /// radio off leaves it, switching it on joins again.
+    /// </summary>
+    private List<PropertyGetResponse> Wireless(PropertySetRequest request)
+    {
+        var changed = new List<PropertyGetResponse>();
+        if (request.PropertyId == ConstPICLPropertyIds.SubmitScan && request.Value == "true")
+        {
+            foreach (var network in Networks)
+            {
+                changed.AddRange(Change(Network("SSID", PICLGroupIds.AllSsidGroup, network.Group), network.Ssid));
+                changed.AddRange(Change(Network("SSID", network.Group, ConstPICLPropertyIds.Ssid), network.Ssid));
+                changed.AddRange(Change(Network("Authentication", network.Group, ConstPICLPropertyIds.Authentication), network.Authentication));
+                changed.AddRange(Change(Network("Encryption", network.Group, ConstPICLPropertyIds.Encryption), network.Encryption));
+                changed.AddRange(Change(Network("Is Enterprise Network", network.Group, ConstPICLPropertyIds.IsEnterpriseNetwork), network.Enterprise ? "true" : "false"));
+                changed.AddRange(Change(Network("Is 2.4GHz Network", network.Group, ConstPICLPropertyIds.Is2_4GHzNetwork), network.Band2_4 ? "true" : "false"));
+                changed.AddRange(Change(Network("Is 5GHz Network", network.Group, ConstPICLPropertyIds.Is5GHzNetwork), network.Band5 ? "true" : "false"));
+            }
+            Write($"scanned: {string.Join(", ", Networks.Select(network => network.Ssid))}");
+            changed.AddRange(Change(OnWireless("Scan Complete", ConstPICLPropertyIds.ScanComplete), "true"));
+        }
+        else if ((request.PropertyId == ConstPICLPropertyIds.SubmitWirelessConfig && request.Value == "true")
+            || (request.PropertyId == ConstPICLPropertyIds.EnableWirelessNetwork && request.Value == "true"))
+        {
+            changed.AddRange(Join());
+        }
+        else if ((request.PropertyId == ConstPICLPropertyIds.DisconnectWirelessNetwork && request.Value == "true")
+            || (request.PropertyId == ConstPICLPropertyIds.EnableWirelessNetwork && request.Value == "false"))
+        {
+            changed.AddRange(Leave(request.PropertyId == ConstPICLPropertyIds.DisconnectWirelessNetwork ? "Disconnected" : "Disabled"));
+        }
+        return changed;
+    }
+
+    private List<PropertyGetResponse> Join()
+    {
+        var ssid = Wireless(ConstPICLPropertyIds.Ssid);
+        var network = Networks.FirstOrDefault(item => item.Ssid == ssid);
+        string status;
+        if (network == null)
+        {
+            status = "Network not found";
+        }
+        else if (Wireless(ConstPICLPropertyIds.Authentication) != network.Authentication)
+        {
+            status = "Security does not match";
+        }
+        else if (network.Enterprise && Wireless(ConstPICLPropertyIds.ExtensibleAuthenticationProtocol) == "TLS")
+        {
+            status = new[] { ConstPICLPropertyIds.ServerCertificateFileName, ConstPICLPropertyIds.ClientCertificateFileName, ConstPICLPropertyIds.ClientKeyFileName }
+                .All(id => _files.ContainsKey($"{CertificateFolder}/{Wireless(id)}")) ? "Connected" : "Certificate not found";
+        }
+        else
+        {
+            status = network.Password == null || Wireless(ConstPICLPropertyIds.KeyInPlainText) == network.Password ? "Connected" : "Wrong password";
+        }
+        Write($"joining {ssid}: {status}");
+        return Change(OnWireless("Is Connected", ConstPICLPropertyIds.IsConnected), status == "Connected" ? "true" : "false")
+            .Concat(Change(OnWireless("Wireless Connection Status", ConstPICLPropertyIds.WirelessConnectionStatus), status)).ToList();
+    }
+
+    private List<PropertyGetResponse> Leave(string status)
+    {
+        Write($"wireless {status.ToLowerInvariant()}");
+        return Change(OnWireless("Is Connected", ConstPICLPropertyIds.IsConnected), "false")
+            .Concat(Change(OnWireless("Wireless Connection Status", ConstPICLPropertyIds.WirelessConnectionStatus), status)).ToList();
     }
 
     /// <summary>

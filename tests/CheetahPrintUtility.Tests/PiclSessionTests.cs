@@ -150,6 +150,7 @@ public sealed class PiclSessionTests : IAsyncLifetime
         await _service.UploadAnalyticsFileAsync(local, archived[0], false);
         Assert.Equal(_printer.GetFile(archived[0]), File.ReadAllBytes(local));
 
+        var space = await _service.GetUserFilesSpaceAsync();
         var logo = new byte[3000];
         Random.Shared.NextBytes(logo);
         File.WriteAllBytes(local, logo);
@@ -158,7 +159,7 @@ public sealed class PiclSessionTests : IAsyncLifetime
         Assert.Equal(new[] { 1024, 2048, 3000 }, progress);
         await Wait.Until(() => _printer.GetFile("/Store/Graphics/logo.png") != null);
         Assert.Equal(logo, _printer.GetFile("/Store/Graphics/logo.png"));
-        Assert.Equal(new Tuple<int, int>(64 * 1024 * 1024 - 3000, 3000), await _service.GetUserFilesSpaceAsync());
+        Assert.Equal(new Tuple<int, int>(space.Item1 - 3000, space.Item2 + 3000), await _service.GetUserFilesSpaceAsync());
 
         await _service.DeleteFileAsync(archived[1]);
         await Wait.Until(() => _printer.GetFile(archived[1]) == null);
