@@ -154,8 +154,11 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
 
         var big = Path.Combine(folder, "big.bin");
         File.WriteAllBytes(big, new byte[100_000]);
+        var held = new ManualResetEventSlim();
+        _radio.Connections.Last().LoseWrite = _ => !held.Wait(TimeSpan.FromSeconds(10));
         var running = BleMonitoringEngine.DownloadFile(_info, "big.bin", "/Store/Files", 100_000, null, big, null);
         Assert.Equal(ApolloOperationRequestResult.Busy, BleMonitoringEngine.ClearSessionIdentifierOnPrinter(_info).RequestResult);
+        held.Set();
         Assert.True(await running.Completed.Task);
 
         var cleared = BleMonitoringEngine.ClearSessionIdentifierOnPrinter(_info);

@@ -30,6 +30,8 @@ public static class TestApp
     {
         var host = Host;
         host.Output = TextWriter.Null;
+        // What the last test left running ends first, so that its spinner is not closed under it.
+        host.Settle();
         DI.Container.Register<IBleConnectionFactory>(() => host.Bluetooth);
         DI.Container.Register<IBleDiscoveryProvider>(() => host.Bluetooth);
         host.Dispatcher.Run(async () =>
