@@ -1,5 +1,6 @@
 using CheetahPrintUtility.Contracts;
 using CheetahPrintUtility.ExtensionMethods;
+using CheetahPrintUtility.ViewModels;
 
 namespace CheetahPrintUtility;
 
@@ -15,6 +16,7 @@ public class AppShell : Shell
         Add("Printer_Settings", () => new PrinterSettingsPage { Title = "Printer_Settings".Translate() });
         Add("Firmware_Update", () => new FirmwareUpdatePage());
         Add("Add_Wifi", () => new WifiEntryPage());
+        Items.Add(new MenuItem { Text = "Import_Files".Translate(), Command = new Command(ImportFiles) });
         Items.Add(new MenuItem { Text = "Data_Capture".Translate(), Command = new Command(StartDataCapture) });
         Add("Stop_Resume", () => new StopResumePrinterPage("Stop_Resume".Translate(), App.VmLocator.PrinterStatusViewModel));
         Add("AboutTitle", () => new AboutPage());
@@ -29,6 +31,12 @@ public class AppShell : Shell
         await printer.SetEnableJobLoggingAsync(true);
         Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.DataCaptureStarted);
         await Common.CustomNavigation.PushAsync(new DataCaptureProgressPage("Data_Capture".Translate(), printer));
+    }
+
+    private async void ImportFiles()
+    {
+        var model = new ImportFilesPageModel(App.VmLocator.PrinterStatusViewModel) { ShowCertificateFiles = true, ShowGraphicFiles = true, ShowFontFiles = true };
+        await Common.CustomNavigation.PushAsync(new ImportFilesPage(model));
     }
 
     private void Add(string titleKey, Func<Page> createPage)

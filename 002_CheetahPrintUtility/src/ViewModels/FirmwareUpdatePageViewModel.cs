@@ -1,4 +1,3 @@
-using System.Security.Cryptography;
 using System.Text.Json;
 using System.Windows.Input;
 using AppStoreServiceDtos;
@@ -139,12 +138,11 @@ public class FirmwareUpdatePageViewModel : ViewModel
     {
         var service = PrinterStatusViewModel.PiclBmpService;
         var name = Path.GetFileName(package);
-        var content = await File.ReadAllBytesAsync(package);
-        var hash = Convert.ToHexString(SHA256.HashData(content));
+        long size = new FileInfo(package).Length;
         var sending = "Sending_To_Printer".Translate();
         await Common.CustomNavigation.ShowLoadingSpinner(sending);
-        var sent = await service.DownloadFileAsync(name, firmware ? UpgradeFolder : LabelLibraryFolder, content.Length, hash, package,
-            bytes => Common.GetInstance<SpinnerService>().UpdateText($"{sending} {bytes * 100 / Math.Max(content.Length, 1)}%"));
+        var sent = await PrinterStatusViewModel.SendFileAsync(package, firmware ? UpgradeFolder : LabelLibraryFolder,
+            bytes => Common.GetInstance<SpinnerService>().UpdateText($"{sending} {bytes * 100 / Math.Max(size, 1)}%"));
         string message;
         if (sent != "Successful")
         {
@@ -154,7 +152,7 @@ public class FirmwareUpdatePageViewModel : ViewModel
         {
             if (firmware)
             {
-                await service.SetUpgradeHeaderJson(JsonSerializer.Serialize(new { FileName = name, Location = UpgradeFolder, Size = content.Length, Hash = hash }));
+                await service.SetUpgradeHeaderJson(JsonSerializer.Serialize(new { FileName = name, Location = UpgradeFolder, Size = size }));
                 await service.SetTriggerFirmwareUpgrade();
             }
             else

@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using System.Security.Cryptography;
 using CheetahPrintUtility.Data;
 using CheetahPrintUtility.ExtensionMethods;
 using CheetahPrintUtility.Models;
@@ -254,6 +255,23 @@ public class PrinterStatusViewModel : ViewModel
         catch (TimeoutException)
         {
         }
+    }
+
+    /// <summary>
+    /// Sends a local file into the printer's folder (over Wi-Fi through the session, over
+    /// Bluetooth through IApolloPrinterToolkit), reporting the bytes sent; "Successful" or why not.
+    /// </summary>
+    public async Task<string> SendFileAsync(string localPath, string folder, Action<int> progress)
+    {
+        var content = await File.ReadAllBytesAsync(localPath);
+        var hash = Convert.ToHexString(SHA256.HashData(content));
+        if (ConnectionType != DeviceConnectionType.Bluetooth)
+        {
+            return await _service.DownloadFileAsync(Path.GetFileName(localPath), folder, content.Length, hash, localPath, progress);
+        }
+        IApolloPrinterToolkit toolkit = new PiclBmpBlePrinter(BlePrinter);
+        var operation = await toolkit.DownloadFile(Path.GetFileName(localPath), folder, content.Length, hash, localPath, progress);
+        return operation?.WasAccepted == true && await operation.Completed.Task ? "Successful" : operation?.RequestResult.ToString() ?? "Not Connected";
     }
 
     /// <summary>

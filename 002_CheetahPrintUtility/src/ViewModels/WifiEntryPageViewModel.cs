@@ -39,7 +39,7 @@ public class WifiEntryPageViewModel : ViewModel
     private readonly List<(string Group, string Ssid)> _networks = new();
     private string _authentication = Open, _encryption = "None", _ssidBand, _currentNetwork, _password;
     private int _selectedNetwork = -1, _securityIndex, _authenticationIndex, _serverCertificateIndex = -1, _clientCertificateIndex = -1, _clientKeyIndex = -1, _bandIndex;
-    private bool _hiddenNetwork, _canDisconnect;
+    private bool _hiddenNetwork, _canDisconnect, _wirelessEnabled;
 
     public WifiEntryPageViewModel(PrinterStatusViewModel printerStatusViewModel)
     {
@@ -47,6 +47,7 @@ public class WifiEntryPageViewModel : ViewModel
         Title = Constants.AddWifi;
         DisconnectCommand = Command(DisconnectAsync);
         ConnectCommand = Command(ConnectAsync);
+        UploadCommand = Command(() => Common.CustomNavigation.PushAsync(new ImportFilesPage(new ImportFilesPageModel(PrinterStatusViewModel) { ShowCertificateFiles = true })));
         SsidTextChangedCommand = new Microsoft.Maui.Controls.Command(() => OnPropertyChanged(nameof(CanConnect)));
         NetworkSelectedIndexChangedCommand = new MauiCommand(async index => await ChooseNetworkAsync(index));
         SecurityIndexChangedCommand = new MauiCommand(index => ShowSecurity(Securities.ElementAtOrDefault(index) ?? Open, _encryption));
@@ -80,6 +81,7 @@ public class WifiEntryPageViewModel : ViewModel
     public int BandIndex { get => _bandIndex; set => SetProperty(ref _bandIndex, value); }
     public ICommand DisconnectCommand { get; }
     public ICommand ConnectCommand { get; }
+    public ICommand UploadCommand { get; }
     public ICommand SsidTextChangedCommand { get; }
     public ICommand NetworkSelectedIndexChangedCommand { get; }
     public ICommand SecurityIndexChangedCommand { get; }
@@ -123,8 +125,9 @@ public class WifiEntryPageViewModel : ViewModel
         {
             return;
         }
-        WifiConnectionViewModelInstance.EnableWirelessNetwork =
-            PrinterStatusViewModel.ValueOf(Adapter1 ? ConstPICLProperties.Adapter1EnableWirelessNetwork : ConstPICLProperties.Adapter2EnableWirelessNetwork) == "true";
+        await Common.CustomNavigation.ShowLoadingSpinner("Spinner_Loading".Translate());
+        _wirelessEnabled = PrinterStatusViewModel.ValueOf(Adapter1 ? ConstPICLProperties.Adapter1EnableWirelessNetwork : ConstPICLProperties.Adapter2EnableWirelessNetwork) == "true";
+        WifiConnectionViewModelInstance.EnableWirelessNetwork = _wirelessEnabled;
         await ShowCurrentNetworkAsync();
         var certificates = await Service.GetDirectory(PrinterStatusViewModel.ValueOf(ConstPICLProperties.CertificateStore) ?? "") ?? new List<string>();
         await MainThread.InvokeOnMainThreadAsync(() =>
@@ -136,6 +139,7 @@ public class WifiEntryPageViewModel : ViewModel
         {
             await ScanAsync();
         }
+        await Common.CustomNavigation.HideLoadingSpinner();
     }
 
     private async Task ShowCurrentNetworkAsync()
@@ -242,15 +246,15 @@ public class WifiEntryPageViewModel : ViewModel
     }
 
     /// <summary>
-    /// Switches the printer's wireless radio, when the switch differs from what the printer has.
+    /// Switches the printer's wireless radio, when the switch differs from what the printer was last known to have.
     /// </summary>
     public async Task EnableWirelessNetworkAsync(bool enable)
     {
-        var current = PrinterStatusViewModel.ValueOf(Adapter1 ? ConstPICLProperties.Adapter1EnableWirelessNetwork : ConstPICLProperties.Adapter2EnableWirelessNetwork);
-        if (current == (enable ? "true" : "false") || !CanApply)
+        if (enable == _wirelessEnabled || !CanApply)
         {
             return;
         }
+        _wirelessEnabled = enable;
         await Service.EnableWirelessNetwork(Adapter1, enable);
         await ShowCurrentNetworkAsync();
         if (enable)
