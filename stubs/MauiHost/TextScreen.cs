@@ -294,7 +294,7 @@ public sealed class TextScreen(Host host)
     }
 
     /// <summary>
-    /// The list's rows, each with the texts of its labels and the files of its images.
+    /// The list's rows, each with its elements as the page shows them and the files of its images.
     /// </summary>
     private static string ListRows(ListView list)
     {
@@ -310,12 +310,9 @@ public sealed class TextScreen(Host host)
                 continue;
             }
             view.BindingContext = item;
-            rows.Append("\n  - " + string.Join(" | ", Visible(view).Select(element => element switch
-            {
-                Label label => label.Text,
-                Image image => $"({(image.Source as FileImageSource)?.File})",
-                _ => null
-            }).Where(text => !string.IsNullOrEmpty(text))));
+            rows.Append("\n  - " + string.Join(" | ", Visible(view)
+                .Select(element => element is Image image ? $"({(image.Source as FileImageSource)?.File})" : Describe(element))
+                .Where(text => !string.IsNullOrEmpty(text))));
         }
         return rows.ToString();
     }
