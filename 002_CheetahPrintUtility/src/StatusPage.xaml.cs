@@ -566,12 +566,12 @@ public partial class StatusPage : BaseContentPage
             MainThread.BeginInvokeOnMainThread(() =>
             {
                 _ignoreFilterPickerEvents = true;
+                UpdateFilterPicker();
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     FilterPicker.PickerSelectedIndex = Preferences.Default.Get(StorageConstants.FilterSelectedIndex, 0);
                 });
 
-                UpdateFilterPicker();
                 _ignoreFilterPickerEvents = false;
             });
 

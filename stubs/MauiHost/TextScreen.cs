@@ -1,5 +1,6 @@
 // Stand-in for the phone's screen (part of the host program): the current page as text, and the
 // commands a user types instead of touching it.
+using System.Globalization;
 using System.Text;
 using CheetahPrintUtility.ExtensionMethods;
 using CommunityToolkit.Maui.Core;
@@ -9,7 +10,7 @@ namespace StandIn.MauiHost;
 
 public sealed class TextScreen(Host host)
 {
-    public const string Help = "commands: menu | go N | tap X | type X text | pick X N | toggle X | back | wait SECONDS | quit";
+    public const string Help = "commands: menu | go N | tap X | type X text | pick X N | date X YYYY-MM-DD | toggle X | back | wait SECONDS | quit";
 
     /// <summary>
     /// Runs one command line (or answers the open question with it), waits for the app to
@@ -34,6 +35,7 @@ public sealed class TextScreen(Host host)
             "tap" when words.Length >= 2 => OnUi(() => Tap(line.Trim().Substring(4).Trim())),
             "type" when words.Length >= 2 => OnUi(() => Type(words[1], words.Length == 3 ? words[2] : "")),
             "pick" when words.Length == 3 && int.TryParse(words[2], out var index) => OnUi(() => Pick(words[1], index)),
+            "date" when words.Length == 3 && DateTime.TryParseExact(words[2], "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) => OnUi(() => PickDate(words[1], date)),
             "toggle" when words.Length == 2 => OnUi(() => Toggle(words[1])),
             "back" => OnUi(Back),
             "wait" when words.Length == 2 && double.TryParse(words[1], out var seconds) => Wait(seconds),
@@ -206,6 +208,21 @@ public sealed class TextScreen(Host host)
             return $"{id} is off";
         }
         picker.SelectedIndex = index;
+        return null;
+    }
+
+    private string PickDate(string id, DateTime date)
+    {
+        var picker = Find<DatePicker>(id);
+        if (picker == null)
+        {
+            return $"no date picker called {id}";
+        }
+        if (!IsEnabled(picker))
+        {
+            return $"{id} is off";
+        }
+        picker.Date = date;
         return null;
     }
 

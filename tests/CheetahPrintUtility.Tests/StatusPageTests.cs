@@ -84,6 +84,28 @@ public sealed class StatusPageTests : IDisposable
         var reopened = _host.Dispatcher.Run(() => Task.FromResult(new StatusPage()));
         Assert.Contains("*1:Unacknowledged*", _host.Dispatcher.Run(() => Task.FromResult(string.Join(" ",
             ((IVisualTreeElement)reopened).GetVisualTreeDescendants().OfType<Picker>().Select(picker => $"*{picker.SelectedIndex}:{picker.SelectedItem}*")))));
+
+        // A date range lets through the whole days from its start to its end, under the filter.
+        var headHot = App.VmLocator.PrinterStatusViewModel.LogEntries.Single(entry => entry.DisplayName.StartsWith("Head hot"));
+        headHot.DateTime = headHot.DateTime.AddDays(-2);
+        Run($"date DateRangeStart {headHot.DateTime:yyyy-MM-dd}");
+        Assert.DoesNotContain("Door open", TestApp.ListOf(Run($"date DateRangeEnd {headHot.DateTime:yyyy-MM-dd}")));
+        Assert.DoesNotContain("Door open", await Pick(0, "Head hot"));
+        Assert.Contains("Door open", TestApp.ListOf(Run("date DateRangeStart 2100-12-31")));
+    }
+
+    [Fact]
+    public async Task TheChosenFilter_IsChosenAgain_AfterReconnecting()
+    {
+        _host.GoTo("Printer Status");
+        _printer.ShowMessage("Error", "Door open", "Close the door.", "", true);
+        Run("pick ErrorLogFilterPicker 3");
+        await Wait.Until(() => TestApp.ListOf(Run("wait 0")).Contains("Door open"));
+
+        Run("tap PrintersToolbarItem");
+        Run("type IpAddress 127.0.0.1");
+        Assert.Contains("*3:Errors*", Run("tap ConnectButton"));
+        await Wait.Until(() => TestApp.ListOf(Run("wait 0")).Contains("Door open"));
         Run("pick ErrorLogFilterPicker 0");
     }
 

@@ -60,8 +60,8 @@ public class StatusPageViewModel : ViewModel
     public int FilterIndex { get => _filterIndex; set => SetProperty(ref _filterIndex, value); }
     public int MediaIndex { get => _mediaIndex; set => SetProperty(ref _mediaIndex, value); }
     public int DateRangeIndex { get => _dateRangeIndex; set => SetProperty(ref _dateRangeIndex, value); }
-    public DateTime SelectedDateStart { get => _selectedDateStart; set => SetProperty(ref _selectedDateStart, value); }
-    public DateTime SelectedDateEnd { get => _selectedDateEnd; set => SetProperty(ref _selectedDateEnd, value); }
+    public DateTime SelectedDateStart { get => _selectedDateStart; set => SetProperty(ref _selectedDateStart, value, onChanged: () => _ = GetData()); }
+    public DateTime SelectedDateEnd { get => _selectedDateEnd; set => SetProperty(ref _selectedDateEnd, value, onChanged: () => _ = GetData()); }
     public DateTime SelectedDateStartChanged { get; set; }
     public DateTime SelectedDateEndChanged { get; set; }
     public DateTime MinDateTime { get => _minDateTime; set => SetProperty(ref _minDateTime, value); }
@@ -97,8 +97,8 @@ public class StatusPageViewModel : ViewModel
     }
 
     /// <summary>
-    /// Shows the logged messages the filter and the date range (when start is before end) let
-    /// through, newest first.
+    /// Shows the logged messages the filter and the date range (whole days, when start is not
+    /// after end) let through, newest first.
     /// </summary>
     public async Task GetData()
     {
@@ -111,7 +111,7 @@ public class StatusPageViewModel : ViewModel
             4 => entry.Severity == PrinterStatusDetailsModel.PrinterStatus.Info,
             5 => entry.Severity == PrinterStatusDetailsModel.PrinterStatus.Warning,
             _ => true
-        }).Where(entry => SelectedDateStart > SelectedDateEnd || (entry.DateTime >= SelectedDateStart && entry.DateTime <= SelectedDateEnd))
+        }).Where(entry => SelectedDateStart > SelectedDateEnd || (entry.DateTime.Date >= SelectedDateStart.Date && entry.DateTime.Date <= SelectedDateEnd.Date))
             .OrderByDescending(entry => entry.DateTime).ToList();
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
