@@ -30,16 +30,20 @@ namespace PrintEngine.Logging
 
         public ILogger Logger { get; set; }
 
-        public void Debug(Type callerType, string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Debug(Type callerType, string message, [CallerMemberName] string memberName = "",
+            [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
             => Logger?.Debug(callerType, message, memberName, sourceFilePath, sourceLineNumber);
 
-        public void Info(Type callerType, string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Info(Type callerType, string message, [CallerMemberName] string memberName = "",
+            [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
             => Logger?.Info(callerType, message, memberName, sourceFilePath, sourceLineNumber);
 
-        public void Warn(Type callerType, string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Warn(Type callerType, string message, [CallerMemberName] string memberName = "",
+            [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
             => Logger?.Warn(callerType, message, memberName, sourceFilePath, sourceLineNumber);
 
-        public void Error(Type callerType, object ex, string message, string memberName = "", string sourceFilePath = "", int sourceLineNumber = 0)
+        public void Error(Type callerType, object ex, string message, [CallerMemberName] string memberName = "",
+            [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
             => Logger?.Error(callerType, ex, message, memberName, sourceFilePath, sourceLineNumber);
     }
 }

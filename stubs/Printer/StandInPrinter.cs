@@ -36,6 +36,7 @@ public class StandInPrinter
     private readonly List<PrinterLink> _links = new();
     private readonly List<string> _history = new();
     private StringBuilder _jobLog;
+    private string _lastLabelLibrary;
     private int _archives;
 
     static StandInPrinter()
@@ -43,6 +44,9 @@ public class StandInPrinter
         // The session assigns the descriptors the protocol leaves to run time; the printer uses
         // the same ones.
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(GARVARO.MonitoringEngine.Protocol.BMP.ServiceSession).TypeHandle);
+        _descriptorNames = typeof(ConstPICLProperties).GetFields()
+            .Where(field => field.FieldType == typeof(PICLProperty)).Select(field => (PICLProperty)field.GetValue(null))
+            .Where(property => property.PropertyId != null).GroupBy(property => property.PropertyId).ToDictionary(group => group.Key, group => group.First().Name);
     }
 
     public StandInPrinter(string name = "LP-400 Lab")
@@ -267,9 +271,7 @@ public class StandInPrinter
         get { lock (_lock) return _files.Keys.ToList(); }
     }
 
-    private static readonly Dictionary<string, string> _descriptorNames = typeof(ConstPICLProperties).GetFields()
-        .Where(field => field.FieldType == typeof(PICLProperty)).Select(field => (PICLProperty)field.GetValue(null))
-        .Where(property => property.PropertyId != null).GroupBy(property => property.PropertyId).ToDictionary(group => group.Key, group => group.First().Name);
+    private static readonly Dictionary<string, string> _descriptorNames;
 
     private string NameOf(string key)
     {
@@ -546,7 +548,7 @@ public class StandInPrinter
         }
         else if (Is(request, ConstPICLProperties.FileUpdateNewYBdata) && request.Value == "true")
         {
-            changed.AddRange(Upgrade(_files.Keys.LastOrDefault(path => path.StartsWith("/Store/YB/")), false));
+            changed.AddRange(Upgrade(_lastLabelLibrary, false));
         }
         else if (request.GroupId == WirelessAdapter)
         {
@@ -689,6 +691,7 @@ public class StandInPrinter
             {
                 var path = header.Download.Location.TrimEnd('/') + "/" + header.Download.FileName;
                 _files[path] = data;
+                _lastLabelLibrary = path.StartsWith("/Store/YB/") ? path : _lastLabelLibrary;
                 Write($"<- stored {path} ({data.Length} bytes)");
             }
             else if (header.PrintData.IsStore)

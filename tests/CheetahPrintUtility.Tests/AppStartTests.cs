@@ -1,3 +1,5 @@
+using CheetahPrintUtility.BaseClasses;
+using PrintEngine.Logging;
 using StandIn.MauiHost;
 using StandIn.Printer;
 using static GARVARO.MonitoringEngine.Protocol.PICL.Constants;
@@ -20,6 +22,8 @@ public sealed class AppStartTests : IDisposable
 
     private string Run(string command) => _host.Screen.Run(command);
 
+    private static string AppLog() => ((LoggerBase)ProxyLogger.Instance.Logger).GetLogContents();
+
     [Fact]
     public void ManualConnection_RefusesAWrongAddress_AndConnectsToThePrinter()
     {
@@ -29,6 +33,7 @@ public sealed class AppStartTests : IDisposable
         var refused = Run("tap ConnectButton");
         Assert.StartsWith("== Printers ==", refused);
         Assert.Contains("Could not connect to the printer at 127.0.0.2.", refused);
+        Assert.Matches(@"ERROR .* in .*PrinterStatusViewModel\.cs \(\d+\) - CheetahPrintUtility\.ViewModels\.PrinterStatusViewModel\.ConnectWifiAsync: Could not connect to 127\.0\.0\.2", AppLog());
 
         Run("type IpAddress 127.0.0.1");
         var connected = Run("tap ConnectButton");
@@ -61,6 +66,7 @@ public sealed class AppStartTests : IDisposable
         Run("type IpAddress 127.0.0.1");
         Run("tap ConnectButton");
         var about = _host.GoTo("About");
+        Assert.Matches(@"INFO .*AboutPage\.xaml\.cs \(\d+\) - CheetahPrintUtility\.AboutPage\.\.ctor: About page launched", AppLog());
 
         Assert.Contains("Printer Model\nLP-400\nSerial Number\nLP4-000042\nEthernet MAC\n00:1B:2C:3D:4E:60\nWi-Fi MAC\n00:1B:2C:3D:4E:61\n"
             + "Bluetooth MAC\n00:1B:2C:3D:4E:5F\nFirmware\n1.4.2\nLabel Library\n2024.10\nBluetooth Firmware\n2.1.0\nWi-Fi Firmware\n7.3.1", about);

@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using PrintEngine.Logging;
 
 namespace PE.Logging;
@@ -15,14 +16,15 @@ public enum LoggerSeverities
 /// </summary>
 public static class Logger
 {
-    public static void LogMessage(LoggerSeverities severity, string message, Type callerType)
+    public static void LogMessage(LoggerSeverities severity, string message, Type callerType, [CallerMemberName] string memberName = "",
+        [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
     {
         switch (severity)
         {
-            case LoggerSeverities.Debug: ProxyLogger.Instance.Debug(callerType, message); break;
-            case LoggerSeverities.Info: ProxyLogger.Instance.Info(callerType, message); break;
-            case LoggerSeverities.Warn: ProxyLogger.Instance.Warn(callerType, message); break;
-            default: ProxyLogger.Instance.Error(callerType, null, message); break;
+            case LoggerSeverities.Debug: ProxyLogger.Instance.Debug(callerType, message, memberName, sourceFilePath, sourceLineNumber); break;
+            case LoggerSeverities.Info: ProxyLogger.Instance.Info(callerType, message, memberName, sourceFilePath, sourceLineNumber); break;
+            case LoggerSeverities.Warn: ProxyLogger.Instance.Warn(callerType, message, memberName, sourceFilePath, sourceLineNumber); break;
+            default: ProxyLogger.Instance.Error(callerType, null, message, memberName, sourceFilePath, sourceLineNumber); break;
         }
     }
 }
