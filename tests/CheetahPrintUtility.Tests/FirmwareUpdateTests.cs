@@ -69,6 +69,23 @@ public sealed class FirmwareUpdateTests : IDisposable
     }
 
     [Fact]
+    public async Task UpdateNow_WhenTheDownloadFails_ClosesTheSpinnerAndSaysSo()
+    {
+        Package("fw-1.5.0.upg", "LP-400", "Firmware", "1.5.0");
+        ConnectOverWifi();
+        _host.GoTo("Firmware Update");
+        await Wait.Until(() => Run("wait 0").Contains("New Version Available\n1.5.0"));
+        _appStore.Dispose();
+
+        var failed = Run("tap FirmwareUpdateNowButton");
+        Assert.Contains("popup: Downloading", _host.Told);
+        Assert.Matches(@"-- popup --\nFirmware Update\nThe file could not be sent to the printer: .+\n\[PopupOkButton\] OK$", failed);
+        Assert.DoesNotContain("Downloading", failed);
+        Assert.Contains("[FirmwareUpdateNowButton] Update Now\nCurrent Firmware\n1.4.2", Run("tap PopupOkButton"));
+        Assert.Equal("1.4.2", _printer.Get(ConstPICLProperties.FirmwareVersion));
+    }
+
+    [Fact]
     public void BrowseAndUpdate_InstallsAPickedPackage_AndRefusesOneThatDoesNotFit()
     {
         // An older package on the service, so the page has nothing new to offer.

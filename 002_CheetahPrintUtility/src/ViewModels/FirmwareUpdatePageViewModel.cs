@@ -111,12 +111,23 @@ public class FirmwareUpdatePageViewModel : ViewModel
     {
         await Common.CustomNavigation.ShowLoadingSpinner("Downloading".Translate());
         var package = Path.Combine(FileSystem.CacheDirectory, Path.GetFileName(new Uri(update.FileLocation).LocalPath));
-        await using (var download = await _appStore.GetFile(update.FileLocation))
-        await using (var file = File.Create(package))
+        try
         {
-            await download.CopyToAsync(file);
+            await using (var download = await _appStore.GetFile(update.FileLocation))
+            await using (var file = File.Create(package))
+            {
+                await download.CopyToAsync(file);
+            }
         }
-        await Common.CustomNavigation.HideLoadingSpinner();
+        catch (Exception ex)
+        {
+            _ = Common.CustomNavigation.OpenPopupMessage(Title, string.Format("Send_Failed".Translate(), ex.Message));
+            throw;
+        }
+        finally
+        {
+            await Common.CustomNavigation.HideLoadingSpinner();
+        }
         await InstallAsync(package, firmware, firmware ? GoogleAnalyticsConstants.FirmwareUpdateNow : GoogleAnalyticsConstants.LabelLibraryUpdateNow);
     }
 

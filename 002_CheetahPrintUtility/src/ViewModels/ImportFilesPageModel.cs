@@ -65,12 +65,18 @@ public class ImportFilesPageModel : ViewModel
         var file = new ImportFileViewModel { Name = picked.FileName };
         await MainThread.InvokeOnMainThreadAsync(() => files.Add(file));
         await Common.CustomNavigation.ShowLoadingSpinner(file.Name);
-        if (await _printer.SendFileAsync(picked.FullPath, folder, null) == "Successful")
+        try
         {
-            var stored = await _printer.PiclBmpService.GetDirectory(folder) ?? new List<string>();
-            file.IsDone = stored.Contains($"{folder.TrimEnd('/')}/{file.Name}");
-            Common.GetInstance<IAnalyticsService>()?.LogEvent(analyticsEvent, file.Name);
+            if (await _printer.SendFileAsync(picked.FullPath, folder, null) == "Successful")
+            {
+                var stored = await _printer.PiclBmpService.GetDirectory(folder) ?? new List<string>();
+                file.IsDone = stored.Contains($"{folder.TrimEnd('/')}/{file.Name}");
+                Common.GetInstance<IAnalyticsService>()?.LogEvent(analyticsEvent, file.Name);
+            }
         }
-        await Common.CustomNavigation.HideLoadingSpinner();
+        finally
+        {
+            await Common.CustomNavigation.HideLoadingSpinner();
+        }
     }
 }

@@ -44,15 +44,21 @@ public class PrintZPLViewModel
             return;
         }
         await Common.CustomNavigation.ShowLoadingSpinner(file.FileName);
-        PrintToPrinterResult result;
-        await using (var data = File.OpenRead(file.FullPath))
+        PrintToPrinterResult result = null;
+        try
         {
-            result = await new PiclBmpBasePrinter(new PrinterInformation { InitialPrinterName = _printer.PrinterName }).PrintToPrinter(data, null, null, 1);
+            await using (var data = File.OpenRead(file.FullPath))
+            {
+                result = await new PiclBmpBasePrinter(new PrinterInformation { InitialPrinterName = _printer.PrinterName }).PrintToPrinter(data, null, null, 1);
+            }
         }
-        await Common.CustomNavigation.HideLoadingSpinner();
-        if (!result.Success)
+        finally
         {
-            await Common.CustomNavigation.OpenPopupMessage("Print_ZPL_File".Translate(), "Print_Failed".Translate());
+            await Common.CustomNavigation.HideLoadingSpinner();
+            if (result?.Success != true)
+            {
+                await Common.CustomNavigation.OpenPopupMessage("Print_ZPL_File".Translate(), "Print_Failed".Translate());
+            }
         }
     }
 }
