@@ -21,11 +21,19 @@ namespace CheetahPrintUtility
 		public PrinterStatusViewModel PrinterStatusViewModel { get; set; }
 
 		/// <summary>
-		/// Falls back to an empty string while no view model is assigned, so bindings never receive
-		/// null.
+		/// The part of the printer's name after its model, which the prefix label shows; the whole
+		/// name when it doesn't start with a model. Falls back to an empty string while no view
+		/// model is assigned, so bindings never receive null.
 		/// </summary>
 		public string PrinterName
-			=> PrinterStatusViewModel?.PrinterName ?? "";
+			=> NameModel == null ? PrinterStatusViewModel?.PrinterName ?? "" : PrinterStatusViewModel.PrinterName.Substring(NameModel.Length).TrimStart();
+
+		/// <summary>
+		/// The model the printer's name starts with, which Apply puts back in front of the edited
+		/// name; null when it holds none.
+		/// </summary>
+		private string NameModel
+			=> PrinterStatusViewModel?.PrinterName?.StartsWith(PrinterStatusViewModel.PrinterModel) == true ? PrinterStatusViewModel.PrinterModel : null;
 
 		public string UnknownPrinter
 		=> TranslationHelper.Instance["Unknown_Printer"];
@@ -867,7 +875,7 @@ namespace CheetahPrintUtility
 		{
 			var printer = PrinterStatusViewModel;
 			int Value(PICLProperty property) => int.TryParse(printer.ValueOf(property), out var value) ? value : 0;
-			_editedName = printer.PrinterName;
+			_editedName = PrinterName;
 			PrinterLocation = printer.ValueOf(ConstPICLProperties.PrinterLocation);
 			SelectedMeasurementUnits = Value(ConstPICLProperties.MeasurementUnit);
 			ShiftHorizontalBy = Value(ConstPICLProperties.UserXOffset);
@@ -884,7 +892,7 @@ namespace CheetahPrintUtility
 
 		private async Task ApplyAsync()
 		{
-			await PrinterStatusViewModel.PiclBmpService.UpdatePrinterSettings(_editedName, PrinterLocation, AdjustTearoff, ShiftHorizontalBy, ShiftVerticalBy,
+			await PrinterStatusViewModel.PiclBmpService.UpdatePrinterSettings(NameModel == null ? _editedName : $"{NameModel} {_editedName}", PrinterLocation, AdjustTearoff, ShiftHorizontalBy, ShiftVerticalBy,
 				SelectedMeasurementUnits, PrintDarkness * 100, SelectedRotation % 2 == 1, SelectedRotation >= 2);
 			Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.PrinterSettingsChanged);
 			_printerSettings = EditedSettings();

@@ -29,7 +29,7 @@ public sealed class PrinterSettingsTests : IDisposable
     public void ThePage_ShowsThePrintersSettings_InTheChosenUnit()
     {
         var page = _host.GoTo("Printer Settings");
-        Assert.Contains("Printer Name\nLP-400\n[PrinterName] entry: LP-400 Lab", page);
+        Assert.Contains("Printer Name\nLP-400\n[PrinterName] entry: Lab", page);
         Assert.Contains("[PrinterLocation] entry: Lab bench 2", page);
         Assert.Contains("Shift horizontal by\n[ShiftHorizontalBy] entry: 0.100\nin\nShift vertical by\n[ShiftVerticalBy] entry: 0.000\nin", page);
         Assert.Contains("[TearOffPosition] entry: -0.020\nin", page);
@@ -41,26 +41,31 @@ public sealed class PrinterSettingsTests : IDisposable
         var metric = Run("pick MeasurementUnitsList 1");
         Assert.Contains("[ShiftHorizontalBy] entry: 2.54\nmm", metric);
         Assert.Contains("[TearOffPosition] entry: -0.51\nmm", metric);
+
+        _printer.Set(ConstPICLProperties.PrinterNetworkIdentifier, "Shipping Desk");
+        _host.GoTo("Printers");
+        Run("tap ConnectButton");
+        Assert.Contains("Printer Name\nUnknown Printer\n[PrinterName] entry: Shipping Desk", _host.GoTo("Printer Settings"));
     }
 
     [Fact]
     public async Task Apply_SendsTheEdits_CancelPutsBackThePrinters_AndBrokenValuesKeepApplyOff()
     {
         _host.GoTo("Printer Settings");
-        Run("type PrinterName LP-400 Dock");
+        Run("type PrinterName Dock 7");
         Run("type ShiftHorizontalBy 0.25");
         Run("tap PlusButton");
         Assert.Contains("[ApplyButton] Apply\n", Run("wait 0") + "\n");
 
         Run("tap ApplyButton");
-        await Wait.Until(() => _printer.Get(ConstPICLProperties.PrinterNetworkIdentifier) == "LP-400 Dock");
+        await Wait.Until(() => _printer.Get(ConstPICLProperties.PrinterNetworkIdentifier) == "LP-400 Dock 7");
         Assert.Equal("250", _printer.Get(ConstPICLProperties.UserXOffset));
         Assert.Equal("1600", _printer.Get(ConstPICLProperties.UserDensityAdjustment));
         Assert.Contains("<- set User X Offset [mils] = 250", _printer.History);
         Assert.Contains("analytics: Printer Settings Changed", _host.Told);
-        _host.GoTo("About");
+        Assert.Contains("Printer Model\nLP-400\n", _host.GoTo("About"));
         var reopened = _host.GoTo("Printer Settings");
-        Assert.Contains("[PrinterName] entry: LP-400 Dock", reopened);
+        Assert.Contains("Printer Name\nLP-400\n[PrinterName] entry: Dock 7", reopened);
         Assert.Contains("[ShiftHorizontalBy] entry: 0.250", reopened);
         Assert.Contains("[slider] slider: 16", reopened);
 
