@@ -51,6 +51,8 @@ public sealed class WifiTests : IDisposable
     public async Task AWpaNetwork_JoinsWithItsPassword_AndAWrongOneShowsTheFailedStatus()
     {
         Assert.Contains("[WifiNetwork] picker: 0:Lab-WiFi 1:Guest 2:Corp-Secure 3:Hidden network", await OpenPage());
+        int Connected() => _host.Told.Count(line => line == "analytics: Wifi Connected (Lab-WiFi)");
+        int connected = Connected();
         Run("tap DisconnectButton");
         Run("pick WifiNetwork 0");
         Assert.Contains("[ConnectButton] Connect (off)", Run("wait 0"));
@@ -58,11 +60,12 @@ public sealed class WifiTests : IDisposable
         Run("type Password not-it");
         Assert.Contains("Lab-WiFi (Wrong password)\n[DisconnectButton] Disconnect (off)", Run("tap ConnectButton"));
         Assert.Equal("false", Wireless(ConstPICLPropertyIds.IsConnected));
+        Assert.Equal(connected, Connected());
 
         Run("type Password labpass123");
         Assert.Contains("Lab-WiFi (Connected)\n[DisconnectButton] Disconnect\n", Run("tap ConnectButton"));
         Assert.Equal("true", Wireless(ConstPICLPropertyIds.IsConnected));
-        Assert.Contains("analytics: Wifi Connected (Lab-WiFi)", _host.Told);
+        Assert.Equal(connected + 1, Connected());
     }
 
     [Fact]
@@ -91,12 +94,15 @@ public sealed class WifiTests : IDisposable
     [Fact]
     public async Task Disconnect_LeavesTheNetwork_AndTheBandReachesThePrinter()
     {
-        await OpenPage();
+        // Opening the page shows the printer's band without sending anything back.
+        _printer.Set(new(null, PICLComponentIds.NetworkConfigManager, StandInPrinter.WirelessAdapter, ConstPICLPropertyIds.Enable2_4GHzNetwork, false), "false");
+        Assert.Contains("Connected Network\n5 GHz only\n", await OpenPage());
+        Assert.DoesNotContain(_printer.History, line => line.StartsWith("<- set Enable"));
         Assert.Contains("Lab-WiFi (Disconnected)\n[DisconnectButton] Disconnect (off)", Run("tap DisconnectButton"));
         Assert.Equal("false", Wireless(ConstPICLPropertyIds.IsConnected));
 
-        Assert.Contains("Connected Network\n5 GHz only\n", Run("pick WifiBand 2"));
-        Assert.Equal("false", Wireless(ConstPICLPropertyIds.Enable2_4GHzNetwork));
-        Assert.Equal("true", Wireless(ConstPICLPropertyIds.Enable5GHzNetwork));
+        Assert.Contains("Connected Network\n2.4 GHz only\n", Run("pick WifiBand 1"));
+        Assert.Equal("true", Wireless(ConstPICLPropertyIds.Enable2_4GHzNetwork));
+        Assert.Equal("false", Wireless(ConstPICLPropertyIds.Enable5GHzNetwork));
     }
 }

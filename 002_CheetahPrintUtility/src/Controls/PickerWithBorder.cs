@@ -6,7 +6,8 @@ namespace CheetahPrintUtility.Controls;
 
 /// <summary>
 /// A Picker inside a Border. Its items follow PickerItemSource, which may change later;
-/// PickerSelectedIndex binds two ways; PickerSelectedIndexChangedCommand runs with the new index.
+/// PickerSelectedIndex binds two ways; PickerSelectedIndexChangedCommand runs with the index the
+/// user picks, not with one set in code.
 /// </summary>
 public class PickerWithBorder : BorderedView
 {
@@ -25,14 +26,18 @@ public class PickerWithBorder : BorderedView
             {
                 return;
             }
+            bool picked = !_selecting;
             PickerSelectedIndex = Picker.SelectedIndex;
-            PickerSelectedIndexChangedCommand?.Execute(Picker.SelectedIndex);
+            if (picked)
+            {
+                PickerSelectedIndexChangedCommand?.Execute(Picker.SelectedIndex);
+            }
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         };
         ShowInBorder(Picker);
     }
 
-    private bool _reloading;
+    private bool _reloading, _selecting;
 
     /// <summary>
     /// Raised when the chosen item changes, but not while the items are being replaced.
@@ -88,5 +93,10 @@ public class PickerWithBorder : BorderedView
         _reloading = false;
     }
 
-    private void Select(int index) => Picker.SelectedIndex = index < Picker.Items.Count ? index : -1;
+    private void Select(int index)
+    {
+        _selecting = true;
+        Picker.SelectedIndex = index < Picker.Items.Count ? index : -1;
+        _selecting = false;
+    }
 }

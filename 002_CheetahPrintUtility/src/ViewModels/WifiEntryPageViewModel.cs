@@ -142,7 +142,10 @@ public class WifiEntryPageViewModel : ViewModel
         await Common.CustomNavigation.HideLoadingSpinner();
     }
 
-    private async Task ShowCurrentNetworkAsync()
+    /// <summary>
+    /// Shows the printer's network and band; returns the network it is connected to, or null.
+    /// </summary>
+    private async Task<string> ShowCurrentNetworkAsync()
     {
         var adapter = await Service.GetWifiParameters(Adapter1);
         string Value(string propertyId) => adapter.FirstOrDefault(value => value.PropertyId == propertyId)?.Value;
@@ -152,6 +155,7 @@ public class WifiEntryPageViewModel : ViewModel
         CanDisconnect = Value(ConstPICLPropertyIds.IsConnected) == "true";
         BandIndex = band2_4 && band5 ? 0 : band2_4 ? 1 : 2;
         SSIDBand = BandList[BandIndex];
+        return CanDisconnect ? Value(ConstPICLPropertyIds.Ssid) : null;
     }
 
     /// <summary>
@@ -226,8 +230,10 @@ public class WifiEntryPageViewModel : ViewModel
             connection.IsEnterpriseNetwork ? AuthenticationList[AuthenticationIndex] : null, Certificate(ServerCertificateIndex),
             Certificate(ClientCertificateIndex), Certificate(ClientKeyIndex), connection.HasUserName ? connection.EAPUserName : null,
             connection.HasPassword ? Password : null);
-        Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.WifiConnected, ssid);
-        await ShowCurrentNetworkAsync();
+        if (await ShowCurrentNetworkAsync() == ssid)
+        {
+            Common.GetInstance<IAnalyticsService>()?.LogEvent(GoogleAnalyticsConstants.WifiConnected, ssid);
+        }
         await Common.CustomNavigation.HideLoadingSpinner();
     }
 
