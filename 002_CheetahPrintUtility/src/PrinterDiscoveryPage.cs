@@ -87,7 +87,8 @@ public class PrinterDiscoveryPage : BaseContentPage
     }
 
     /// <summary>
-    /// Scans while the page shows; a scan that is still stopping is waited for first.
+    /// Scans while the page shows, listing the printers of this scan; a scan that is still
+    /// stopping is waited for first.
     /// </summary>
     protected override async void OnAppearing()
     {
@@ -96,6 +97,7 @@ public class PrinterDiscoveryPage : BaseContentPage
         await BleDiscoveryService.Stop();
         if (_showing)
         {
+            Printers.Clear();
             await BleDiscoveryService.Start(session => Dispatcher.Dispatch(() => ShowPrinters(session)));
         }
     }
@@ -114,11 +116,11 @@ public class PrinterDiscoveryPage : BaseContentPage
         {
             return;
         }
-        foreach (var gone in Printers.Where(printer => found.All(item => item.InitialPrinterName != printer.InitialPrinterName)).ToList())
+        foreach (var gone in Printers.Where(printer => !found.Contains(printer)).ToList())
         {
             Printers.Remove(gone);
         }
-        foreach (var printer in found.Where(item => Printers.All(shown => shown.InitialPrinterName != item.InitialPrinterName)))
+        foreach (var printer in found.Where(item => !Printers.Contains(item)))
         {
             Printers.Add(printer);
         }

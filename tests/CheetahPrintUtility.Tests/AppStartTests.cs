@@ -1,4 +1,5 @@
 using CheetahPrintUtility.BaseClasses;
+using GARVARO.Ble;
 using PrintEngine.Logging;
 using StandIn.MauiHost;
 using StandIn.Printer;
@@ -53,6 +54,23 @@ public sealed class AppStartTests : IDisposable
             Assert.StartsWith("== Printer Status ==", Run("tap LP-200 Desk"));
             Assert.Equal(1, printer.BluetoothConnections);
             Assert.NotNull(printer.Owner);
+
+            // Another phone takes the printer and lets it go; the next scan's entry connects.
+            printer.SeizeOwnership(Guid.NewGuid());
+            await Wait.Until(() => BleMonitoringEngine.GetMonitoringEngineState() == MonitoringEngineState.MonitoringStoppedLostOwnership);
+            printer.WriteSessionId(null, new byte[16]);
+            for (int scan = 0; scan < 2; scan++)
+            {
+                // The second time the app gives up its own session for the new scan's.
+                _host.GoTo("Printers");
+                await Wait.Until(() => _host.Screen.Render().Contains("[LP-200 Desk] LP-200 Desk"));
+                Assert.StartsWith("== Printer Status ==", Run("tap LP-200 Desk"));
+            }
+
+            // A printer that left while the page was closed is not listed when it opens again.
+            _host.Bluetooth.Remove(printer);
+            _host.GoTo("Printers");
+            await Wait.Until(() => !_host.Screen.Render().Contains("LP-200 Desk"));
         }
         finally
         {

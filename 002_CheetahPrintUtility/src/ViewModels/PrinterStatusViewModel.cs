@@ -161,6 +161,12 @@ public class PrinterStatusViewModel : ViewModel
     {
         if (ConnectionType == DeviceConnectionType.Bluetooth)
         {
+            // Gives the printer up, so that the next scan's entry for it (a new session) may connect.
+            var release = BleMonitoringEngine.ClearSessionIdentifierOnPrinter(BlePrinter);
+            if (release.WasAccepted)
+            {
+                await release.Completed.Task;
+            }
             await BleMonitoringEngine.StopMonitoring();
         }
         else if (ConnectionType == DeviceConnectionType.Wifi)
