@@ -21,9 +21,9 @@ namespace CheetahPrintUtility
 		public PrinterStatusViewModel PrinterStatusViewModel { get; set; }
 
 		/// <summary>
-		/// The part of the printer's name after its model, which the prefix label shows; the whole
-		/// name when it doesn't start with a model. Falls back to an empty string while no view
-		/// model is assigned, so bindings never receive null.
+		/// The printer's name without the model in front of it (the prefix label shows the model);
+		/// the whole name when it doesn't start with one. Falls back to an empty string while no
+		/// view model is assigned, so bindings never receive null.
 		/// </summary>
 		public string PrinterName
 			=> NameModel == null ? PrinterStatusViewModel?.PrinterName ?? "" : PrinterStatusViewModel.PrinterName.Substring(NameModel.Length).TrimStart();
