@@ -10,8 +10,13 @@ public partial class DataCaptureProgressPage : BaseContentPage
     public ViewModels.PrinterStatusViewModel PrinterStatusViewModel { get; }
     Timer _timer;
     /// <summary>
+    /// Set while another page is in front: the countdown waits, so it neither stops the capture nor
+    /// pops that page.
+    /// </summary>
+    bool _isHidden;
+    /// <summary>
     /// The first tick fires at once, so the label starts at 09:59. The stop sequence runs on the
-    /// tick after 00:00, about 600 seconds in.
+    /// tick after 00:00, after about 600 seconds on screen.
     /// </summary>
     TimeSpan _timeRemaining { get; set; } = TimeSpan.FromMinutes(10);
 
@@ -46,15 +51,21 @@ public partial class DataCaptureProgressPage : BaseContentPage
     {
         base.OnAppearing();
         DeviceDisplay.KeepScreenOn = true;
+        _isHidden = false;
     }
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
         DeviceDisplay.KeepScreenOn = false;
+        _isHidden = true;
     }
 
     private async void OnTimerTick(object? state)
     {
+        if (_isHidden)
+        {
+            return;
+        }
         if (_timeRemaining.TotalSeconds > 0)
         {
             _timeRemaining = _timeRemaining.Subtract(TimeSpan.FromSeconds(1));

@@ -570,9 +570,8 @@ public partial class StatusPage : BaseContentPage
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
                     FilterPicker.PickerSelectedIndex = Preferences.Default.Get(StorageConstants.FilterSelectedIndex, 0);
+                    _ignoreFilterPickerEvents = false;
                 });
-
-                _ignoreFilterPickerEvents = false;
             });
 
             if (_IsPairedPrinter && _viewModel.ActivePrinter.directConnect)

@@ -39,17 +39,21 @@ public partial class StopResumePrinterPage : BaseContentPage
         // The spinner shows the button text captured before the change is applied, so it names the
         // action being performed.
         await Common.CustomNavigation.ShowLoadingSpinner(PrinterStatusViewModel.ButtonText);
-        await PrinterStatusViewModel.ApplyPrintingIsStoppedChangesAsync();
+        try
+        {
+            await PrinterStatusViewModel.ApplyPrintingIsStoppedChangesAsync();
 
-        // The branch reads PrintingIsStopped after the apply call has finished, so the event
-        // logged reflects the state that call left, not the state when the button was tapped.
-        if(PrinterStatusViewModel.PrintingIsStopped)
-            Common.GetInstance<IAnalyticsService>()?.LogEvent("Printer Paused");
-        else
-            Common.GetInstance<IAnalyticsService>()?.LogEvent("Printer Resumed");
-
-        // If an earlier step throws, this line is skipped and the spinner stays up; the exception
-        // goes only to the command's logger.
-        await Common.CustomNavigation.HideLoadingSpinner();
+            // The branch reads PrintingIsStopped after the apply call has finished, so the event
+            // logged reflects the state that call left, not the state when the button was tapped.
+            if(PrinterStatusViewModel.PrintingIsStopped)
+                Common.GetInstance<IAnalyticsService>()?.LogEvent("Printer Paused");
+            else
+                Common.GetInstance<IAnalyticsService>()?.LogEvent("Printer Resumed");
+        }
+        finally
+        {
+            // Also when an earlier step throws; the exception goes only to the command's logger.
+            await Common.CustomNavigation.HideLoadingSpinner();
+        }
     }
 }

@@ -103,4 +103,18 @@ public sealed class DataCaptureTests : IDisposable
         await Wait.Until(() => _printer.Get(ConstPICLProperties.EnableJobLogging) == "false");
         Assert.DoesNotContain("popup: Uploading", _host.Told);
     }
+
+    [Fact]
+    public void TheCountdown_WaitsWhileAnotherMenuPageIsInFront()
+    {
+        Run("type IpAddress 127.0.0.1");
+        Run("tap ConnectButton");
+        TimeSpan Countdown(string screen) => TimeSpan.ParseExact(System.Text.RegularExpressions.Regex.Match(screen, @"\d\d:\d\d").Value, @"mm\:ss", null);
+        var shown = Countdown(_host.GoTo("Data Capture"));
+
+        _host.GoTo("Printers");
+        Run("wait 6");
+
+        Assert.InRange((shown - Countdown(_host.GoTo("Printer Status"))).TotalSeconds, 0, 3);
+    }
 }

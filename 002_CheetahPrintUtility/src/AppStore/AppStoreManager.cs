@@ -43,7 +43,7 @@ public class AppStoreManager
         HttpRequestMessage getAllProductsRequest = CreateHttpRequestMessage(relativeUri, HttpMethod.Get);
         try
         {
-            HttpResponseMessage responseMessage = await _httpClient.SendAsync(getAllProductsRequest);
+            using HttpResponseMessage responseMessage = await _httpClient.SendAsync(getAllProductsRequest);
             // A non-success status is not treated as an error: the method then returns null
             // without logging.
             if (responseMessage.IsSuccessStatusCode)
@@ -70,8 +70,8 @@ public class AppStoreManager
 
     public async Task<Stream> GetFile(string location)
     {
-        // Reuses the shared client, which is created only by GetPrinterInfosFromAppStoreAsync, so
-        // that method should run before this one.
+        // Reuses the shared client, creating it when GetPrinterInfosFromAppStoreAsync has not run yet.
+        _httpClient ??= new HttpClient();
         FileServiceApiClient fileServiceApiClient = new FileServiceApiClient(_httpClient);
         return await fileServiceApiClient.GetPrinterFile(location,(string) null).ConfigureAwait(continueOnCapturedContext: false);
     }
