@@ -215,7 +215,7 @@ namespace GARVARO.Ble
 				{
 					if (!disconnectWasAlreadyCalled)
 					{
-						this._connected.TrySetResult(new BleConnectResult(true,
+						this._connected.TrySetResult(new BleConnectResult(false,
 							BleConnectError.DisconnectBeforeConnect, null));
 						this._disconnected.TrySetResult(new BleDisconnectResult(true,
 							DisconnectReason.NoConnection));
@@ -415,19 +415,22 @@ namespace GARVARO.Ble
 							case DownloadPiclRequestOperation downloadPiclRequestOperation:
 								this._piclDataProcessor.HeaderType = PiclDataProcessor.PICLType.None;
 								// The download command is sent first, then the local file content
-								// follows over the same characteristic.
+								// follows over the same characteristic, unless the command failed.
 								operationResult = SendGetRequest(downloadPiclRequestOperation.PropertyGetRequest);
 
-								try
+								if (operationResult)
 								{
-									DownloadLocalFile(downloadPiclRequestOperation.LocalFilename,
-										downloadPiclRequestOperation.ProgressAction);
-								}
-								catch (Exception ex)
-								{
-									operationResult = false;
-									ProxyLogger.Instance.Error(typeof(BleDeviceConnectionBase), ex,
-										$"An exception occurred while downloading file: {ex.Message}");
+									try
+									{
+										DownloadLocalFile(downloadPiclRequestOperation.LocalFilename,
+											downloadPiclRequestOperation.ProgressAction);
+									}
+									catch (Exception ex)
+									{
+										operationResult = false;
+										ProxyLogger.Instance.Error(typeof(BleDeviceConnectionBase), ex,
+											$"An exception occurred while downloading file: {ex.Message}");
+									}
 								}
 
 								currentOperationDone = true;
@@ -495,6 +498,12 @@ namespace GARVARO.Ble
 				{
 				}
 				#endregion
+				// An upload cut off by the disconnect leaves no file open.
+				lock (this._bleBidi)
+				{
+					this._uploadFile?.Dispose();
+					this._uploadFile = null;
+				}
 				lock (this._connectionLock)
 				{
 					this._operationQueueReady = false;
@@ -648,6 +657,8 @@ namespace GARVARO.Ble
 					// The archived-file listing is fetched before subscribing. The receive path
 					// then treats the next full packet as the directory response.
 					GetAnalyticsArchivedFileList();
+					// Re-armed so that the wait after subscribing is for a packet that follows it.
+					this._piclChangedInternalManualResetEvent = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 					ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, this.CompressPacket(this._fullPiclsubscribeRequests));
 				}
 				else
@@ -886,11 +897,11 @@ namespace GARVARO.Ble
 				}
 				else
 				{
-					// 0x11 is treated as the ATT busy status. It is retried without limit and does
-					// not add to rewriteCount.
+					// 0x11 is treated as the ATT busy status. It is retried without limit, 5 s apart,
+					// and does not add to rewriteCount.
 					if (operationErrorCode == 0x11/*AttErrorBusy*/)
 					{
-						System.Threading.Tasks.Task.Delay(5000);
+						System.Threading.Tasks.Task.Delay(5000).Wait();
 					}
 					else
 					{
@@ -902,7 +913,7 @@ namespace GARVARO.Ble
 							return false;
 						}
 
-						System.Threading.Tasks.Task.Delay(100);
+						System.Threading.Tasks.Task.Delay(100).Wait();
 						rewriteCount++;
 					}
 					//Reset position to last safe packet for next attempt
@@ -1016,11 +1027,11 @@ namespace GARVARO.Ble
 			}
 			else if (this._uploadSize > 0)
 			{
-				// Upload data is counted down by bytes received. If the packets overshoot the
-				// announced size, the count goes negative and the file is never closed.
+				// Upload data is counted down by bytes received. Packets that overshoot the
+				// announced size also end the upload.
 				this._uploadSize -= incomingPiclPacket.Length;
 				this._uploadFile.Write(incomingPiclPacket, 0, incomingPiclPacket.Length);
-				if (this._uploadSize == 0)
+				if (this._uploadSize <= 0)
 				{
 					//done with upload - close file and trigger response to waiting subscribers
 					this._uploadFile.Flush();
@@ -1071,6 +1082,7 @@ namespace GARVARO.Ble
 			}
 
 			this._piclChangedInternalManualResetEvent?.TrySetResult(true);
+			this._piclChangedExternalManualResetEvent.TrySetResult(true);
 		}
 
 		/// <summary>

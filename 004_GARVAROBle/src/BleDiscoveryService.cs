@@ -201,14 +201,17 @@ namespace GARVARO.Ble {
 
 			/// <summary>
 			/// Sends at most one notification until the application reads DiscoveredBleDevices,
-			/// which re-arms the flag. Callers hold the implementation lock.
+			/// which re-arms the flag. Callers hold the implementation lock, so the application is
+			/// told on another thread: it may then read the list from any thread without waiting
+			/// for this lock while holding the service's.
 			/// </summary>
 			private void NotifyApplication () {
 				if (_notificationWasSent) {
 					return;
 				}
 				_notificationWasSent = true;
-				_bleDeviceDiscovered.Invoke (_sessionGuid);
+				var bleDeviceDiscovered = _bleDeviceDiscovered;
+				Task.Run (() => bleDeviceDiscovered.Invoke (_sessionGuid));
 			}
 
 			public void Start () {

@@ -31,6 +31,9 @@ namespace GARVARO.Ble {
 		public static PiclBmpService CurrentPiclBmpService { get; set; }
 
 		public static Task<BleConnectResult> StartMonitoring (PrinterServices.PrinterInformation printerInfo, PiclBmpService piclBmpService) {
+			// Taken under the lock: a connect that fails at once may clear the start event before
+			// this method returns.
+			Task<BleConnectResult> monitoringStarted = null;
 
 			if (printerInfo is PrinterServices.BleGenericPrinterInformation bleInfo) {
 				string deviceName = bleInfo.InitialPrinterName;
@@ -54,6 +57,7 @@ namespace GARVARO.Ble {
 
 					if (_currentMonitoringEngineConnection == null) {
 						SetupNewConnection (printerInfo, true);
+						monitoringStarted = _monitoringStartedEvent.Task;
 
 					} else {
 						// Starting again on the printer already being monitored shares the pending
@@ -81,8 +85,10 @@ namespace GARVARO.Ble {
 
 
 			// This is also reached when printerInfo is not BLE information; the task returned then
-			// belongs to whatever connection was set up last, or it is null.
-			return _monitoringStartedEvent.Task;
+			// belongs to whatever connection was set up last, or tells that there is none.
+			lock (_bleMonitoringEngineLock) {
+				return monitoringStarted ?? _monitoringStartedEvent?.Task ?? Task.FromResult (new BleConnectResult (false, BleConnectError.NullBluetoothDevice, null));
+			}
 		}
 
 		// As we are receiving callbacks from native code, we're not 100% sure that a connection will still exist. 
@@ -189,6 +195,7 @@ namespace GARVARO.Ble {
 			_stopMonitoringExecuted = false;
 			_monitoringStartedEvent = new TaskCompletionSource<BleConnectResult> (TaskCreationOptions.RunContinuationsAsynchronously);
 			_monitoringStoppedEvent = new TaskCompletionSource<BleDisconnectResult> (TaskCreationOptions.RunContinuationsAsynchronously);
+			_stopMonitoringEvent?.Dispose ();
 			_stopMonitoringEvent = new CancellationTokenSource ();
 			// A reconnect waits 1000 ms first so the old connection has time to disappear; the
 			// first connection does not wait.

@@ -66,8 +66,11 @@ public class PiclDataProcessor
                     LZ4ps.LZ4Codec.Decode32(inputBuffer, 0, payload_Length, outputBuffer, 0, _payloadLength, true);
                     Buffer.BlockCopy(outputBuffer, 0, _piclGuid, 0, _piclGuid.Length);
                     HeaderType = PICLType.None;
+                    // What follows the frame stays: the start of the next packet may have come with it.
+                    var rest = _inputStream.ToArray()[(payload_Length + 10)..];
                     _inputStream.Position = 0;
                     _inputStream.SetLength(0);
+                    _inputStream.Write(rest);
                     return outputBuffer;
                 }
                 _payloadLength = BitConverter.ToInt32(_piclHeader, 16);

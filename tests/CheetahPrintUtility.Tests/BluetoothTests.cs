@@ -69,6 +69,7 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
         Assert.Equal("true", _printer.Get(ConstPICLProperties.PrintingIsStopped));
         await Wait.Until(() => _service.GetLatestBidiProperties().Any(value => value.EqualTo(ConstPICLProperties.PrintingIsStopped) && value.Value == "true"));
         Assert.Equal("Connected", await _service.GetWirelessConnectionStatus());
+        await Wait.Until(() => BleMonitoringEngine.GetBlePiclState() != null);
         Assert.Equal(2, (await _service.GetDirectory(StandInPrinter.ArchivedAnalytics)).Count);
         Assert.Equal(2, _service.AnalyticsArchivedFiles.Count);
 
@@ -88,6 +89,7 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
         Assert.Equal(BleConnectError.DontHaveOwnership, result.BleConnectError);
         Assert.Equal(Ownership.OwnedBySomeoneElse, result.Ownership);
         await Wait.Until(() => Reached(MonitoringEngineState.MonitoringStoppedOwnedBySomeoneElse));
+        Assert.False((await BleMonitoringEngine.StartMonitoring(new PrinterInformation(), _service)).Connected);
     }
 
     [Fact]
@@ -188,9 +190,18 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
 
         connection.Writes.Clear();
         connection.LoseWrite = _ => true;
+        var watch = System.Diagnostics.Stopwatch.StartNew();
         var failing = connection.PrivatePiclRequest(new List<byte[]> { new byte[40] });
         Assert.Equal(ApolloOperationRequestResult.Accepted, failing.RequestResult);
         Assert.False(await failing.Completed.Task);
+        Assert.Equal(11, connection.Writes.Count);
+        Assert.True(watch.ElapsedMilliseconds >= 900, $"ten resends, 100 ms apart: {watch.ElapsedMilliseconds} ms");
+
+        // A download whose command is lost sends none of the file.
+        connection.Writes.Clear();
+        var file = Path.GetTempFileName();
+        File.WriteAllBytes(file, new byte[10]);
+        Assert.False(await BleMonitoringEngine.DownloadFile(_info, "label.zpl", "/Store/Files", 10, null, file, null).Completed.Task);
         Assert.Equal(11, connection.Writes.Count);
     }
 }
@@ -232,6 +243,13 @@ public class BleDiscoveryServiceTests
 
         await BleDiscoveryService.Stop().WaitAsync(TimeSpan.FromSeconds(5));
         Assert.Null(BleDiscoveryService.QueryDiscoveredDevices(notices[0]));
+
+        // The application may read the list on another thread while it is being told of it.
+        radio.Add(printer);
+        var read = new TaskCompletionSource<bool>();
+        await BleDiscoveryService.Start(_ => read.TrySetResult(Task.Run(() => BleDiscoveryService.GetDiscoveredDevice("LP-400 Shelf")).Wait(2000)));
+        Assert.True(await read.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        await BleDiscoveryService.Stop().WaitAsync(TimeSpan.FromSeconds(5));
     }
 }
 
@@ -253,9 +271,11 @@ public class PiclDataProcessorTests
         Assert.Equal(packet, processor.GetNextPiclPacket(out _));
         Assert.Equal(PiclDataProcessor.PICLType.Full, processor.HeaderType);
 
-        processor.PushData(PrinterLink.Compress(packet));
+        processor.PushData([.. PrinterLink.Compress(packet), .. packet[..10]]);
         Assert.Equal(packet[20..], processor.GetNextPiclPacket(out _));
         Assert.Equal(PiclDataProcessor.PICLType.None, processor.HeaderType);
+        processor.PushData(packet[10..]);
+        Assert.Equal(packet, processor.GetNextPiclPacket(out _));
 
         processor.PushData(new byte[24]);
         Assert.ThrowsAny<Exception>(() => processor.GetNextPiclPacket(out _));
