@@ -396,7 +396,10 @@ namespace GARVARO.MonitoringEngine
                 {
                     // A failed start leaves no current session, so property getters return their
                     // defaults and request methods return early.
-                    _currentServiceSession = null;
+                    lock (_serviceStateLock)
+                    {
+                        _currentServiceSession = null;
+                    }
                     ProxyLogger.Instance.Error(typeof(PiclBmpService), startPiclServiceException, "start picl service exception");
                     throw;
                 }
@@ -531,19 +534,20 @@ namespace GARVARO.MonitoringEngine
                 }
                 string JsonString = string.Format("{{\"SubstratePart\":\"{0}\",\"NumberOfPages\":{1}}}", substratePart, totalLabelCount);
 
-                // The sizes come from string Length, which matches the byte count only because
-                // ASCII encoding writes one byte per char. For example, name "Doc1" (4), JSON
+                // The name's size is its ASCII byte count, which a character outside the basic plane
+                // makes one less than its Length. The JSON's comes from string Length, which matches
+                // the byte count because it holds ASCII only. For example, name "Doc1" (4), JSON
                 // {"SubstratePart":"12-34-56","NumberOfPages":3} (46) and 100 print bytes give
                 // store.Length + 4 + 1 + 4 + 4 + 46 + 100 = store.Length + 159.
-                int totalDataLength = storeCommand.Length + documentNameMessage.Length + 1 + 4 + 4 + JsonString.Length + printData.Length;
+                int totalDataLength = storeCommand.Length + Encoding.ASCII.GetByteCount(documentNameMessage) + 1 + 4 + 4 + JsonString.Length + printData.Length;
                 byte[] completeData = new byte[totalDataLength];
                 int copyOffset = 0;
 
                 Buffer.BlockCopy(storeCommand, 0, completeData, copyOffset, storeCommand.Length);
                 copyOffset += storeCommand.Length;
 
-                Buffer.BlockCopy(Encoding.ASCII.GetBytes(documentNameMessage), 0, completeData, copyOffset, documentNameMessage.Length);
-                copyOffset += documentNameMessage.Length;
+                Buffer.BlockCopy(Encoding.ASCII.GetBytes(documentNameMessage), 0, completeData, copyOffset, Encoding.ASCII.GetByteCount(documentNameMessage));
+                copyOffset += Encoding.ASCII.GetByteCount(documentNameMessage);
 
                 completeData[copyOffset++] = 0;
 
@@ -1305,7 +1309,7 @@ namespace GARVARO.MonitoringEngine
             // instead of the session.
             if (DummyService)
             {
-                PrivatePiclRequest(new List<byte[]> { GetDeleteAnalyticsFileCommand(fileName) });
+                await PrivatePiclRequest(new List<byte[]> { GetDeleteAnalyticsFileCommand(fileName) });
                 return;
             }
 
@@ -1464,7 +1468,7 @@ namespace GARVARO.MonitoringEngine
         public byte[] GetValidatePasswordCommand(string password)
         {
             if (_currentServiceSession != null)
-                return _currentServiceSession.GetDeleteAnalyticsFileCommand(password);
+                return _currentServiceSession.GeneratePrivatePropertyRequest(_currentServiceSession.GetValidatePasswordCommand(password, true))[0];
             else
                 return null;
         }
@@ -1711,17 +1715,21 @@ namespace GARVARO.MonitoringEngine
         /// <summary>
         /// With a caller-supplied transport, the requests are turned into packets and handed to it.
         /// Otherwise the current session sends them itself. Either way this reads
-        /// _currentServiceSession at the moment of sending.
+        /// _currentServiceSession once, at the moment of sending; a service stopped meanwhile
+        /// sends nothing.
         /// </summary>
         private async Task StartPrivatePiclRequest(IEnumerable<PropertySetRequest> propertySetRequests)
         {
+            var currentServiceSession = _currentServiceSession;
+            if (currentServiceSession == null)
+                return;
             if (DummyService)
             {
-                await PrivatePiclRequest(_currentServiceSession.GeneratePrivatePropertyRequest(propertySetRequests));
+                await PrivatePiclRequest(currentServiceSession.GeneratePrivatePropertyRequest(propertySetRequests));
             }
             else
             {
-                await _currentServiceSession.StartPrivatePiclRequest(propertySetRequests);
+                await currentServiceSession.StartPrivatePiclRequest(propertySetRequests);
             }
         }
     }

@@ -137,6 +137,12 @@ public sealed class PiclSessionTests : IAsyncLifetime
         Assert.True(await _service.ValidatePasswordAsync("RECOVER-42", false));
         Assert.False(await _service.ValidatePasswordAsync("guess", false));
         Assert.Equal("false", _printer.Get(ConstPICLProperties.RecoveryPasscodeIsValid));
+
+        var command = PrintEngine.Common.Framework.JsonDataContractBase<JSONPICLObject>.DeserializeFromJson(_service.GetValidatePasswordCommand("secret"), true);
+        Assert.Null(command.Delete);
+        var set = Assert.Single(command.PropertySetRequests);
+        Assert.Equal(ConstPICLPropertyIds.PasswordInputToValidate, set.PropertyId);
+        Assert.Equal("secret", set.Value);
     }
 
     [Fact]
