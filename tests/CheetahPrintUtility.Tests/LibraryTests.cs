@@ -40,5 +40,6 @@ public class LibraryTests
     public void PathToFilenameConverter_KeepsOnlyTheName()
     {
         Assert.Equal("label.zpl", new PathToFilenameValueConverter().Convert("/Store/Files/label.zpl", typeof(string), null, CultureInfo.InvariantCulture));
+        Assert.Equal("", new PathToFilenameValueConverter().Convert(null, typeof(string), null, CultureInfo.InvariantCulture));
     }
 }

@@ -18,7 +18,7 @@ internal class DateTimeDisplayValueConverter : IValueConverter
         // A four-digit year becomes two digits to keep the label short; for example, a pattern of
         // M/d/yyyy becomes M/d/yy.
         shortDatePattern = shortDatePattern.Replace("yyyy", "yy");
-        return string.Format(culture, "{0}", dt.Value.ToString(shortDatePattern));
+        return string.Format(culture, "{0}", dt.Value.ToString(shortDatePattern, culture));
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotImplementedException();

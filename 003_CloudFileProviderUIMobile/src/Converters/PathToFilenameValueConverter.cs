@@ -10,7 +10,7 @@ public class PathToFilenameValueConverter : IValueConverter
 {
     /// <inheritdoc/>
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        => Path.GetFileName(value.ToString());
+        => Path.GetFileName(value?.ToString() ?? string.Empty);
 
     /// <inheritdoc/>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => throw new NotImplementedException();

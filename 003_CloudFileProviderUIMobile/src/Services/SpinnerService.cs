@@ -29,29 +29,27 @@ public class SpinnerService
     /// <returns>Task.</returns>
     public async Task ShowSpinner(string text)
     {
-        if (_popup != null)
+        lock (_popupListLock)
         {
-            lock (_popupListLock)
+            if (_popup != null)
             {
                 // A second show reuses the open popup: the count goes up and the newest text
                 // replaces the old text.
                 ++_popup.Count;
                 _popup.Text = text;
+                return;
             }
         }
-        else
+        // The popup is stored from the setup callback, so calls made while the popup is still
+        // opening see it and count instead of opening another.
+        await _popupService.ShowPopupAsync<SpinnerViewModel>(vm =>
         {
-            // The popup is stored from the setup callback, so calls made while the popup is still
-            // opening see it and count instead of opening another.
-            await _popupService.ShowPopupAsync<SpinnerViewModel>(vm =>
+            vm.Text = text;
+            lock (_popupListLock)
             {
-                vm.Text = text;
-                lock (_popupListLock)
-                {
-                    _popup = vm;
-                }
-            });
-        }
+                _popup = vm;
+            }
+        });
     }
 
     /// <summary>
@@ -60,21 +58,27 @@ public class SpinnerService
     /// <returns>Task.</returns>
     public async Task HideSpinner()
     {
-        if (_popup == null)
+        SpinnerViewModel popup;
+        lock (_popupListLock)
         {
-            return;
-        }
-        else if (_popup.Count > 1)
-        {
-            // The popup stays up until every show has a matching hide; three shows need three
-            // hides.
-            --_popup.Count;
-            return;
-        }
+            if (_popup == null)
+            {
+                return;
+            }
+            else if (_popup.Count > 1)
+            {
+                // The popup stays up until every show has a matching hide; three shows need three
+                // hides.
+                --_popup.Count;
+                return;
+            }
 
-        await _popup.Close();
-        // Clearing the field lets the next ShowSpinner open a fresh popup with a count of 1.
-        _popup = null;
+            // Clearing the field before the close lets the next ShowSpinner, even one made while
+            // this popup is closing, open a fresh popup with a count of 1.
+            popup = _popup;
+            _popup = null;
+        }
+        await popup.Close();
     }
 
     /// <summary>
