@@ -426,7 +426,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
             /// Uses the Error group, not SubstratePrinterProperties, although it is owned by
             /// FirmwareDriver.
             /// </summary>
-            public static readonly PICLProperty SubstrateIsInvalid = new PICLProperty("Substrate Remaining Percent",
+            public static readonly PICLProperty SubstrateIsInvalid = new PICLProperty("Substrate Is Invalid",
                                                                                  Constants.PICLComponentIds.FirmwareDriver,
                                                                                  Constants.PICLGroupIds.Error,
                                                                                  Constants.ConstPICLPropertyIds.SubstrateIsInvalid,
@@ -436,7 +436,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
             /// The UserError descriptors all share PerMainAndApps and the UserError group, and
             /// differ only in property ID and display name.
             /// </summary>
-            public static readonly PICLProperty DisplayedErrorSeverity = new PICLProperty("Displayed Error Body", Constants.PICLComponentIds.PerMainAndApps,
+            public static readonly PICLProperty DisplayedErrorSeverity = new PICLProperty("Displayed Error Severity", Constants.PICLComponentIds.PerMainAndApps,
                                                                             Constants.PICLGroupIds.UserError,
                                                                             Constants.ConstPICLPropertyIds.DisplayedErrorSeverity,
                                                                             true);
@@ -456,7 +456,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
                                                                             Constants.ConstPICLPropertyIds.DisplayedErrorTitle,
                                                                             true);
 
-            public static readonly PICLProperty DisplayedErrorShortTitle = new PICLProperty("Displayed Error Title", Constants.PICLComponentIds.PerMainAndApps,
+            public static readonly PICLProperty DisplayedErrorShortTitle = new PICLProperty("Displayed Error Short Title", Constants.PICLComponentIds.PerMainAndApps,
                                                                             Constants.PICLGroupIds.UserError,
                                                                             Constants.ConstPICLPropertyIds.DisplayedErrorShortTitle,
                                                                             true);
