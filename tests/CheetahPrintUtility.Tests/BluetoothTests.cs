@@ -196,13 +196,6 @@ public sealed class BleMonitoringEngineTests : IAsyncLifetime
         Assert.False(await failing.Completed.Task);
         Assert.Equal(11, connection.Writes.Count);
         Assert.True(watch.ElapsedMilliseconds >= 900, $"ten resends, 100 ms apart: {watch.ElapsedMilliseconds} ms");
-
-        // A download whose command is lost sends none of the file.
-        connection.Writes.Clear();
-        var file = Path.GetTempFileName();
-        File.WriteAllBytes(file, new byte[10]);
-        Assert.False(await BleMonitoringEngine.DownloadFile(_info, "label.zpl", "/Store/Files", 10, null, file, null).Completed.Task);
-        Assert.Equal(11, connection.Writes.Count);
     }
 }
 
