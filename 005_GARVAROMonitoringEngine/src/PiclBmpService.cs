@@ -524,6 +524,7 @@ namespace GARVARO.MonitoringEngine
             if (documentName != null && storeCommand != null)
             {
                 string documentNameMessage = documentName;
+                byte[] documentNameBytes = Encoding.ASCII.GetBytes(documentNameMessage);
                 string[] values = substratePart.Split("-");
 
                 // Keeps only the first three dash-separated parts. For example, "A-B-C-D-E"
@@ -535,19 +536,19 @@ namespace GARVARO.MonitoringEngine
                 string JsonString = string.Format("{{\"SubstratePart\":\"{0}\",\"NumberOfPages\":{1}}}", substratePart, totalLabelCount);
 
                 // The name's size is its ASCII byte count, which a character outside the basic plane
-                // makes one less than its Length. The JSON's comes from string Length, which matches
-                // the byte count because it holds ASCII only. For example, name "Doc1" (4), JSON
+                // makes one less than its Length. The JSON's size comes from its string Length. For
+                // example, name "Doc1" (4), JSON
                 // {"SubstratePart":"12-34-56","NumberOfPages":3} (46) and 100 print bytes give
                 // store.Length + 4 + 1 + 4 + 4 + 46 + 100 = store.Length + 159.
-                int totalDataLength = storeCommand.Length + Encoding.ASCII.GetByteCount(documentNameMessage) + 1 + 4 + 4 + JsonString.Length + printData.Length;
+                int totalDataLength = storeCommand.Length + documentNameBytes.Length + 1 + 4 + 4 + JsonString.Length + printData.Length;
                 byte[] completeData = new byte[totalDataLength];
                 int copyOffset = 0;
 
                 Buffer.BlockCopy(storeCommand, 0, completeData, copyOffset, storeCommand.Length);
                 copyOffset += storeCommand.Length;
 
-                Buffer.BlockCopy(Encoding.ASCII.GetBytes(documentNameMessage), 0, completeData, copyOffset, Encoding.ASCII.GetByteCount(documentNameMessage));
-                copyOffset += Encoding.ASCII.GetByteCount(documentNameMessage);
+                Buffer.BlockCopy(documentNameBytes, 0, completeData, copyOffset, documentNameBytes.Length);
+                copyOffset += documentNameBytes.Length;
 
                 completeData[copyOffset++] = 0;
 
