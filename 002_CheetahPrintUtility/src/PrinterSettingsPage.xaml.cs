@@ -42,7 +42,7 @@ namespace CheetahPrintUtility
 		#region "Controls"
 
 		private EntryWithBorder PrinterNameControl;
-		private NumericEntryWithBorder ShiftHorizontralByControl;
+		private NumericEntryWithBorder ShiftHorizontalByControl;
 		private NumericEntryWithBorder ShiftVerticalByControl;
 		private NumericEntryWithBorder AdjustTearoffControl;
 		private PickerWithBorder MeasurementPicker;
@@ -159,7 +159,7 @@ namespace CheetahPrintUtility
 			PrinterNameControl.PropertyChanged += OnPropertyChanged;
 			nameGrid.Children.Add(PrinterNameControl);
 			contentLayout.Children.Add(nameGrid);
-			Grid nameCritreaGrid = new()
+			Grid nameCriteriaGrid = new()
 			{
 				RowDefinitions =
 				{
@@ -178,21 +178,21 @@ namespace CheetahPrintUtility
 			};
 			Grid.SetRow(nameBullet1, 0);
 			Grid.SetColumn(nameBullet1, 0);
-			nameCritreaGrid.Children.Add(nameBullet1);
+			nameCriteriaGrid.Children.Add(nameBullet1);
 			Label nameLabel1 = new()
 			{
 				Text = "Printer_Name_Criteria1".Translate()
 			};
 			Grid.SetRow(nameLabel1, 0);
 			Grid.SetColumn(nameLabel1, 1);
-			nameCritreaGrid.Children.Add(nameLabel1);
+			nameCriteriaGrid.Children.Add(nameLabel1);
 			Label nameBullet2 = new()
 			{
 				Text = "•"
 			};
 			Grid.SetRow(nameBullet2, 1);
 			Grid.SetColumn(nameBullet2, 0);
-			nameCritreaGrid.Children.Add(nameBullet2);
+			nameCriteriaGrid.Children.Add(nameBullet2);
 			Label nameLabel2 = new()
 			{
 				Text = "Printer_Name_Criteria2".Translate(),
@@ -200,8 +200,8 @@ namespace CheetahPrintUtility
 			};
 			Grid.SetRow(nameLabel2, 1);
 			Grid.SetColumn(nameLabel2, 1);
-			nameCritreaGrid.Children.Add(nameLabel2);
-			contentLayout.Children.Add(nameCritreaGrid);
+			nameCriteriaGrid.Children.Add(nameLabel2);
+			contentLayout.Children.Add(nameCriteriaGrid);
 			Label printerLocationLabel = new()
 			{
 				Margin = new Thickness(0, 10, 0, 0),
@@ -221,7 +221,7 @@ namespace CheetahPrintUtility
 			printerLocationControl.SetBinding(EntryWithBorder.EntryTextProperty, "PrinterLocation");
 			printerLocationControl.PropertyChanged += OnPropertyChanged;
 			contentLayout.Children.Add(printerLocationControl);
-			Grid locationCritreaGrid = new()
+			Grid locationCriteriaGrid = new()
 			{
 				RowDefinitions =
 				{
@@ -239,15 +239,15 @@ namespace CheetahPrintUtility
 			};
 			Grid.SetRow(locationBullet1, 0);
 			Grid.SetColumn(locationBullet1, 0);
-			locationCritreaGrid.Children.Add(locationBullet1);
+			locationCriteriaGrid.Children.Add(locationBullet1);
 			Label locationLabel1 = new()
 			{
 				Text = "Printer_Location_Criteria1".Translate()
 			};
 			Grid.SetRow(locationLabel1, 0);
 			Grid.SetColumn(locationLabel1, 1);
-			locationCritreaGrid.Children.Add(locationLabel1);
-			contentLayout.Children.Add(locationCritreaGrid);
+			locationCriteriaGrid.Children.Add(locationLabel1);
+			contentLayout.Children.Add(locationCriteriaGrid);
 			Grid printPositionGrid = new()
 			{
 				Padding = new Thickness(5, 5, 5, 10),
@@ -324,36 +324,36 @@ namespace CheetahPrintUtility
 			Grid.SetColumn(shiftNameLabel, 1);
 			shiftNameLabel.SetBinding(Label.TextProperty, "ShiftHorizontalByTitle");
 			shiftPositionGrid.Children.Add(shiftNameLabel);
-			ShiftHorizontralByControl = new()
+			ShiftHorizontalByControl = new()
 			{
 				BorderPadding = new Thickness(0),
 				BorderMargin = new Thickness(0, 0, 10, 10)
 			};
-			Grid.SetRow(ShiftHorizontralByControl, 1);
-			Grid.SetColumn(ShiftHorizontralByControl, 2);
-			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.EntryTextProperty,
+			Grid.SetRow(ShiftHorizontalByControl, 1);
+			Grid.SetColumn(ShiftHorizontalByControl, 2);
+			ShiftHorizontalByControl.SetBinding(NumericEntryWithBorder.EntryTextProperty,
 				new Binding("ShiftHorizontalBy",
 					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
 					converterParameter: "false"));
-			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MinimumValueProperty,
+			ShiftHorizontalByControl.SetBinding(NumericEntryWithBorder.MinimumValueProperty,
 				new Binding("ShiftHorizontalMinOffset",
 					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
 					converterParameter: "false"));
-			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MaximumValueProperty,
+			ShiftHorizontalByControl.SetBinding(NumericEntryWithBorder.MaximumValueProperty,
 				new Binding("ShiftHorizontalMaxOffset",
 					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
 					converterParameter: "false"));
-			ShiftHorizontralByControl.SetBinding(NumericEntryWithBorder.MaximumDecimalPlacesProperty,
+			ShiftHorizontalByControl.SetBinding(NumericEntryWithBorder.MaximumDecimalPlacesProperty,
 				"NumberOfDecimalPlaces");
-			ShiftHorizontralByControl.PropertyChanged += OnPropertyChanged;
-			ShiftHorizontralByControl.AutomationId = "ShiftHorizontalBy";
-			shiftPositionGrid.Children.Add(ShiftHorizontralByControl);
-			Label inch1Label = new();
-			Grid.SetRow(inch1Label, 1);
-			Grid.SetColumn(inch1Label, 3);
-			inch1Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
-			inch1Label.VerticalTextAlignment = TextAlignment.Center;
-			shiftPositionGrid.Children.Add(inch1Label);
+			ShiftHorizontalByControl.PropertyChanged += OnPropertyChanged;
+			ShiftHorizontalByControl.AutomationId = "ShiftHorizontalBy";
+			shiftPositionGrid.Children.Add(ShiftHorizontalByControl);
+			Label horizontalShiftUnitLabel = new();
+			Grid.SetRow(horizontalShiftUnitLabel, 1);
+			Grid.SetColumn(horizontalShiftUnitLabel, 3);
+			horizontalShiftUnitLabel.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			horizontalShiftUnitLabel.VerticalTextAlignment = TextAlignment.Center;
+			shiftPositionGrid.Children.Add(horizontalShiftUnitLabel);
 			Image verticalShiftDirectionImage = new Image
 			{
 				Source = "arrows_vertical.png"
@@ -391,12 +391,12 @@ namespace CheetahPrintUtility
 			ShiftVerticalByControl.PropertyChanged += OnPropertyChanged;
 			ShiftVerticalByControl.AutomationId = "ShiftVerticalBy";
 			shiftPositionGrid.Children.Add(ShiftVerticalByControl);
-			Label inch2Label = new();
-			Grid.SetRow(inch2Label, 2);
-			Grid.SetColumn(inch2Label, 3);
-			inch2Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
-			inch2Label.VerticalTextAlignment = TextAlignment.Center;
-			shiftPositionGrid.Children.Add(inch2Label);
+			Label verticalShiftUnitLabel = new();
+			Grid.SetRow(verticalShiftUnitLabel, 2);
+			Grid.SetColumn(verticalShiftUnitLabel, 3);
+			verticalShiftUnitLabel.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			verticalShiftUnitLabel.VerticalTextAlignment = TextAlignment.Center;
+			shiftPositionGrid.Children.Add(verticalShiftUnitLabel);
 			Image printerOrientImage = new Image
 			{
 				Source = "printer_orientation.png",
@@ -449,7 +449,7 @@ namespace CheetahPrintUtility
 			Grid.SetRow(tearoffLabel, 0);
 			tearoffGrid.Children.Add(tearoffLabel);
 			contentLayout.Children.Add(tearoffGrid);
-			Grid tearOffGrid = new()
+			Grid tearOffEditGrid = new()
 			{
 				RowDefinitions =
 				{
@@ -473,7 +473,7 @@ namespace CheetahPrintUtility
 			Grid.SetRowSpan(tearOffMessageLabel, 2);
 			Grid.SetColumn(tearOffMessageLabel, 1);
 			tearOffMessageLabel.SetBinding(Label.TextProperty, "AdjustTearoffTitle");
-			tearOffGrid.Children.Add(tearOffMessageLabel);
+			tearOffEditGrid.Children.Add(tearOffMessageLabel);
 			AdjustTearoffControl = new NumericEntryWithBorder()
 			{
 				BorderPadding = new Thickness(0),
@@ -497,14 +497,14 @@ namespace CheetahPrintUtility
 					converter: (IValueConverter)Resources["MilsToUnitOfMeasurementStringConverter"],
 					converterParameter: "false"));
 			AdjustTearoffControl.AutomationId = "TearOffPosition";
-			tearOffGrid.Children.Add(AdjustTearoffControl);
-			Label inch3Label = new();
-			Grid.SetRow(inch3Label, 0);
-			Grid.SetColumn(inch3Label, 3);
-			inch3Label.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
-			inch3Label.VerticalTextAlignment = TextAlignment.Center;
-			tearOffGrid.Children.Add(inch3Label);
-			contentLayout.Children.Add(tearOffGrid);
+			tearOffEditGrid.Children.Add(AdjustTearoffControl);
+			Label tearOffUnitLabel = new();
+			Grid.SetRow(tearOffUnitLabel, 0);
+			Grid.SetColumn(tearOffUnitLabel, 3);
+			tearOffUnitLabel.SetBinding(Label.TextProperty, "SelectedMeasurementUnitsString");
+			tearOffUnitLabel.VerticalTextAlignment = TextAlignment.Center;
+			tearOffEditGrid.Children.Add(tearOffUnitLabel);
+			contentLayout.Children.Add(tearOffEditGrid);
 			Grid unitsGrid = new()
 			{
 				Padding = new Thickness(5, 5, 5, 10),
@@ -566,7 +566,7 @@ namespace CheetahPrintUtility
 				"MeasurementUnitsList");
 			unitsEditGrid.Children.Add(MeasurementPicker);
 			contentLayout.Children.Add(unitsEditGrid);
-			Grid copiesGrid = new()
+			Grid darknessGrid = new()
 			{
 				Padding = new Thickness(5, 5, 5, 10),
 				RowDefinitions =
@@ -579,27 +579,27 @@ namespace CheetahPrintUtility
 					new ColumnDefinition(GridLength.Auto)
 				}
 			};
-			Image copiesBar = new()
+			Image darknessBar = new()
 			{
 				Source = "bar.png",
 				WidthRequest = 15,
 				HeightRequest = 40
 			};
-			Grid.SetColumn(copiesBar, 0);
-			Grid.SetRow(copiesBar, 0);
-			copiesGrid.Children.Add(copiesBar);
-			Label copiesLabel = new()
+			Grid.SetColumn(darknessBar, 0);
+			Grid.SetRow(darknessBar, 0);
+			darknessGrid.Children.Add(darknessBar);
+			Label darknessLabel = new()
 			{
 				Text = "Print_Darkness".Translate(),
 				FontAttributes = FontAttributes.Bold,
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.Start
 			};
-			Grid.SetColumn(copiesLabel, 1);
-			Grid.SetRow(copiesLabel, 0);
-			copiesGrid.Children.Add(copiesLabel);
-			contentLayout.Children.Add(copiesGrid);
-			Grid copiesEditGrid = new()
+			Grid.SetColumn(darknessLabel, 1);
+			Grid.SetRow(darknessLabel, 0);
+			darknessGrid.Children.Add(darknessLabel);
+			contentLayout.Children.Add(darknessGrid);
+			Grid darknessEditGrid = new()
 			{
 				RowDefinitions =
 				{
@@ -623,16 +623,16 @@ namespace CheetahPrintUtility
 			Grid.SetColumn(minusButton, 0);
 			minusButton.SetBinding(ImageButton.CommandProperty, "MinusButtonCommand");
 			minusButton.AutomationId = "MinusButton";
-			copiesEditGrid.Children.Add(minusButton);
-			Slider copiesSlider = new()
+			darknessEditGrid.Children.Add(minusButton);
+			Slider darknessSlider = new()
 			{
 				Minimum = -100,
 				Maximum = 100
 			};
-			Grid.SetRow(copiesSlider, 0);
-			Grid.SetColumn(copiesSlider, 1);
-			copiesSlider.SetBinding(Slider.ValueProperty, "PrintDarkness");
-			copiesEditGrid.Children.Add(copiesSlider);
+			Grid.SetRow(darknessSlider, 0);
+			Grid.SetColumn(darknessSlider, 1);
+			darknessSlider.SetBinding(Slider.ValueProperty, "PrintDarkness");
+			darknessEditGrid.Children.Add(darknessSlider);
 			ImageButton plusButton = new()
 			{
 				Source = "plus.png"
@@ -641,21 +641,21 @@ namespace CheetahPrintUtility
 			Grid.SetColumn(plusButton, 2);
 			plusButton.SetBinding(ImageButton.CommandProperty, "PlusButtonCommand");
 			plusButton.AutomationId = "PlusButton";
-			copiesEditGrid.Children.Add(plusButton);
+			darknessEditGrid.Children.Add(plusButton);
 			Label lightLabel = new()
 			{
 				Text = "Light".Translate()
 			};
 			Grid.SetRow(lightLabel, 1);
 			Grid.SetColumn(lightLabel, 0);
-			copiesEditGrid.Children.Add(lightLabel);
+			darknessEditGrid.Children.Add(lightLabel);
 			Label darkLabel = new()
 			{
 				Text = "Dark".Translate()
 			};
 			Grid.SetRow(darkLabel, 1);
 			Grid.SetColumn(darkLabel, 2);
-			copiesEditGrid.Children.Add(darkLabel);
+			darknessEditGrid.Children.Add(darkLabel);
 			PrintDarknessControl = new()
 			{
 				BorderPadding = new Thickness(0),
@@ -668,8 +668,8 @@ namespace CheetahPrintUtility
 			PrintDarknessControl.MinimumValue = -100;
 			PrintDarknessControl.MaximumValue = 100;
 			PrintDarknessControl.AutomationId = "PrintDarkness";
-			copiesEditGrid.Children.Add(PrintDarknessControl);
-			contentLayout.Children.Add(copiesEditGrid);
+			darknessEditGrid.Children.Add(PrintDarknessControl);
+			contentLayout.Children.Add(darknessEditGrid);
 			Grid rotationGrid = new()
 			{
 				Padding = new Thickness(5, 5, 5, 10),
@@ -740,13 +740,13 @@ namespace CheetahPrintUtility
 				BackgroundColor = Colors.LightGray
 			};
 			Grid.SetRow(buttonLayout, 1);
-			Button printZploFileButton = new Button()
+			Button printZplFileButton = new Button()
 				.Translate("Print_ZPL_File");
-			printZploFileButton.SetBinding(Button.CommandProperty, nameof(PrintZplCommand), BindingMode.OneTime);
-			printZploFileButton.SetBinding(IsVisibleProperty, nameof(CanPrintZplFile));
-			printZploFileButton.HorizontalOptions = LayoutOptions.Fill;
-			printZploFileButton.AutomationId = "PrintZPLFileButton";
-			buttonLayout.Children.Add(printZploFileButton);
+			printZplFileButton.SetBinding(Button.CommandProperty, nameof(PrintZplCommand), BindingMode.OneTime);
+			printZplFileButton.SetBinding(IsVisibleProperty, nameof(CanPrintZplFile));
+			printZplFileButton.HorizontalOptions = LayoutOptions.Fill;
+			printZplFileButton.AutomationId = "PrintZPLFileButton";
+			buttonLayout.Children.Add(printZplFileButton);
 			Button cancelButton = new Button
 			{
 				Text = "Cancel".Translate()
@@ -809,10 +809,10 @@ namespace CheetahPrintUtility
 				((MilsToUnitOfMeasurementStringConverter)Resources["MilsToUnitOfMeasurementStringConverter"]).Unit = value;
 				Change(ref _selectedMeasurementUnits, value);
 				// The ranges and decimals first, so the entries take the lengths that follow.
-				foreach (var length in new[] { nameof(NumberOfDecimalPlaces), nameof(SelectedMeasurementUnitsString), nameof(ShiftHorizontalMinOffset), nameof(ShiftHorizontalMaxOffset),
+				foreach (var propertyName in new[] { nameof(NumberOfDecimalPlaces), nameof(SelectedMeasurementUnitsString), nameof(ShiftHorizontalMinOffset), nameof(ShiftHorizontalMaxOffset),
 					nameof(MinOffset), nameof(MaxOffset), nameof(PrinterStatusViewModel), nameof(ShiftHorizontalBy), nameof(ShiftVerticalBy), nameof(AdjustTearoff) })
 				{
-					RaisePropertyChanged(length);
+					RaisePropertyChanged(propertyName);
 				}
 			}
 		}

@@ -31,7 +31,7 @@ public class AppStoreManager
 
     public async Task<IEnumerable<PrinterUpgradeInfoDto>> GetPrinterInfosFromAppStoreAsync()
     {
-        IEnumerable<PrinterUpgradeInfoDto> array = null;
+        IEnumerable<PrinterUpgradeInfoDto> printerInfos = null;
         // The client is created lazily and then reused by every instance, so one instance serves
         // all requests.
         if (_httpClient == null)
@@ -40,10 +40,10 @@ public class AppStoreManager
         }
 
         string relativeUri = "printerinfo?id=YOUR_PRINTER_INFO_ID";
-        HttpRequestMessage getAllProductsRequest = CreateHttpRequestMessage(relativeUri, HttpMethod.Get);
+        HttpRequestMessage printerInfoRequest = CreateHttpRequestMessage(relativeUri, HttpMethod.Get);
         try
         {
-            using HttpResponseMessage responseMessage = await _httpClient.SendAsync(getAllProductsRequest);
+            using HttpResponseMessage responseMessage = await _httpClient.SendAsync(printerInfoRequest);
             // A non-success status is not treated as an error: the method then returns null
             // without logging.
             if (responseMessage.IsSuccessStatusCode)
@@ -53,7 +53,7 @@ public class AppStoreManager
                     // The response is read as XML with DataContractSerializer, matching the
                     // application/xml Accept header set on the request.
                     DataContractSerializer deserializer = new DataContractSerializer(typeof(IEnumerable<PrinterUpgradeInfoDto>));
-                    array = (IEnumerable<PrinterUpgradeInfoDto>)deserializer.ReadObject(stream);
+                    printerInfos = (IEnumerable<PrinterUpgradeInfoDto>)deserializer.ReadObject(stream);
                 }
             }
         }
@@ -65,7 +65,7 @@ public class AppStoreManager
         }
 
         // Callers must handle null, which means either a failed request or an empty result.
-        return array;
+        return printerInfos;
     }
 
     public async Task<Stream> GetFile(string location)
@@ -73,7 +73,7 @@ public class AppStoreManager
         // Reuses the shared client, creating it when GetPrinterInfosFromAppStoreAsync has not run yet.
         _httpClient ??= new HttpClient();
         FileServiceApiClient fileServiceApiClient = new FileServiceApiClient(_httpClient);
-        return await fileServiceApiClient.GetPrinterFile(location,(string) null).ConfigureAwait(continueOnCapturedContext: false);
+        return await fileServiceApiClient.GetPrinterFile(location, null).ConfigureAwait(continueOnCapturedContext: false);
     }
 
     private HttpRequestMessage CreateHttpRequestMessage(string relativeUri, HttpMethod method)
