@@ -24,9 +24,9 @@ internal class FileSizeDisplayValueConverter : IValueConverter
             var order = (int)Math.Floor(Math.Log(bytes, 1024));
             // This scales to the unit and keeps one decimal; for example, 1536 / 1024 = 1.5, which
             // shows as "1.5KB".
-            var num = Math.Round(bytes / Math.Pow(1024, order), 1);
+            var scaledSize = Math.Round(bytes / Math.Pow(1024, order), 1);
 
-            return (Math.Sign(bytes) * num) + sizes[order];
+            return (Math.Sign(bytes) * scaledSize) + sizes[order];
         }
         catch (Exception)
         {

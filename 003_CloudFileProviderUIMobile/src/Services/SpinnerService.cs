@@ -9,7 +9,7 @@ public class SpinnerService
 {
     private readonly IPopupService _popupService;
 
-    private readonly object _popupListLock;
+    private readonly object _popupLock;
     private SpinnerViewModel _popup;
 
     /// <summary>
@@ -19,7 +19,7 @@ public class SpinnerService
     public SpinnerService(IPopupService popupService)
     {
         _popupService = popupService;
-        _popupListLock = new object();
+        _popupLock = new object();
     }
 
     /// <summary>
@@ -29,7 +29,7 @@ public class SpinnerService
     /// <returns>Task.</returns>
     public async Task ShowSpinner(string text)
     {
-        lock (_popupListLock)
+        lock (_popupLock)
         {
             if (_popup != null)
             {
@@ -45,7 +45,7 @@ public class SpinnerService
         await _popupService.ShowPopupAsync<SpinnerViewModel>(vm =>
         {
             vm.Text = text;
-            lock (_popupListLock)
+            lock (_popupLock)
             {
                 _popup = vm;
             }
@@ -59,7 +59,7 @@ public class SpinnerService
     public async Task HideSpinner()
     {
         SpinnerViewModel popup;
-        lock (_popupListLock)
+        lock (_popupLock)
         {
             if (_popup == null)
             {
@@ -88,7 +88,7 @@ public class SpinnerService
     public void UpdateText(string text)
     {
         // Text changes are ignored when no spinner is showing.
-        lock (_popupListLock)
+        lock (_popupLock)
         {
             if (_popup != null)
             {
