@@ -395,8 +395,7 @@ namespace GARVARO.Ble
 						switch (this._currentOperation)
 						{
 							case ClearApolloSessionIdentifierOperation _:
-								var writeSessionOwnershipGuidOk = this.WriteSessionOwnershipGuid(Guid.Empty.ToByteArray());
-								operationResult = writeSessionOwnershipGuidOk;
+								operationResult = this.WriteSessionOwnershipGuid(Guid.Empty.ToByteArray());
 								break;
 							case PrivatePiclRequestOperation privatePiclRequestOperation:
 								// PICL requests are sent one per loop pass. The operation stays
@@ -633,8 +632,7 @@ namespace GARVARO.Ble
 						return false;
 					}
 
-					var propertyRequestSucceeded = result.RequestResult != ApolloOperationRequestResult.Busy;
-					return propertyRequestSucceeded;
+					return result.RequestResult != ApolloOperationRequestResult.Busy;
 				});
 
 			#endregion
@@ -672,15 +670,15 @@ namespace GARVARO.Ble
 
 		private void GetAnalyticsArchivedFileList()
 		{
-			var bootPacket = this._piclBmpService.GetAnalyticsDirectoryBrowsePacket();
-			if (bootPacket != null)
+			var directoryBrowsePacket = this._piclBmpService.GetAnalyticsDirectoryBrowsePacket();
+			if (directoryBrowsePacket != null)
 			{
 				this._gettingDirectory = true;
 				this._directoryResponse = null;
 				// A fresh event is created before sending, so a completion left over from an
 				// earlier packet cannot satisfy this wait.
 				this._piclChangedInternalManualResetEvent = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-				var ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, bootPacket);
+				var ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, directoryBrowsePacket);
 				if (ok)
 				{
 
@@ -705,13 +703,13 @@ namespace GARVARO.Ble
 
 						if (deepDir != null)
 						{
-							bootPacket = this._piclBmpService.GetDirectoryBrowseCommand(deepDir);
-							if (bootPacket != null)
+							directoryBrowsePacket = this._piclBmpService.GetDirectoryBrowseCommand(deepDir);
+							if (directoryBrowsePacket != null)
 							{
 								this._gettingDirectory = true;
 								this._directoryResponse = null;
 								this._piclChangedInternalManualResetEvent = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-								ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, bootPacket);
+								ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, directoryBrowsePacket);
 								if (ok)
 								{
 									index = Task.WaitAny(new Task[] { this._piclChangedInternalManualResetEvent.Task }, 10000);
@@ -746,10 +744,10 @@ namespace GARVARO.Ble
 			// The length field counts the compressed body plus the 4-byte uncompressed-length
 			// field after it. BitConverter uses machine byte order, which is little-endian on the
 			// usual .NET targets.
-			var lenbytes = BitConverter.GetBytes(Convert.ToInt32(compressedPacket.Length + 4));
+			var lenbytes = BitConverter.GetBytes(compressedPacket.Length + 4);
 			Buffer.BlockCopy(lenbytes, 0, full, 2, 4);
 
-			var unlen = BitConverter.GetBytes(Convert.ToInt32(origPacket.Length - 20));
+			var unlen = BitConverter.GetBytes(origPacket.Length - 20);
 			Buffer.BlockCopy(unlen, 0, full, 6, 4);
 
 			Buffer.BlockCopy(compressedPacket, 0, full, 10, compressedPacket.Length);
@@ -761,8 +759,7 @@ namespace GARVARO.Ble
 		/// </summary>
 		private bool SendGetRequest(byte[] getRequest)
 		{
-			var ok = SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, getRequest);
-			return ok;
+			return SendDataToPrinter(APOLLO_SERVICE_PICL_REQUEST_CHARACTERISTIC_UUID, getRequest);
 		}
 
 		/// <summary>
@@ -803,7 +800,7 @@ namespace GARVARO.Ble
 			while ((ulong)byteCount > byteOffset)
 			{
 				var timeout = 10000;
-				var hunkCalcSize = (ulong)byteOffset + packetHunkSize > (ulong)byteCount ?
+				var hunkCalcSize = byteOffset + packetHunkSize > (ulong)byteCount ?
 					(uint)((ulong)byteCount - byteOffset) : packetHunkSize;
 
                 if(hunkToPrinter == null || hunkToPrinter.Length != hunkCalcSize + 3U)
@@ -931,7 +928,6 @@ namespace GARVARO.Ble
 		private bool WriteSessionOwnershipGuid(byte[] sessionOwnershipGuidAsBytes, int timeout = 5000)
 		{
 			var debugName = this.PrinterInformation.DebugName;
-			var hexCharacterValues = string.Join(' ', sessionOwnershipGuidAsBytes.Select(value => value.ToString("X2")));
 			var result = this.WriteCharacteristicValue(APOLLO_SERVICE_SESSION_ID_CHARACTERISTIC_UUID, sessionOwnershipGuidAsBytes, true, writeTask =>
 				 {
 					 var tasks = new[] { this._userDisconnect.Task, this._systemDisconnect.Task, writeTask };

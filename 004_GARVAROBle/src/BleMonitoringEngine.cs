@@ -144,15 +144,15 @@ namespace GARVARO.Ble {
 				bool doesGuidMatch = (sessionOwnershipGuidAsBytes != null) && ((new Guid (sessionOwnershipGuidAsBytes)) == new Guid (currentSessionAsBytes));
 				bool isBeingMonitoredOk = isCurrentConnectionBeingMonitored && (verifySessionOwnershipGuid ? doesGuidMatch : true);
 
-				bool app = (stopMonitoringStrategy == StopMonitoringStrategy.DontStopIfBeingMonitored);
-				bool evenif = (stopMonitoringStrategy == StopMonitoringStrategy.DontStopIfNotBeingMonitored);
+				bool dontStopIfBeingMonitored = (stopMonitoringStrategy == StopMonitoringStrategy.DontStopIfBeingMonitored);
+				bool dontStopIfNotBeingMonitored = (stopMonitoringStrategy == StopMonitoringStrategy.DontStopIfNotBeingMonitored);
 				// DontStopIfBeingMonitored keeps a matching connection;
 				// DontStopIfNotBeingMonitored leaves a connection to some other printer alone.
 				// Either way a success result is returned.
-				if (isBeingMonitoredOk && app) {
+				if (isBeingMonitoredOk && dontStopIfBeingMonitored) {
 					// The requested printer is being monitored; keep the connection.
 					return Task.FromResult (new BleDisconnectResult (true, DisconnectReason.IgnoredSinceOk));
-				} else if (!isBeingMonitoredOk && evenif) {
+				} else if (!isBeingMonitoredOk && dontStopIfNotBeingMonitored) {
 					// Trying to stop the connection to X; but they're connected to Y 
 					return Task.FromResult (new BleDisconnectResult (true, DisconnectReason.IgnoredSinceOk));
 				}
@@ -273,13 +273,13 @@ namespace GARVARO.Ble {
 					// it can come from a variety of sources
 					// Wait for either the connection to drop,
 					// or the user to request the connection to stop.
-					Task[] tasks2 = { _currentMonitoringEngineConnection.Disconnected, _currentMonitoringEngineConnection.BlePiclStateChangedEvent };
+					Task[] connectionEvents = { _currentMonitoringEngineConnection.Disconnected, _currentMonitoringEngineConnection.BlePiclStateChangedEvent };
 					bool automaticReconnect = false;
 					try {
 						while (true) {
 							// Index 1 is a picl state change; any other index means the connection
 							// dropped, which leads to an automatic reconnect.
-							int result = Task.WaitAny (tasks2, _stopMonitoringEvent.Token);
+							int result = Task.WaitAny (connectionEvents, _stopMonitoringEvent.Token);
 							if (result != 1) {
 								break;
 							}
@@ -289,7 +289,7 @@ namespace GARVARO.Ble {
 								_blePiclState = _currentMonitoringEngineConnection.GetBlePiclStateAndRearm ();
 								// The state-changed task is replaced after each change, so the new
 								// one must be swapped in or the wait would fire again immediately.
-								tasks2[1] = _currentMonitoringEngineConnection.BlePiclStateChangedEvent;
+								connectionEvents[1] = _currentMonitoringEngineConnection.BlePiclStateChangedEvent;
 								FireBlePiclStateChanged (_currentMonitoringEngineConnection.PrinterInformation);
 							}
 						}

@@ -24,7 +24,7 @@ namespace GARVARO.Ble
             [PiclValueAttribute(CutErrorIdentifier, PropertyKey.CutError, typeof(bool))]
             CutError,
 
-            [PiclValueAttribute(MediaIsInvalidIdentifer, PropertyKey.MediaIsInvalid, typeof(bool))]
+            [PiclValueAttribute(MediaIsInvalidIdentifier, PropertyKey.MediaIsInvalid, typeof(bool))]
             MediaIsInvalid,
 
             [PiclValueAttribute(SubstrateRemainingOutIdentifier, PropertyKey.SubstrateRemainingOut, typeof(bool))]
@@ -111,12 +111,12 @@ namespace GARVARO.Ble
         {
             public PiclValueAttribute(string identifier, PropertyKey propertyKey,  Type propertyType)
             {
-                Identifer = identifier;
+                Identifier = identifier;
                 PropertyKey = propertyKey;
                 PropertyType = propertyType;
             }
 
-            public string Identifer { get; private set; }
+            public string Identifier { get; private set; }
             public PropertyKey PropertyKey { get; private set; }
             public Type PropertyType { get; private set; }
         }
@@ -164,7 +164,7 @@ namespace GARVARO.Ble
         public const string FatalErrorIdentifier = "0006";
         public const string CutErrorIdentifier = "0005";
 
-        public const string MediaIsInvalidIdentifer = "000A";
+        public const string MediaIsInvalidIdentifier = "000A";
         public const string SubstrateRemainingOutIdentifier = "001C";
         public const string LowPowerErrorIdentifier = "0021";
         public const string DismissibleErrorIdentifier = "0027";
@@ -199,7 +199,7 @@ namespace GARVARO.Ble
         public const string SubstrateStallErrorIdentifier = "0061";
         public const string HeadOpenErrorIdentifier = "0066";
 
-        private static Dictionary<string, PiclValueAttribute> _propertyKeyToAttritbuteMap;
+        private static Dictionary<string, PiclValueAttribute> _identifierToAttributeMap;
 
         private Dictionary<PropertyKey, PiclValue> _piclValues = new Dictionary<PropertyKey, PiclValue>();
         
@@ -224,14 +224,14 @@ namespace GARVARO.Ble
         /// </summary>
         static BlePiclState()
         {
-            _propertyKeyToAttritbuteMap = new Dictionary<string, PiclValueAttribute>();
+            _identifierToAttributeMap = new Dictionary<string, PiclValueAttribute>();
             foreach (PropertyKey propertyKey in Enum.GetValues(typeof(PropertyKey)))
             {
                 var field = typeof(PropertyKey).GetField(Enum.GetName(typeof(PropertyKey), propertyKey));
                 var attribute = (PiclValueAttribute)Attribute.GetCustomAttribute(field, typeof(PiclValueAttribute));
                 // Keyed by device code, so each identifier string must be unique; a repeated code
                 // silently replaces the earlier entry.
-                _propertyKeyToAttritbuteMap[attribute.Identifer] = attribute;
+                _identifierToAttributeMap[attribute.Identifier] = attribute;
             }
         }
 

@@ -24,10 +24,10 @@ public class PiclDataProcessor
         _inputStream.Write(data);
     }
 
-    public byte[] GetNextPiclPacket(out string s)
+    public byte[] GetNextPiclPacket(out string debugString)
     {
         byte[] outputBuffer = null;
-        s = null;
+        debugString = null;
         if (!_foundTheHeader)
         {
             if (_inputStream.Length >= _piclHeader.Length)
@@ -47,27 +47,27 @@ public class PiclDataProcessor
                 _inputStream.Read(_piclHeader, 0, _piclHeader.Length);
                 if (_piclHeader[0] == 0x8F && _piclHeader[1] == 0x99)
                 {
-                    var payload_Length = BitConverter.ToInt32(_piclHeader, 2);
+                    var compressedLength = BitConverter.ToInt32(_piclHeader, 2);
                     _payloadLength = BitConverter.ToInt32(_piclHeader, 6);
-                    if (payload_Length < 4 || payload_Length > int.MaxValue - 10 || _payloadLength < _piclGuid.Length)
+                    if (compressedLength < 4 || compressedLength > int.MaxValue - 10 || _payloadLength < _piclGuid.Length)
                     {
                         _inputStream.SetLength(0);
                         throw new Exception("Invalid packet length");
                     }
-                    if (_inputStream.Length < payload_Length + 6)
+                    if (_inputStream.Length < compressedLength + 6)
                     {
                         return null;
                     }
-                    payload_Length -= 4;
-                    var inputBuffer = new byte[payload_Length];
+                    compressedLength -= 4;
+                    var inputBuffer = new byte[compressedLength];
                     _inputStream.Seek(10, SeekOrigin.Begin);
-                    _inputStream.Read(inputBuffer, 0, payload_Length);
+                    _inputStream.Read(inputBuffer, 0, compressedLength);
                     outputBuffer = new byte[_payloadLength];
-                    LZ4ps.LZ4Codec.Decode32(inputBuffer, 0, payload_Length, outputBuffer, 0, _payloadLength, true);
+                    LZ4ps.LZ4Codec.Decode32(inputBuffer, 0, compressedLength, outputBuffer, 0, _payloadLength, true);
                     Buffer.BlockCopy(outputBuffer, 0, _piclGuid, 0, _piclGuid.Length);
                     HeaderType = PICLType.None;
                     // What follows the frame stays: the start of the next packet may have come with it.
-                    var rest = _inputStream.ToArray()[(payload_Length + 10)..];
+                    var rest = _inputStream.ToArray()[(compressedLength + 10)..];
                     _inputStream.Position = 0;
                     _inputStream.SetLength(0);
                     _inputStream.Write(rest);
@@ -130,7 +130,7 @@ public class PiclDataProcessor
             {
                 _inputStream.Write(_temporaryBuffer, 0, length);
             }
-            s = string.Empty;
+            debugString = string.Empty;
             return outputBuffer;
         }
         return null;
