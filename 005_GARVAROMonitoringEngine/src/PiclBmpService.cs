@@ -383,13 +383,11 @@ namespace GARVARO.MonitoringEngine
                     // on that session instead of opening a second one.
                     if (waitForPreviousSession)
                     {
-                        bool ok = await previousServiceSession.WaitForConnection().ConfigureAwait(false);
-                        return ok;
+                        return await previousServiceSession.WaitForConnection().ConfigureAwait(false);
                     }
                     else
                     {
-                        bool ok = await StartNewServiceSession(previousServiceSession, currentServiceSession);
-                        return ok;
+                        return await StartNewServiceSession(previousServiceSession, currentServiceSession);
                     }
                 }
                 catch (Exception startPiclServiceException)
@@ -523,8 +521,7 @@ namespace GARVARO.MonitoringEngine
 
             if (documentName != null && storeCommand != null)
             {
-                string documentNameMessage = documentName;
-                byte[] documentNameBytes = Encoding.ASCII.GetBytes(documentNameMessage);
+                byte[] documentNameBytes = Encoding.ASCII.GetBytes(documentName);
                 string[] values = substratePart.Split("-");
 
                 // Keeps only the first three dash-separated parts. For example, "A-B-C-D-E"
@@ -533,14 +530,14 @@ namespace GARVARO.MonitoringEngine
                 {
                     substratePart = values[0] + "-" + values[1] + "-" + values[2];
                 }
-                string JsonString = string.Format("{{\"SubstratePart\":\"{0}\",\"NumberOfPages\":{1}}}", substratePart, totalLabelCount);
+                string jsonString = string.Format("{{\"SubstratePart\":\"{0}\",\"NumberOfPages\":{1}}}", substratePart, totalLabelCount);
 
                 // The name's size is its ASCII byte count, which a character outside the basic plane
                 // makes one less than its Length. The JSON's size comes from its string Length. For
                 // example, name "Doc1" (4), JSON
                 // {"SubstratePart":"12-34-56","NumberOfPages":3} (46) and 100 print bytes give
                 // store.Length + 4 + 1 + 4 + 4 + 46 + 100 = store.Length + 159.
-                int totalDataLength = storeCommand.Length + documentNameBytes.Length + 1 + 4 + 4 + JsonString.Length + printData.Length;
+                int totalDataLength = storeCommand.Length + documentNameBytes.Length + 1 + 4 + 4 + jsonString.Length + printData.Length;
                 byte[] completeData = new byte[totalDataLength];
                 int copyOffset = 0;
 
@@ -554,16 +551,16 @@ namespace GARVARO.MonitoringEngine
 
                 // BitConverter writes in the machine's byte order, so the printer reads these two
                 // length fields in that order.
-                byte[] lengthBytes = BitConverter.GetBytes(Convert.ToInt32(JsonString.Length));
+                byte[] lengthBytes = BitConverter.GetBytes(jsonString.Length);
                 Buffer.BlockCopy(lengthBytes, 0, completeData, copyOffset, lengthBytes.Length);
                 copyOffset += lengthBytes.Length;
 
-                lengthBytes = BitConverter.GetBytes(Convert.ToInt32(printData.Length));
+                lengthBytes = BitConverter.GetBytes(printData.Length);
                 Buffer.BlockCopy(lengthBytes, 0, completeData, copyOffset, lengthBytes.Length);
                 copyOffset += lengthBytes.Length;
 
-                Buffer.BlockCopy(Encoding.ASCII.GetBytes(JsonString), 0, completeData, copyOffset, JsonString.Length);
-                copyOffset += JsonString.Length;
+                Buffer.BlockCopy(Encoding.ASCII.GetBytes(jsonString), 0, completeData, copyOffset, jsonString.Length);
+                copyOffset += jsonString.Length;
 
                 Buffer.BlockCopy(printData, 0, completeData, copyOffset, printData.Length);
                 return completeData;
@@ -599,7 +596,7 @@ namespace GARVARO.MonitoringEngine
                 {
                     var storeData = AddStoreOnPrinterHeader(printData, documentName, substratePart, totalLabelCount);
                     if (storeData != null)
-                        return currentServiceSession.SendPrintData(storeData, waitForResponse, documentName != null ? true : false);
+                        return currentServiceSession.SendPrintData(storeData, waitForResponse, documentName != null);
                 }
 
                 return currentServiceSession.SendPrintData(printData, waitForResponse, false);
@@ -639,7 +636,7 @@ namespace GARVARO.MonitoringEngine
         /// session is current when StartPrivatePiclRequest runs. With no session, this and the
         /// other setting methods below return without doing anything.
         /// </summary>
-        public async Task UpdateNetworkSettings(bool adapter1, bool isDhcpEnabled, string IpAddress, string gateway, string subnetMask)
+        public async Task UpdateNetworkSettings(bool adapter1, bool isDhcpEnabled, string ipAddress, string gateway, string subnetMask)
         {
             ServiceSession currentServiceSession;
             lock (_serviceStateLock)
@@ -648,7 +645,7 @@ namespace GARVARO.MonitoringEngine
                     return;
                 currentServiceSession = _currentServiceSession;
             }
-            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdateNetworkSettingsRequest(adapter1, isDhcpEnabled, IpAddress, gateway, subnetMask);
+            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdateNetworkSettingsRequest(adapter1, isDhcpEnabled, ipAddress, gateway, subnetMask);
             await StartPrivatePiclRequest(propertySetRequests);
         }
 
@@ -869,7 +866,7 @@ namespace GARVARO.MonitoringEngine
         }
 
         public async Task UpdateWifiConnection(bool adapter1, string selectedNetwork, string authentication, string encryption, bool isEnterpriseNetwork,
-                            string extensibleAuthenticationProtocol, string serverCertificateFileName, string clientCertificateFileName, string ClientKeyFileName, string user, string password)
+                            string extensibleAuthenticationProtocol, string serverCertificateFileName, string clientCertificateFileName, string clientKeyFileName, string user, string password)
         {
             ServiceSession currentServiceSession;
             lock (_serviceStateLock)
@@ -878,7 +875,7 @@ namespace GARVARO.MonitoringEngine
                     return;
                 currentServiceSession = _currentServiceSession;
             }
-            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdateWifiConnectionRequest(adapter1, selectedNetwork, authentication, encryption, isEnterpriseNetwork, extensibleAuthenticationProtocol, serverCertificateFileName, clientCertificateFileName, ClientKeyFileName, user, password);
+            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdateWifiConnectionRequest(adapter1, selectedNetwork, authentication, encryption, isEnterpriseNetwork, extensibleAuthenticationProtocol, serverCertificateFileName, clientCertificateFileName, clientKeyFileName, user, password);
             await StartPrivatePiclRequest(propertySetRequests);
         }
 
@@ -908,7 +905,7 @@ namespace GARVARO.MonitoringEngine
             await StartPrivatePiclRequest(propertySetRequests);
         }
 
-        public async Task UpdatePrinterSettings(string printerName, string printerLocation, int tearOffAdjsut, int userXOffset, int userYOffset, int measurementUnit, int userDensityAdjustment, bool rotatePage, bool zplLandscapeMode)
+        public async Task UpdatePrinterSettings(string printerName, string printerLocation, int tearOffAdjust, int userXOffset, int userYOffset, int measurementUnit, int userDensityAdjustment, bool rotatePage, bool zplLandscapeMode)
         {
             ServiceSession currentServiceSession;
             lock (_serviceStateLock)
@@ -917,7 +914,7 @@ namespace GARVARO.MonitoringEngine
                     return;
                 currentServiceSession = _currentServiceSession;
             }
-            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdatePrinterSettingsRequest(printerName, printerLocation, tearOffAdjsut, userXOffset, userYOffset, measurementUnit, userDensityAdjustment, rotatePage, zplLandscapeMode);
+            IEnumerable<PropertySetRequest> propertySetRequests = currentServiceSession.GetUpdatePrinterSettingsRequest(printerName, printerLocation, tearOffAdjust, userXOffset, userYOffset, measurementUnit, userDensityAdjustment, rotatePage, zplLandscapeMode);
             await StartPrivatePiclRequest(propertySetRequests);
         }
 
@@ -1482,10 +1479,10 @@ namespace GARVARO.MonitoringEngine
                 return null;
         }
 
-        public byte[] GetDirectoryBrowseCommand(string analyticsFileName)
+        public byte[] GetDirectoryBrowseCommand(string location)
         {
             if (_currentServiceSession != null)
-                return _currentServiceSession.GetDirectoryBrowseCommand(analyticsFileName);
+                return _currentServiceSession.GetDirectoryBrowseCommand(location);
             else
                 return null;
         }
