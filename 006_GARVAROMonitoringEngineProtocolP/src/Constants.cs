@@ -12,7 +12,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
         /// TCP port for printer communication. Every connection depends on this one value, so
         /// changing it moves all traffic to a different port.
         /// </summary>
-        public const int CommunnicationPort = 9102; 
+        public const int CommunicationPort = 9102; 
         /// <summary>
         /// The trailing space is part of the value, so joining it with an interface name needs no
         /// separator: "Interface " + USBInterface gives "Interface USB". Trimming it would produce
@@ -267,7 +267,7 @@ namespace GARVARO.MonitoringEngine.Protocol.PICL
             public static readonly string WirelessAdapterFound = "49646FC9-3BA3-40B5-9879-3E3CA135D56C";
             /// <summary>
             /// Used by the descriptor labelled "Print Job Request Port Number". It is a printer
-            /// property, separate from CommunnicationPort.
+            /// property, separate from CommunicationPort.
             /// </summary>
             public static readonly string PortNumber = "E279DCEB-CE67-436D-90E5-A6963FB8F31F";
             public static readonly string SalesDemoLabel = "C5E8C2FD-20C4-4474-A9B2-C007F8ED01E7";

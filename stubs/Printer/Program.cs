@@ -2,7 +2,7 @@
 using GARVARO.MonitoringEngine.Protocol.PICL;
 using StandIn.Printer;
 
-int port = Constants.CommunnicationPort;
+int port = Constants.CommunicationPort;
 string name = "LP-400 Lab";
 for (int i = 0; i + 1 < args.Length; i += 2)
 {

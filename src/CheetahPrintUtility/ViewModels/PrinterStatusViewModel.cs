@@ -22,7 +22,7 @@ namespace CheetahPrintUtility.ViewModels;
 public class PrinterStatusViewModel : ViewModel
 {
     /// <summary>
-    /// The Preferences key of the printer's PICL port, Constants.CommunnicationPort unless set.
+    /// The Preferences key of the printer's PICL port, Constants.CommunicationPort unless set.
     /// </summary>
     public const string PrinterPortKey = "PrinterPort";
 
@@ -121,7 +121,7 @@ public class PrinterStatusViewModel : ViewModel
         await DisconnectAsync();
         try
         {
-            var context = new ConnectionContext(ipAddress, Preferences.Default.Get(PrinterPortKey, CommunnicationPort));
+            var context = new ConnectionContext(ipAddress, Preferences.Default.Get(PrinterPortKey, CommunicationPort));
             if (await _service.StartService(context, null, null))
             {
                 PrinterIp = ipAddress;

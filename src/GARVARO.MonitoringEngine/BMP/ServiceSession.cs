@@ -26,7 +26,7 @@ namespace GARVARO.MonitoringEngine.Protocol.BMP
     /// </summary>
     public class ConnectionContext
     {
-        public ConnectionContext(string address, int port = CommunnicationPort)
+        public ConnectionContext(string address, int port = CommunicationPort)
         {
             Address = address;
             Port = port;
