@@ -734,7 +734,7 @@ namespace GARVARO.Ble
 		{
 			// LZ4 compresses only the body after the first 20 bytes. A packet shorter than 20
 			// bytes gives a negative length here, so callers must pass at least a full header.
-			var compressedPacket = LZ4Codec.Encode32(origPacket, 20, origPacket.Length - 20); // the 20-byte header is not compressed
+			var compressedPacket = LZ4Codec.Encode32(origPacket, JSONPICLObject.HeaderLength, origPacket.Length - JSONPICLObject.HeaderLength); // the 20-byte header is not compressed
 			// Frame layout is a 2-byte marker, a 4-byte length, a 4-byte uncompressed body length,
 			// then the compressed body. Example: a 120-byte packet whose body compresses to 60
 			// bytes gives a 70-byte frame with length field 64 and uncompressed field 100.
@@ -747,7 +747,7 @@ namespace GARVARO.Ble
 			var lenbytes = BitConverter.GetBytes(compressedPacket.Length + 4);
 			Buffer.BlockCopy(lenbytes, 0, full, 2, 4);
 
-			var unlen = BitConverter.GetBytes(origPacket.Length - 20);
+			var unlen = BitConverter.GetBytes(origPacket.Length - JSONPICLObject.HeaderLength);
 			Buffer.BlockCopy(unlen, 0, full, 6, 4);
 
 			Buffer.BlockCopy(compressedPacket, 0, full, 10, compressedPacket.Length);

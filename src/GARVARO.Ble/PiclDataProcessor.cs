@@ -12,7 +12,7 @@ public class PiclDataProcessor
 
     private MemoryStream _inputStream = new MemoryStream();
     private bool _foundTheHeader = false;
-    private byte[] _piclHeader = new byte[20];
+    private byte[] _piclHeader = new byte[JSONPICLObject.HeaderLength];
     private byte[] _piclGuid = new byte[16];
     private int _payloadLength = 0;
     public PiclDataProcessor.PICLType HeaderType { get; set; } = PICLType.None;
