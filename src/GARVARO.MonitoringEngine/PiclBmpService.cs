@@ -596,7 +596,7 @@ namespace GARVARO.MonitoringEngine
                 {
                     var storeData = AddStoreOnPrinterHeader(printData, documentName, substratePart, totalLabelCount);
                     if (storeData != null)
-                        return currentServiceSession.SendPrintData(storeData, waitForResponse, documentName != null);
+                        return currentServiceSession.SendPrintData(storeData, waitForResponse, true);
                 }
 
                 return currentServiceSession.SendPrintData(printData, waitForResponse, false);
